@@ -1,0 +1,197 @@
+using System;
+using Cynotor.Ng.LogTrace;
+using Cynotor.Messages;
+
+namespace Cynotor.Vccb.Session.ConnectionServer
+{
+  public class RelayToLocalAccessServer
+  {
+    public interface IRelayToLocalAccessServer
+    {
+      void Success( LocalAccessMessage lam );
+      void Failed( String error );
+    }
+    private IRelayToLocalAccessServer _IRelayToLocalAccessServer;
+
+    public RelayToLocalAccessServer( Connection connection )
+    {
+      using( CLogTrace.FunctionEntry( 0 ) )
+      {
+        _Connection = connection;
+      }
+    }
+
+    public bool Start( LocalAccessMessage lam, IRelayToLocalAccessServer irelaytolocalaccessserver )
+    {
+      using( CLogTrace.FunctionEntry( 0 ) )
+      {
+        return _State.Start( this, lam, irelaytolocalaccessserver );
+      }
+    }
+
+    //
+    // State machine
+    //
+    private State _State = StateNull.Instance;
+    private State state
+    {
+      get { return _State; }
+
+      set
+      {
+        global::cynotor.ng.logtrace.TraceFunctionParameter( 0, "Old state", _State );
+        global::cynotor.ng.logtrace.TraceFunctionParameter( 0, "New state", value );
+
+        // As in Sms, a transition to the same state throws, so each handler must move to a
+        // different state.
+        if( !ReferenceEquals( _State, value ) )
+        {
+          _State = value;
+        }
+        else
+          throw new Exception( "Huh, a statechange without a change..." );
+      }
+    }
+
+    private Connection _Connection;
+    private void _Connection_Disconnected( object sender, EventArgs e )
+    {
+      using( CLogTrace.FunctionEntry( 0 ) )
+        _State.Disconnected( this );
+    }
+
+    private void _Connection_Message( object sender, MessageEventArgs e )
+    {
+      using( CLogTrace.FunctionEntry( 0 ) )
+      { }
+    }
+
+    private void AddEventHandlers()
+    {
+      using( CLogTrace.FunctionEntry( 0 ) )
+      {
+        _Connection.MessageEvent += new MessageEventHandler( _Connection_Message );
+        _Connection.DisconnectedEvent += new EventHandler( _Connection_Disconnected );
+      }
+    }
+
+    private void RemoveEventHandlers()
+    {
+      using( CLogTrace.FunctionEntry( 0 ) )
+      {
+        _Connection.MessageEvent -= new MessageEventHandler( _Connection_Message );
+        _Connection.DisconnectedEvent -= new EventHandler( _Connection_Disconnected );
+      }
+    }
+    private void SendToConnectionServer( LocalAccessMessage lam )
+    {
+      using( CLogTrace.FunctionEntry( 0 ) )
+      {
+        // The message must be encoded before its buffer and size are copied into the payload.
+        lam.Encode();
+
+        // ConnectionServerMessage.Instance is shared, so it is cleared before reuse to drop fields
+        // from an earlier message.
+        ConnectionServerMessage.Instance.Clear();
+        ConnectionServerMessage.Instance.ieMessageType.Present = true;
+        ConnectionServerMessage.Instance.ieMessageType.m_eMessageType = ConnectionServerMessage.MessageType.EMessageType.RELAY;
+        ConnectionServerMessage.Instance.iePayload.Present = true;
+        // The payload takes EncodedBufferSize bytes from EncodedBuffer. The shared message
+        // instance is only filled here.
+        ConnectionServerMessage.Instance.iePayload.Data.Set( lam.EncodedBuffer, lam.EncodedBufferSize );
+      }
+    }
+    //
+    // Valid states
+    //
+    private abstract class State
+    {
+      internal virtual bool Start( RelayToLocalAccessServer context, LocalAccessMessage lam, IRelayToLocalAccessServer irelaytolocalaccessserver )
+      { throw new InvalidOperationException(); }
+
+      internal virtual void RelaySuccess( RelayToLocalAccessServer context, ConnectionServerMessage csm )
+      { throw new InvalidOperationException(); }
+
+      internal virtual void RelayFailed( RelayToLocalAccessServer context, String error )
+      { throw new InvalidOperationException(); }
+
+      internal virtual void Disconnected( RelayToLocalAccessServer context )
+      { throw new InvalidOperationException(); }
+    }
+
+    private class StateNull : State
+    {
+      internal static StateNull Instance { get { return _instance; } }
+      private static StateNull _instance = new StateNull();
+
+      internal override bool Start( RelayToLocalAccessServer context, LocalAccessMessage lam, IRelayToLocalAccessServer irelaytolocalaccessserver )
+      {
+        using( CLogTrace.FunctionEntry( 0 ) )
+        {
+          // Handlers are attached before the send so that a disconnect during the relay reaches
+          // this object.
+          context.AddEventHandlers();
+
+          context._IRelayToLocalAccessServer = irelaytolocalaccessserver;
+
+          context.SendToConnectionServer( lam );
+
+          context.state = StateRelayingMessage.Instance;
+
+          return true;
+        }
+      }
+    }
+
+    private class StateRelayingMessage : State
+    {
+      internal static StateRelayingMessage Instance { get { return _instance; } }
+      private static StateRelayingMessage _instance = new StateRelayingMessage();
+
+      internal override void RelaySuccess( RelayToLocalAccessServer context, ConnectionServerMessage csm )
+      {
+        LocalAccessMessage lam = new LocalAccessMessage();
+        // The reply payload is decoded into a new message. A decode failure is reported through
+        // Failed rather than thrown.
+        if( lam.Decode( csm.iePayload.Data.Value, csm.iePayload.Data.BufferLength ) )
+          context._IRelayToLocalAccessServer.Success( lam );
+        else
+          context._IRelayToLocalAccessServer.Failed( "Error decoding LocalAccessMessage" );
+
+        // The callback runs before handlers are removed and before the Ended transition.
+        context.RemoveEventHandlers();
+
+        context.state = StateEnded.Instance;
+      }
+
+      internal override void RelayFailed( RelayToLocalAccessServer context, String error )
+      {
+        context._IRelayToLocalAccessServer.Failed( error );
+
+        context.RemoveEventHandlers();
+
+        context.state = StateEnded.Instance;
+      }
+
+      internal override void Disconnected( RelayToLocalAccessServer context )
+      {
+        using( CLogTrace.FunctionEntry( 0 ) )
+        {
+          // A disconnect ends the relay without calling the client interface.
+          context.RemoveEventHandlers();
+
+          context.state = StateEnded.Instance;
+        }
+      }
+    }
+
+    /// <summary>
+    /// Ended overrides nothing, so every call in this state throws InvalidOperationException.
+    /// </summary>
+    private class StateEnded : State
+    {
+      internal static StateEnded Instance { get { return _instance; } }
+      private static StateEnded _instance = new StateEnded();
+    }
+  }
+}

@@ -1,0 +1,10 @@
+namespace VoipCommonCodeBase.Extendable
+{
+    /// <summary>
+    /// Holds the platform's Audio implementation.
+    /// </summary>
+    public class Extensions
+    {
+        public Audio audio;
+    }
+}

@@ -1,0 +1,65 @@
+using System;
+
+namespace Cynotor.Ng.Connections
+{
+    /// <summary>
+    /// callback interface for connection
+    /// </summary>
+    public interface IConnection
+    {
+        /// <summary>
+        /// Delivers received bytes. Only data[offset..offset+count) is valid.
+        /// </summary>
+        void Data(Object systemReference, Object clientReference, byte[] data, int offset, int count);
+        /// <summary>
+        /// Final notification. When bAbnormal is false, abnormalReason carries no meaning.
+        /// </summary>
+        void Stopped(Object systemReference, Object clientReference, bool bAbnormal, string abnormalReason);
+    }
+
+    /// <summary>
+    /// interface for protocol data processing
+    /// </summary>
+    interface IDataProcessor
+    {
+        void Error(String description);
+        /// <summary>
+        /// Payload for one framed message. Only the given slice of Data belongs to it.
+        /// </summary>
+        void Data(DataProtocolHeader.EMessageType messageType, byte[] Data, int Offset, int Count);
+    }
+
+    /// <summary>
+    /// Explicit values, starting at 1. Values outside this set must not be passed.
+    /// </summary>
+    public enum ProtocolType : int
+    {
+        /// <summary>
+        /// No framing protocol is used on top of normal TCP
+        /// Use this protocol when connecting normal IP based telephony servers
+        /// </summary>
+        PlainTCP = 1,
+        
+        /// <summary>
+        /// Use a short header telling bytes in packet
+        /// </summary>
+        LengthHeader = 2,
+
+        /// <summary>
+        /// Use Cynotor framing on top of normal TCP
+        /// </summary>
+        CynotorHeader = 3
+    }
+
+    /// <summary>
+    /// Starts at 0 with implicit numbering after it, so the member order fixes the numeric values.
+    /// </summary>
+    public enum DataProtocol : int
+    {
+        Cynotor = 0,
+        Tpkt,
+        Raw,
+        TwoByteLength,
+        ThreeByteLength
+    }
+}

@@ -1,0 +1,15 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.Versioning;
+using System.Runtime.InteropServices;
+namespace cynotor.audiolib.clr.Codec
+{
+    /// <summary>
+    /// Opaque 32-byte native codec object; managed code only reserves its size.
+    /// </summary>
+    [NativeCppClass]
+    [StructLayout(LayoutKind.Sequential, Size=32)]
+    internal struct G711a
+    {
+        long data;
+    } // G711a
+} // cynotor.audiolib.clr.Codec

@@ -1,0 +1,15 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.Versioning;
+using System.Runtime.InteropServices;
+namespace cynotor.audiolib.clr
+{
+    /// <summary>
+    /// Opaque 48-byte layout with 8-byte alignment from its long field.
+    /// </summary>
+    [NativeCppClass]
+    [StructLayout(LayoutKind.Sequential, Size=48)]
+    internal struct tagMSG
+    {
+        long data;
+    } // tagMSG
+} // cynotor.audiolib.clr
