@@ -144,7 +144,7 @@ namespace Cynotor.Ng.Codecs
                 case ECodec.iLBC:
 					return 38;
 				case ECodec.G722:
-					return 9;
+					return 160;
 				case ECodec.G726:
 					return 80;
 				case ECodec.Silk_8khz:

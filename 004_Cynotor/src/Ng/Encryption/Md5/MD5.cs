@@ -43,5 +43,12 @@ namespace Cynotor.Ng.Encryption.Md5
     /// Returns a Result object containing various representqations of the md5 hash
     /// </returns>
     Result ComputeHash(byte[] biggerHash);
+
+    /// <summary>
+    /// Creates the md5 hash of a string (ASCII, as ComputeHash(string)) or of a byte array.
+    /// </summary>
+    Result Get(string stringToEncrypt);
+
+    Result Get(byte[] bytes);
   }
 }

@@ -115,6 +115,8 @@ namespace Cynotor.Ng.MemQueue.Private
             ElementRequest<T> cRequest = new ElementRequest<T>(Itf, ClientReference);
             SystemReference = cRequest;
             _qRequest.Enqueue(cRequest);
+            // Wakes the delivery thread, so elements already queued reach the new request.
+            _event.Set();
         }
 
         public void CancelRead(object SystemReference)
@@ -193,10 +195,9 @@ namespace Cynotor.Ng.MemQueue.Private
 
                     if (bSent)
                     {
-                        // Callback delivery takes the newest element from the tail, whereas Read
-                        // takes from the head.
-                        T element = _qElements.Last();
-                        _qElements.RemoveLast();
+                        // Callback delivery takes from the head, as Read does.
+                        T element = _qElements.First();
+                        _qElements.RemoveFirst();
 
                         cRequest.Itf.Data(this, cRequest.ClientReference, element);
                         cRequest.ClientReference = null;

@@ -4,7 +4,7 @@ using System.Security.Cryptography;
 namespace Cynotor.Ng.Encryption.Md5.Private
 {
   /// <summary>
-  /// Singleton that shares one MD5 instance across callers.
+  /// Singleton; each hash is taken with the thread-safe static MD5.HashData.
   /// </summary>
   sealed class Md5Implementation : Md5
   {
@@ -18,11 +18,6 @@ namespace Cynotor.Ng.Encryption.Md5.Private
     }
 
     #endregion
-
-    /// <summary>
-    /// One HashAlgorithm instance is reused for every call.
-    /// </summary>
-    private MD5 _MD5 = MD5.Create();
 
     private Md5Implementation()
     {
@@ -56,8 +51,7 @@ namespace Cynotor.Ng.Encryption.Md5.Private
     {
       // Characters outside ASCII are encoded as '?', so distinct non-ASCII strings can produce the
       // same hash.
-      return this.ComputeHash(System.Text.ASCIIEncoding.ASCII.GetBytes(stringToEncrypt), 0,
-          System.Text.ASCIIEncoding.ASCII.GetByteCount(stringToEncrypt)).Hash;
+      return Get(stringToEncrypt).Hash;
     }
 
     /// <summary>
@@ -74,20 +68,16 @@ namespace Cynotor.Ng.Encryption.Md5.Private
       {
         throw new ArgumentNullException("bytes");
       }
-      // An empty array always fails this check because offset 0 is not below length 0, so the
-      // one-argument overload throws for empty input.
-      if (offset < 0 || offset >= bytes.Length)
+      if (offset < 0 || offset > bytes.Length)
       {
         throw new ArgumentOutOfRangeException("offset");
       }
-      // This only checks that length is at least offset. It does not check offset plus length
-      // against the array size; the underlying ComputeHash raises that error.
-      if (length - offset < 0)
+      if (length < 0 || offset + length > bytes.Length)
       {
         throw new ArgumentOutOfRangeException("length");
       }
 
-      byte[] b = _MD5.ComputeHash(bytes, offset, length);
+      byte[] b = MD5.HashData(new ReadOnlySpan<byte>(bytes, offset, length));
       Result _MD5Result = new Result(b);
 
       return _MD5Result;
@@ -101,6 +91,19 @@ namespace Cynotor.Ng.Encryption.Md5.Private
     public Result ComputeHash(byte[] bytes)
     {
       return ComputeHash(bytes, 0, bytes.Length);
+    }
+
+    /// <summary>
+    /// Md5 of a string, encoded as ComputeHash(string) encodes it.
+    /// </summary>
+    public Result Get(string stringToEncrypt)
+    {
+      return Get(System.Text.ASCIIEncoding.ASCII.GetBytes(stringToEncrypt));
+    }
+
+    public Result Get(byte[] bytes)
+    {
+      return ComputeHash(bytes);
     }
   }
 }
