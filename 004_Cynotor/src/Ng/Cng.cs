@@ -9,7 +9,6 @@ using System.Threading;
 using Cynotor.Ng.Encryption;
 using Cynotor.Ng.ThreadPool;
 using Cynotor.Ng.Dns;
-using Cynotor.NG;
 using Cynotor.Ng.Storage;
 using System.Linq;
 namespace Cynotor.Ng
@@ -48,7 +47,6 @@ namespace Cynotor.Ng
         public Cynotor.Ng.MemQueue.MemQueue memqueue = Cynotor.Ng.MemQueue.MemQueue.Instance;
         public Cynotor.Ng.ThreadPool.ThreadPool threadpool = Cynotor.Ng.ThreadPool.ThreadPool.Instance;
         public Cynotor.Ng.Encryption.Encryption encryption = Cynotor.Ng.Encryption.Encryption.Instance;
-        public Cynotor.Ng.DnsV2.Dns dnsV2 = Cynotor.Ng.DnsV2.DnsImplementation.Instance;
         public Cynotor.Ng.Dns.Dns dns = Cynotor.Ng.Dns.Dns.Instance;
         public Storage.Storage storage = Cynotor.Ng.Storage.Storage.Instance;
         private bool bFrameWorkInitialized = false;
@@ -370,7 +368,7 @@ namespace Cynotor.Ng
             if (bFrameWorkInitialized)
             {
                 int padding = cynotor.ng.ApplicationName.Length + cynotor.ng.ApplicationInstance.Length + cynotor.ng.ApplicationVersion.Length;
-                using (Cynotor.Ng.Synchronization1.Synchronization.Lock())
+                using (Cynotor.Ng.Synchronization.Lock())
                 {
                     // 38 is the length of the fixed text around the three values ("*** Stopping NG
                     // Framework for ", "[", "] v", " ***"), so the star line matches the message
@@ -385,7 +383,7 @@ namespace Cynotor.Ng
                 dns.Exit();
                 timers.Exit();
                 timersv2.Exit();
-                using (Cynotor.Ng.Synchronization1.Synchronization.Lock())
+                using (Cynotor.Ng.Synchronization.Lock())
                 {
                     // 37 for the same reason: "Stopped" is one character shorter than "Stopping".
                     cynotor.ng.logtrace.Log("".PadRight(padding + 37, '*'));

@@ -30,28 +30,6 @@ namespace Cynotor.Ng.Connections
     }
 
     /// <summary>
-    /// Explicit values, starting at 1. Values outside this set must not be passed.
-    /// </summary>
-    public enum ProtocolType : int
-    {
-        /// <summary>
-        /// No framing protocol is used on top of normal TCP
-        /// Use this protocol when connecting normal IP based telephony servers
-        /// </summary>
-        PlainTCP = 1,
-        
-        /// <summary>
-        /// Use a short header telling bytes in packet
-        /// </summary>
-        LengthHeader = 2,
-
-        /// <summary>
-        /// Use Cynotor framing on top of normal TCP
-        /// </summary>
-        CynotorHeader = 3
-    }
-
-    /// <summary>
     /// Starts at 0 with implicit numbering after it, so the member order fixes the numeric values.
     /// </summary>
     public enum DataProtocol : int

@@ -1,4 +1,4 @@
-namespace Cynotor.Ng.LogTrace
+namespace Cynotor.Ng.LogTrace.Private
 {
   /// <summary>
   /// Provides a spacer to be used for logging blocks of trace lines when CLogTrace.FwFunctionEntry(...) is used.

@@ -84,7 +84,7 @@ namespace Cynotor.Ng.LogTrace
 
     //*****************************************************************************
     // Activity function...
-    internal void Trace(ApplicationPart applicationPart, Int32 activity, string format, object[] args)
+    internal void Trace(ApplicationPart applicationPart, Int32 activity, string format, params object[] args)
     {
       // Always false, so only bWriteNormal decides whether anything is queued.
       bool bWriteEventMessage = false;

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using Cynotor.Messages;
 
 namespace Cynotor.Ng.LogTrace
 {

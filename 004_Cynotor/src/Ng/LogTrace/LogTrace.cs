@@ -62,10 +62,10 @@ namespace Cynotor.Ng.LogTrace
             // not feed back into the stream.
             using (new TraceDisabler())
             {
-                // Opens the isolated-storage file "<ApplicationName>.trc"; FileMode.Open throws
-                // when it does not exist, and the stream is only released by closing the reader.
+                // Opens the trace file the trace writer appends to; FileMode.Open throws when it
+                // does not exist, and the stream is only released by closing the reader.
                 var traceFileStream =
-                    System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication().OpenFile(cynotor.ng.ApplicationName + ".trc", System.IO.FileMode.Open);
+                    System.IO.File.Open(cynotor.ng.logtrace.TraceFilename, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
 
                 Instance.Send("******************************************");
                 Instance.Send("* sending {0} bytes", traceFileStream.Length);
@@ -322,16 +322,16 @@ namespace Cynotor.Ng.LogTrace
                 ApplicationPartTracestatus = new List<bool>();
             }
 
-            // Grows the list with enabled defaults up to the requested index; for
-            // FrameworkUtilities without an enum type a false entry is also added per round, so
-            // the list can overshoot by one before the requested slot is set.
+            // Grows the list up to the requested index: false entries for FrameworkUtilities
+            // without an enum type, enabled defaults otherwise.
             while (ApplicationPartTracestatus.Count <= (int)applicationPart)
             {
                 if (applicationPart == ApplicationPart.FrameworkUtilities && cynotor.InitParameters.UtilitiesFrameworkTraceActivityEnumType == null)
                 {
                     ApplicationPartTracestatus.Add(false);
                 }
-                ApplicationPartTracestatus.Add(true);
+                else
+                    ApplicationPartTracestatus.Add(true);
             }
 
             ApplicationPartTracestatus[(int)applicationPart] = enable;
@@ -495,7 +495,7 @@ namespace Cynotor.Ng.LogTrace
 
             if (!_TraceEnabled)
             {
-                cynotor.ng.logtrace.trace.Enabled = false;
+                cynotor.ng.logtrace.TraceEnabled = false;
             }
 
             if (!_ActivityEnabled)
@@ -650,11 +650,11 @@ namespace Cynotor.Ng.LogTrace
         internal static String GetTraceFilePath(string sDirPath = null)
         {
             string sFilePathName;
-            // File name is "<ApplicationName>[<ApplicationInstance>].trc" in local application
-            // data; sDirPath is not used here.
+            // File name is "<ApplicationName>[<ApplicationInstance>].trc" in sDirPath, or in local
+            // application data when no directory is given.
             string sFilename = cynotor.ng.ApplicationName + "[" + cynotor.ng.ApplicationInstance + "].trc";
 
-            sFilePathName = Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
+            sFilePathName = sDirPath ?? Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
 
             return System.IO.Path.Combine(sFilePathName, sFilename);
         }
@@ -664,7 +664,7 @@ namespace Cynotor.Ng.LogTrace
             string sFilePath;
 
             string sFilename = cynotor.ng.ApplicationName + "[" + cynotor.ng.ApplicationInstance + "].log";
-            sFilePath = Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
+            sFilePath = sDirPath ?? Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
 
             return System.IO.Path.Combine(sFilePath, sFilename);
         }
@@ -681,6 +681,11 @@ namespace Cynotor.Ng.LogTrace
         private static readonly CLogTrace instance = new CLogTrace();
         #endregion public static section
         
+        /// <summary>
+        /// Activity number of application traces that name none.
+        /// </summary>
+        public const int ZERO = 0;
+
         #region FunctionEntry
 
         #region APPLICATION
@@ -688,6 +693,13 @@ namespace Cynotor.Ng.LogTrace
         /// NoInlining on every factory keeps the frame count that FunctionEntry's constructor
         /// relies on; an inlined factory would make it report the wrong method.
         /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static IDisposable FunctionEntry()
+        {
+            if (!Cynotor.Ng.LogTrace.Trace.Enabled(ApplicationPart.Application, ZERO)) return null;
+            return new FunctionEntry(ApplicationPart.Application, Activity.General);
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static IDisposable FunctionEntry(System.Enum activity)
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using static cynotor.ng;
 
 namespace Cynotor.Ng.Timers
 {
@@ -18,6 +19,8 @@ namespace Cynotor.Ng.Timers
 
   public class CTimers
   {
+    private static CTrace trace { get { return logtrace.trace; } }
+
     internal class TTimer
     {
       public ITimers iTimers { get; set; }

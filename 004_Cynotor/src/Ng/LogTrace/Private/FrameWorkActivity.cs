@@ -1,4 +1,3 @@
-using Cynotor.Messages;
 
 namespace Cynotor.Ng.LogTrace.Private
 {

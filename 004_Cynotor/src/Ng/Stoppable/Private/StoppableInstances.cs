@@ -224,7 +224,7 @@ namespace Cynotor.Ng.Stoppable.Private
         private void StopThread()
         {
             Trace.WriteLine(string.Format("{0:yyyy-MM-dd HH:mm:ss.ffff} - EXITING FRAMEWORK", DateTime.Now));
-            cynotor.ExitCynotorFramework();
+            cynotor.ng.Exit();
             Trace.WriteLine(string.Format("{0:yyyy-MM-dd HH:mm:ss.ffff} - EXIT COMPLETED", DateTime.Now));
         
             lock (cynotor.ng.synchronization)
