@@ -81,6 +81,14 @@ namespace Messages
             /// </summary>
             mtGetGeoAllowed = 64,
             mtSetGeoAllowed,
+
+            /// <summary>
+            /// Other names of members above, with the same values; kept last so they shift
+            /// nothing.
+            /// </summary>
+            VerificationServerMessage = mtVerificationServerMessage,
+            AddPhoneNr = mtAddPhoneNumber,
+            DeletePhoneNr = mtDeletePhoneNumber,
         };
 
         /// <summary>

@@ -101,6 +101,11 @@ namespace Messages
                 StartVerifyRequest = 15,
                 GetAllowedVerificationTypes = 16,
                 ForgetGDPR = 17,
+
+                // Other names of members above, with the same values.
+                VERIFICATIONSERVER_SEND_SMS = StartSmsVerify,
+                VERIFICATIONSERVER_MODULE_REQUEST_BY_NARRATOR = StartNarratorVerify,
+                VERIFICATIONSERVER_VALIDATE_VERIFICATION_CODE = ValidateVerification,
             };
 
             public CEnumField<EMessageType> m_eType;
@@ -270,7 +275,11 @@ namespace Messages
                 BonusNotReceived = 17,
                 BonusDisabled = 18,
                 AlreadyVerified = 19,
-                ServiceProcessorServerError = 20
+                ServiceProcessorServerError = 20,
+
+                // Other names of members above, with the same values.
+                INVALID_VERIFICATION_CODE = IncorrectCode,
+                NOT_MOBILE_NUMBER = NotMobileNumber,
             };
 
 
@@ -441,7 +450,10 @@ namespace Messages
                 ptWindowsRTClient = 32,
                 ptVtpWindowsPhone8Client = 33,
                 ptVtpWindowsRTClient = 34,
-                ptResellerModule = 35
+                ptResellerModule = 35,
+
+                // This client; the same value as ptClient.
+                VCCB = ptClient,
             }
 
             public CEnumField<EProcess> m_eProcess;

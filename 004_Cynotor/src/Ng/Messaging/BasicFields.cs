@@ -536,6 +536,15 @@ namespace Cynotor.Ng.Messaging
             return (value.Value);
         }
 
+        public CUIntField()
+        {
+        }
+
+        public CUIntField(UInt32 value)
+        {
+            Value = value;
+        }
+
         public override string ToString()
         {
             return Value.ToString();
@@ -670,6 +679,15 @@ namespace Cynotor.Ng.Messaging
         public static implicit operator UInt64(CUInt64Field value)
         {
             return (value.Value);
+        }
+
+        public CUInt64Field()
+        {
+        }
+
+        public CUInt64Field(UInt64 value)
+        {
+            Value = value;
         }
 
         public override string ToString()

@@ -89,7 +89,7 @@ public abstract class CIE : IIE, IClearable, IToStringable
                 if (p.Name.Length > _MaxFieldNameLength)
                     _MaxFieldNameLength = p.Name.Length;
 
-                BackwardsCompatibleAttribute a = GetAttribute<BackwardsCompatibleAttribute>(p);
+                BackwardsCompatibleAttribute a = p.GetAttribute<BackwardsCompatibleAttribute>();
                 if (a != null)
                 {
                     _Version = 0;

@@ -301,9 +301,6 @@ namespace Cynotor.Ng.Messaging
                         System.Buffer.SetByte(aBuffer, iLengthBytePos + 1, (byte)((len >> 16) & 0xFF));
                         System.Buffer.SetByte(aBuffer, iLengthBytePos + 2, (byte)((len >> 8) & 0xFF));
                         System.Buffer.SetByte(aBuffer, iLengthBytePos + 3, (byte)(len & 0xFF));
-
-                        //calculate the number of encoded bytes for this message
-                        m_uiEncodedMessageLength = iBufferPos - iStartPos; ;
                     }
                 }
             }
@@ -343,9 +340,6 @@ namespace Cynotor.Ng.Messaging
                         System.Buffer.SetByte(aBuffer, iLengthBytePos + 1, (byte)((len >> 16) & 0xFF));
                         System.Buffer.SetByte(aBuffer, iLengthBytePos + 2, (byte)((len >> 8) & 0xFF));
                         System.Buffer.SetByte(aBuffer, iLengthBytePos + 3, (byte)(len & 0xFF));
-
-                        //calculate the number of encoded bytes for this message
-                        m_uiEncodedMessageLength = iBufferPos - iStartPos; ;
                     }
                 }
             }
@@ -359,6 +353,9 @@ namespace Cynotor.Ng.Messaging
                 System.Buffer.BlockCopy(val, 0, aBuffer, iBufferPos, val.Length);
                 iBufferPos += val.Length;
             }
+
+            //calculate the number of encoded bytes for this message
+            m_uiEncodedMessageLength = iBufferPos - iStartPos;
         }
         #endregion
 
@@ -529,10 +526,10 @@ namespace Cynotor.Ng.Messaging
                 //If decode was not hanled we need to store it away
                 if (!bHandled)
                 {
-                    offset += length;
+                    offset = iIEStart + 8 + 4 + length;
 
                     System.Diagnostics.Debug.WriteLine("Unknown IE with hash {2} on position {1} with length {0} was skipped in decode function.", length, i, lHashValue);
-                    byte[] aIEBuffer = new byte[length];
+                    byte[] aIEBuffer = new byte[offset - iIEStart];
                     System.Buffer.BlockCopy(pbBuffer, iIEStart, aIEBuffer, 0, aIEBuffer.Length);
                     m_lstUnknownIE.Add(aIEBuffer);
                 }

@@ -141,8 +141,7 @@ namespace Cynotor.Ng.Messaging
         }
 
         /// <summary>
-        /// Fields fall through to the FieldInfo overload. Other members use attribute.Name, which
-        /// is null at that point.
+        /// Fields fall through to the FieldInfo overload. Other members use their own name.
         /// </summary>
         public static string IeName(MemberInfo memberInfo)
         {
@@ -158,7 +157,7 @@ namespace Cynotor.Ng.Messaging
             }
             else
             {
-                return attribute.Name;
+                return memberInfo.Name;
             }
         }
 

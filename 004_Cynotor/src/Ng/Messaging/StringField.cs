@@ -23,6 +23,15 @@ namespace Cynotor.Ng.Messaging
             return (value.Value);
         }
 
+        public CStringField()
+        {
+        }
+
+        public CStringField(string value)
+        {
+            Value = value;
+        }
+
         public override string ToString()
         {
             return Value ?? string.Empty;

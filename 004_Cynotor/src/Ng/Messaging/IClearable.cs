@@ -1,0 +1,7 @@
+namespace Cynotor.Ng.Messaging
+{
+    public interface IClearable
+    {
+        void Clear();
+    }
+}
