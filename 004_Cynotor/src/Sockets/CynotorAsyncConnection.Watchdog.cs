@@ -47,7 +47,7 @@ namespace Cynotor.Sockets
             {
                 lock (cynotor.ng.synchronization)
                 {
-                    using (var FunctionEntry = cynotor.ng.logtrace.FwFunctionEntry(Activity.ConnectionWatchdog))
+                    using (var FunctionEntry = CLogTrace.FwFunctionEntry(Activity.ConnectionWatchdog))
                     {
                         _bRunning = false;
                         _bWatchdogFired = false;
@@ -157,7 +157,7 @@ namespace Cynotor.Sockets
             {
                 lock (cynotor.ng.synchronization)
                 {
-                    using (var FunctionEntry = cynotor.ng.logtrace.FwFunctionEntry(Activity.ConnectionWatchdog))
+                    using (var FunctionEntry = CLogTrace.FwFunctionEntry(Activity.ConnectionWatchdog))
                     {
 
                         if (!_bRunning)
@@ -179,7 +179,7 @@ namespace Cynotor.Sockets
             {
                 lock (cynotor.ng.synchronization)
                 {
-                    using (var FunctionEntry = cynotor.ng.logtrace.FwFunctionEntry(Activity.ConnectionWatchdog))
+                    using (var FunctionEntry = CLogTrace.FwFunctionEntry(Activity.ConnectionWatchdog))
                     {
                         if (this._wdTimer != null)
                         {
@@ -199,7 +199,7 @@ namespace Cynotor.Sockets
             {
                 lock (cynotor.ng.synchronization)
                 {
-                    using (var FunctionEntry = cynotor.ng.logtrace.FwFunctionEntry(Activity.ConnectionWatchdog))
+                    using (var FunctionEntry = CLogTrace.FwFunctionEntry(Activity.ConnectionWatchdog))
                     {
                         cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.ConnectionWatchdog, "Connection", _ConnectionReference.GetHashCode());
                         // The state is only read on the next tick, so several responses in one
@@ -222,7 +222,7 @@ namespace Cynotor.Sockets
             {
                 lock (cynotor.ng.synchronization)
                 {
-                    using (var FunctionEntry = cynotor.ng.logtrace.FwFunctionEntry(Activity.ConnectionWatchdog))
+                    using (var FunctionEntry = CLogTrace.FwFunctionEntry(Activity.ConnectionWatchdog))
                     {
                         cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.ConnectionWatchdog, "wdState            ", wdState);
                         cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.ConnectionWatchdog, "Connection         ", _ConnectionReference.GetHashCode());

@@ -74,12 +74,11 @@ namespace Cynotor.Sockets
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             _globalLock = GlobalLock;
 
-            socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, true);
+            socket.LingerState = new LingerOption(true, 0);
             // A zero send buffer makes the stack work straight from the caller's buffer. That is
             // why each send gets its own pooled buffer that stays untouched until completion.
             socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendBuffer, 0);
             socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            socket.UseOnlyOverlappedIO = true;
 
             socket.NoDelay = true;
 
@@ -118,10 +117,9 @@ namespace Cynotor.Sockets
 
 
             socket.NoDelay = true;
-            socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, true);
+            socket.LingerState = new LingerOption(true, 0);
             socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendBuffer, 0);
             socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            socket.UseOnlyOverlappedIO = true;
 
             switch (protocol)
             {
@@ -523,8 +521,8 @@ namespace Cynotor.Sockets
             }
             socketEventArg.Completed += this.Send_Completed;
 
-            // The buffer only ever grows. BufferSize records the allocated length, so a later
-            // smaller message reuses it.
+            // Send_Completed sets BufferSize back to 0, so each send takes this branch and gets a
+            // buffer of its own.
             if (((SendInfo)socketEventArg.UserToken).BufferSize < iSize)
             {
                 byte[] txBuf = new byte[iSize];
@@ -725,6 +723,8 @@ namespace Cynotor.Sockets
             }
 
             e.Completed -= this.Send_Completed;
+            // Size 0 makes the next send allocate again: a watchdog send may put its own 5-byte
+            // buffer into these args, and only the allocating branch records the user object.
             ((SendInfo)e.UserToken).SetUserInfo(null, 0);
             // Args only go back to the pool while the link is up. After a disconnect they are
             // disposed and the pool is emptied.
@@ -801,9 +801,10 @@ namespace Cynotor.Sockets
 
         private void receiveArgs_Completed(object sender, SocketAsyncEventArgs e)
         {
-            // Zero bytes means the peer closed the link or the socket failed. Both go to the
-            // disconnect branch below.
-            if (e.BytesTransferred > 0)
+            // Zero bytes means the peer closed the link; an error means the socket failed or was
+            // closed here (on Linux an aborted receive still reports the previous byte count).
+            // Both go to the disconnect branch below.
+            if (e.SocketError == SocketError.Success && e.BytesTransferred > 0)
             {
                 switch (protocol)
                 {
@@ -963,7 +964,7 @@ namespace Cynotor.Sockets
                         break;
                 }
 
-                using (var FunctionEntry = cynotor.ng.logtrace.FwFunctionEntry(activity))
+                using (var FunctionEntry = CLogTrace.FwFunctionEntry(activity))
                 {
                     cynotor.ng.logtrace.FwTraceFunctionParameter(activity, "MessageType", e.MessageType);
 
@@ -1046,7 +1047,7 @@ namespace Cynotor.Sockets
         {
             lock (cynotor.ng.synchronization)
             {
-                using (var FunctionEntry = cynotor.ng.logtrace.FwFunctionEntry(Activity.ConnectionWatchdog))
+                using (var FunctionEntry = CLogTrace.FwFunctionEntry(Activity.ConnectionWatchdog))
                 {
                     if (!_bDisposed)
                     {
@@ -1076,7 +1077,7 @@ namespace Cynotor.Sockets
         {
             lock (cynotor.ng.synchronization)
             {
-                using (var FunctionEntry = cynotor.ng.logtrace.FwFunctionEntry(Activity.ConnectionWatchdog))
+                using (var FunctionEntry = CLogTrace.FwFunctionEntry(Activity.ConnectionWatchdog))
                 {
                     cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.ConnectionWatchdog, "Connection", GetHashCode());
                     if (!_bDisposed)
@@ -1103,7 +1104,7 @@ namespace Cynotor.Sockets
         {
             lock (cynotor.ng.synchronization)
             {
-                using (var FunctionEntry = cynotor.ng.logtrace.FwFunctionEntry(Activity.General))
+                using (var FunctionEntry = CLogTrace.FwFunctionEntry(Activity.General))
                 {
                     if (!_bDisposed)
                     {
@@ -1141,7 +1142,7 @@ namespace Cynotor.Sockets
         {
             lock (cynotor.ng.synchronization)
             {
-                using (var FunctionEntry = cynotor.ng.logtrace.FwFunctionEntry(Activity.ConnectionWatchdog))
+                using (var FunctionEntry = CLogTrace.FwFunctionEntry(Activity.ConnectionWatchdog))
                 {
                     cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.ConnectionWatchdog, "Connection", GetHashCode());
 

@@ -4,8 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
-using Cynotor.Supports;
-
 namespace Cynotor.Sockets
 {
     internal class CynotorAsyncSocketAsyncResult : IAsyncResult
@@ -479,7 +477,7 @@ namespace Cynotor.Sockets
             listenSocket = new Socket(localEndPoint.Address.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 
             listenSocket.Bind(localEndPoint);
-            listenSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, true);
+            listenSocket.LingerState = new LingerOption(true, 0);
             listenSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendBuffer, 0);
             listenSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             listenSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Cynotor.Supports;
-
 namespace Cynotor.Sockets
 {
     internal sealed class CynotorConnectionList : IDisposable

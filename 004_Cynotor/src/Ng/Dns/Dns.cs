@@ -1,15 +1,11 @@
-#if NETCORE_CYNOTOR
-#else
-using System.Runtime.Versioning;
-#endif
 using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using Cynotor.Ng.Dns.Private;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Queues;
+using DnsClient;
 
 namespace Cynotor.Ng.Dns
 {
@@ -66,7 +62,7 @@ namespace Cynotor.Ng.Dns
                     switch (item.Type)
                     {
                         case EQueryType.IPAddress:
-                            var ipResults = DnsInterop.GetIPAddresses(item.Domain);
+                            var ipResults = System.Net.Dns.GetHostAddresses(item.Domain);
                             lock (cynotor.ng.synchronization)
                             {
                                 if (item.Interface != null)
@@ -79,9 +75,7 @@ namespace Cynotor.Ng.Dns
                             break;
 
                         case EQueryType.TXT:
-#if NETCORE_CYNOTOR
-#else
-                            var txtResults = DnsInterop.GetTXTRecords(item.Domain);
+                            var txtResults = new LookupClient().Query(item.Domain, QueryType.TXT).Answers.TxtRecords().SelectMany(r => r.Text);
                             lock (cynotor.ng.synchronization)
                             {
                                 if (item.Interface != null)
@@ -90,13 +84,10 @@ namespace Cynotor.Ng.Dns
                                         item.Interface.Results(txtResults.ToList(), item.ClientReference);
                                     }
                             }
-#endif
                             break;
 
                         case EQueryType.MX:
-#if NETCORE_CYNOTOR
-#else
-                            var mxResults = DnsInterop.GetMXRecords(item.Domain);
+                            var mxResults = new LookupClient().Query(item.Domain, QueryType.MX).Answers.MxRecords().OrderBy(r => r.Preference).Select(r => r.Exchange.Value.TrimEnd('.'));
                             lock (cynotor.ng.synchronization)
                             {
                                 if (item.Interface != null)
@@ -105,13 +96,10 @@ namespace Cynotor.Ng.Dns
                                         item.Interface.Results(mxResults.ToList(), item.ClientReference);
                                     }
                             }
-#endif
                             break;
 
                         case EQueryType.PTR:
-#if NETCORE_CYNOTOR
-#else
-                            var ptrResults = DnsInterop.GetPTRRecords(item.Domain);
+                            var ptrResults = new[] { System.Net.Dns.GetHostEntry(item.Address).HostName };
                             lock (cynotor.ng.synchronization)
                             {
                                 if (item.Interface != null)
@@ -120,7 +108,6 @@ namespace Cynotor.Ng.Dns
                                         item.Interface.Results(ptrResults.ToList(), item.ClientReference);
                                     }
                             }
-#endif
                             break;
 
                     }
@@ -145,11 +132,6 @@ namespace Cynotor.Ng.Dns
         /// <summary>
         /// Resolve using callback 
         /// </summary>
-#if NETCORE_CYNOTOR
-#else
-        [SupportedOSPlatform("windows")]
-#endif
-
         public void ResolveMxRecords(string sHostToResolve, object UserRef, IDns Itf, out DnsRequest Request)
         {
             lock (cynotor.ng.synchronization)
@@ -171,11 +153,6 @@ namespace Cynotor.Ng.Dns
         /// <summary>
         /// Resolve using callback 
         /// </summary>
-#if NETCORE_CYNOTOR
-#else
-        [SupportedOSPlatform("windows")]
-#endif
-
         public void ResolveHost(string sHostToResolve, object UserRef, IDns Itf, out DnsRequest Request)
         {
             lock (cynotor.ng.synchronization)
@@ -197,11 +174,6 @@ namespace Cynotor.Ng.Dns
         /// <summary>
         /// Resolve PTR using callback 
         /// </summary>
-#if NETCORE_CYNOTOR
-#else
-        [SupportedOSPlatform("windows")]
-#endif
-
         public void ResolveIpToHost(IPAddress cIp, object UserRef, IDns Itf, out DnsRequest Request)
         {
             lock (cynotor.ng.synchronization)
@@ -236,6 +208,7 @@ namespace Cynotor.Ng.Dns
                         ClientReference = UserRef,
                         Interface = Itf,
                         Domain = sDomain,
+                        Address = cIp,
                         Type = EQueryType.PTR
                     };
 
@@ -243,11 +216,6 @@ namespace Cynotor.Ng.Dns
                 }
             }
         }
-
-#if NETCORE_CYNOTOR
-#else
-        [SupportedOSPlatform("windows")]
-#endif
 
         public void ResolveTxt(string sHostToResolve, object UserRef, IDns Itf)
         {
@@ -257,11 +225,6 @@ namespace Cynotor.Ng.Dns
         /// <summary>
         /// Resolve using callback 
         /// </summary>
-#if NETCORE_CYNOTOR
-#else
-        [SupportedOSPlatform("windows")]
-#endif
-
         public void ResolveTxt(string sHostToResolve, object UserRef, IDns Itf, out DnsRequest Request)
         {
             lock (cynotor.ng.synchronization)
@@ -297,6 +260,8 @@ namespace Cynotor.Ng.Dns
         internal Dns.EQueryType Type { get; set; }
 
         internal string Domain { get; set; }
+
+        internal IPAddress Address { get; set; }
 
         internal object ClientReference { get; set; }
 

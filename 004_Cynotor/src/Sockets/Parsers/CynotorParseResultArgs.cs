@@ -1,7 +1,5 @@
 using System;
 
-using Cynotor.Supports;
-
 namespace Cynotor.Sockets.Parsers
 {
     internal class CynotorParseResultArgs : EventArgs

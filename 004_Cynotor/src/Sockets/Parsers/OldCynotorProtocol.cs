@@ -1,8 +1,6 @@
 using System;
 using System.Net;
 
-using Cynotor.Supports;
-
 namespace Cynotor.Sockets.Parsers
 {
     internal sealed class OldCynotorProtocol
