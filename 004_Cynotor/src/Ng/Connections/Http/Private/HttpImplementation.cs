@@ -1,10 +1,7 @@
 using System.Security;
 
-using Cynotor.Ng.LogSys;
 using Cynotor.Ng.Messaging;
 using Cynotor.Ng.LogTrace;
-using Cynotor.Ng.ExpressionField;
-using Cynotor.Ng.ExpressionFieldDeclaration;
 using Cynotor.Ng.Connections.Http.Client;
 using Cynotor.Ng.Connections.Http.Client.Private;
 

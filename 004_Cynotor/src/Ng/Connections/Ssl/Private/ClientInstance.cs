@@ -25,7 +25,7 @@ namespace Cynotor.Ng.Connections.Ssl.Private
 
         public void Start(IClient interfaceClient, object clientReference, string endpoint, int port, DataProtocol dataProtocol, bool allowUntrustedServerCertificate, String displayName, String useClientCertificateWithName)
         {
-            using (CLogTrace.FwFunctionEntry<ClientInstance>(Activity.SslClient, this))
+            using (CLogTrace.FwFunctionEntry(Activity.SslClient, this))
             {
                 IPAddress ipAddress = null;
                 if (IPAddress.TryParse(endpoint, out ipAddress))
@@ -63,7 +63,7 @@ namespace Cynotor.Ng.Connections.Ssl.Private
 
         public void Cancel()
         {
-            using (CLogTrace.FwFunctionEntry<ClientInstance>(Activity.SslClient, this))
+            using (CLogTrace.FwFunctionEntry(Activity.SslClient, this))
             {
                 _ItfClient = null;
                 try
@@ -76,7 +76,7 @@ namespace Cynotor.Ng.Connections.Ssl.Private
 
         private void connectEventArg_Completed(object sender, SocketAsyncEventArgs e)
         {
-            using (CLogTrace.FwFunctionEntry<ClientInstance>(Activity.SslClient, this))
+            using (CLogTrace.FwFunctionEntry(Activity.SslClient, this))
             {
                 cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.TcpClient, "SocketError", e.SocketError);
                 if (!Canceled)
@@ -117,7 +117,7 @@ namespace Cynotor.Ng.Connections.Ssl.Private
 
         private void AuthenticateClient()
         {
-            using (CLogTrace.FwFunctionEntry<ClientInstance>(Activity.SslClient, this))
+            using (CLogTrace.FwFunctionEntry(Activity.SslClient, this))
             {
                 // Assign the sslstream
                 _SslStream = new SslStream(new NetworkStream(_ConnectedSocket, true), false, ValidateServerCertificate);
@@ -146,7 +146,7 @@ namespace Cynotor.Ng.Connections.Ssl.Private
                         X509Certificate2Collection collection = new X509Certificate2Collection();
                         collection.Add(certificate);
 
-                        _SslStream.BeginAuthenticateAsClient(RemoteAddress, collection, SslProtocols.Default,
+                        _SslStream.BeginAuthenticateAsClient(RemoteAddress, collection, SslProtocols.None,
                             true,
                             new AsyncCallback(AuthenticateClientCallback), this);
                     }
@@ -179,7 +179,7 @@ namespace Cynotor.Ng.Connections.Ssl.Private
         {
             lock (cynotor.ng.synchronization)
             {
-                using (CLogTrace.FwFunctionEntry<ClientInstance>(Activity.SslClient, this))
+                using (CLogTrace.FwFunctionEntry(Activity.SslClient, this))
                 {
                     try
                     {
@@ -265,7 +265,7 @@ namespace Cynotor.Ng.Connections.Ssl.Private
 
         private void Clear()
         {
-            using (CLogTrace.FwFunctionEntry<ClientInstance>(Activity.SslClient, this))
+            using (CLogTrace.FwFunctionEntry(Activity.SslClient, this))
             {
                 _EndPoint = null;
                 _ConnectEventArg = null;

@@ -97,7 +97,7 @@ namespace Cynotor.Ng.Connections.Ssl.Private
             using (CLogTrace.FwFunctionEntry(Activity.SslConnection, RemoteEndPointIP))
             {
                 // Send header only when frame aware.
-                if (_DataProtocol == DataProtocol.None               ||
+                if (_DataProtocol == DataProtocol.Cynotor               ||
                     _DataProtocol == DataProtocol.Tpkt               ||
                     _DataProtocol == DataProtocol.TwoByteLength      ||
                     _DataProtocol == DataProtocol.ThreeByteLength)
@@ -223,7 +223,7 @@ namespace Cynotor.Ng.Connections.Ssl.Private
                         if (_ItfConnection != null) //if null->we are closed
                         {
                             // Decode further, when we have a protocol that requires framing.
-                            if (_DataProtocol == DataProtocol.None       ||
+                            if (_DataProtocol == DataProtocol.Cynotor       ||
                                 _DataProtocol == DataProtocol.Tpkt       || 
                                 _DataProtocol == DataProtocol.TwoByteLength ||
                                 _DataProtocol == DataProtocol.ThreeByteLength)

@@ -43,17 +43,6 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
         }
 
         /// <summary>
-        /// Overload without a certificate. The instance's default, an empty string, means no client
-        /// certificate.
-        /// </summary>
-        public void Start(IHttpGet interfaceHttpGet, object clientReference, out object systemReferenceGet, String uriRequest, String contentType = "text/html")
-        {
-            var instance = new HttpGetInstance();
-            ((HttpGetInstance)(instance)).Start(interfaceHttpGet, clientReference, uriRequest, contentType);
-            systemReferenceGet = instance;
-        }
-
-        /// <summary>
         /// Accepts only handles returned by Start. Any other object, including null, throws.
         /// </summary>
         public void Cancel(Object systemReferencePost)
@@ -87,7 +76,7 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
         {
             using (CLogTrace.FwFunctionEntry(Activity.HttpGet, this))
             {
-                CLogTrace.Instance.FwTrace(Activity.HttpPost, "Get request to:{0}", uriRequest);
+                CLogTrace.Instance.FwTrace(Activity.HttpGet, "Get request to:{0}", uriRequest);
 
                 _Interface = interfaceHttpGet;
                 _ClientReference = clientReference;
@@ -153,7 +142,7 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
                         if (_Interface != null)
                         {
                             String sFail = String.Format("Post returned error:could not find specified client certificate:{0} in the certificate store(s) on this machine", _UseClientCertificate);
-                            CLogTrace.Instance.FwTrace(Activity.HttpPost, sFail);
+                            CLogTrace.Instance.FwTrace(Activity.HttpGet, sFail);
                             _Interface.IHttpGet_Fail(this, _ClientReference, sFail);
                         }
 
@@ -311,7 +300,7 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
                 {
                     using (CLogTrace.FwFunctionEntry(Activity.HttpGet, this))
                     {
-                        CLogTrace.Instance.FwTrace(Activity.HttpPost, "Get returned success");
+                        CLogTrace.Instance.FwTrace(Activity.HttpGet, "Get returned success");
 
                         _Interface.IHttpGet_Success(this, _ClientReference, responseContent, response.Headers);
                     }

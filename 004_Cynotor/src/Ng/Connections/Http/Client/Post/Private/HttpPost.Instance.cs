@@ -198,7 +198,7 @@ namespace Cynotor.Ng.Connections.Http.Client.Post.Private
                 if (response.ContentLength != -1)
                 {
                     responseContent = new byte[response.ContentLength];
-                    stream.Read(responseContent, 0, (int)response.ContentLength);
+                    stream.ReadExactly(responseContent, 0, (int)response.ContentLength);
                 }
                 else
                 {
