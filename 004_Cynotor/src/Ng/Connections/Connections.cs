@@ -11,6 +11,7 @@ namespace Cynotor.Ng.Connections
         public Ssl.Private.Ssl ssl = Ssl.Private.Ssl.Instance;
         public Udp.Udp udp = Udp.Udp.Instance;
         public Http.Http http = Http.Private.HttpImplementation.Instance;
+        public Vtp.Private.Vtp vtp = Vtp.Private.Vtp.Instance;
 
         private Connections() { }
 

@@ -51,6 +51,8 @@ namespace Cynotor.Ng.Connections.Vtp
 					channels[i].State = ChannelInfo.StateEnum.STATE_FREE;
 				}
 				channelsInUse = 0;
+				// Bytes of the lost connection must not prefix the next one's stream.
+				clearByteByffer();
 			}
 		}
 
@@ -157,6 +159,7 @@ namespace Cynotor.Ng.Connections.Vtp
 										Buffer.BlockCopy(remains, 0, recvBuffer, 0, remains.Count());
 
 										bytesInBuffer = remains.Count();
+										rxDecodeFromProxy(connectionReference, null, 0);
 									}
 									else
 									{
@@ -202,24 +205,24 @@ namespace Cynotor.Ng.Connections.Vtp
 
                                                         handleSessionMessage(channel, rxSessionMessage);
 													}
-												}
 
-												if (bytesInBuffer > 1 + 4 + (long)messageLength)
-												{
-													byte[] remains = new byte[bytesInBuffer - (1 + 4 + messageLength)];
+													if (bytesInBuffer > 1 + 4 + (long)messageLength)
+													{
+														byte[] remains = new byte[bytesInBuffer - (1 + 4 + messageLength)];
 
-													Buffer.BlockCopy(recvBuffer, 1 + 4 + (int)messageLength, remains, 0, remains.Count());
+														Buffer.BlockCopy(recvBuffer, 1 + 4 + (int)messageLength, remains, 0, remains.Count());
 
-													clearByteByffer();
+														clearByteByffer();
 
-													Buffer.BlockCopy(remains, 0, recvBuffer, 0, remains.Count());
+														Buffer.BlockCopy(remains, 0, recvBuffer, 0, remains.Count());
 
-													bytesInBuffer = remains.Count();
-													rxDecodeFromProxy(connectionReference, null, 0);
-												}
-												else
-												{
-													clearByteByffer();
+														bytesInBuffer = remains.Count();
+														rxDecodeFromProxy(connectionReference, null, 0);
+													}
+													else
+													{
+														clearByteByffer();
+													}
 												}
 											}
 										}

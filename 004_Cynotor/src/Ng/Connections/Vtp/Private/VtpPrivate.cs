@@ -1,5 +1,4 @@
 using System;
-using System.Timers;
 using System.Collections.Generic;
 using Cynotor.Ng.TimersV2;
 using Cynotor.Ng.LogTrace;
@@ -10,8 +9,6 @@ using Cynotor.Ng.Connections.Vtp.proxy.enforced;
 using Cynotor.Ng.Connections.Vtp.messages;
 using Cynotor.Ng.Connections.Vtp.Sessions;
 using Cynotor.Ng.Connections.Vtp.Private.Statistics;
-using Cynotor.Net.Tcp;
-using Cynotor.Net.Security;
 using static cynotor.ng;
 
 namespace Cynotor.Ng.Connections.Vtp.Private
@@ -133,6 +130,7 @@ namespace Cynotor.Ng.Connections.Vtp.Private
             _SslConnection = new SslConnection(this);
             VtpClientProtocol = new VtpClientProtocol(this);
             ProxySelection = new ProxySelection(iSetting);
+            ProxyRetriever = new ProxyRetriever();
             // Set up state.
             _State = StateIdle.Instance;
             

@@ -34,20 +34,20 @@ namespace Cynotor.Ng.Connections.Vtp.Sessions{
                 }
                 // Otherwise try to override with a preconfigured endpoint
                 if (endpointAddress != null) {
-                    CLogTrace.Trace(Activity.Vtp, "Overriding endpoint address to {0}", endpointAddress);
+                    cynotor.ng.logtrace.Trace(Activity.Vtp, "Overriding endpoint address to {0}", endpointAddress);
                     address = endpointAddress;
                 }
 
                 // Otherwise try to override with a preconfigured endpoint
                 if (endpointPort != null) {
-                    CLogTrace.Trace(Activity.Vtp, "Overriding endpoint port to {0}", endpointPort.Value);
+                    cynotor.ng.logtrace.Trace(Activity.Vtp, "Overriding endpoint port to {0}", endpointPort.Value);
                     port = endpointPort.Value;
                 }
 
                 // An empty address (no usable record and no override) stops the session before any
                 // channel is started, and null is returned.
                 if (string.IsNullOrEmpty(address)) {
-                    CLogTrace.Trace(Activity.Vtp, "No address for channel creation");
+                    cynotor.ng.logtrace.Trace(Activity.Vtp, "No address for channel creation");
                     return null;
                 }
 

@@ -21,7 +21,7 @@ namespace Cynotor.Ng.Connections.Vtp.Sessions{
         /// overwrites the request fields.
         /// </summary>
         private readonly WebGatewayMessage _WebGatewayMessage = new WebGatewayMessage();
-        private object _PreviousReceivedData = null;
+        private byte[] _PreviousReceivedData = null;
 
         internal HttpSession(VtpPrivate vtpPrivate, IVtpSession vtpSessionItf ,string url, Dictionary<string, string> Params, IWebGateway interFace, object clientReference)
            : base(vtpPrivate, vtpSessionItf, false) {
@@ -87,9 +87,9 @@ namespace Cynotor.Ng.Connections.Vtp.Sessions{
 
         public override void handleData(byte[] buffer, int length) {
             using (CLogTrace.FwFunctionEntry(Activity.Vtp, this)) {
-                CLogTrace.FwTraceFunctionParameter(Activity.Vtp, "length           ", length);
+                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Vtp, "length           ", length);
                 if (_Interface == null) {
-                    CLogTrace.FwTrace(Activity.Vtp, "WebGateway session already canceled... no need for further processing");
+                    cynotor.ng.logtrace.FwTrace(Activity.Vtp, "WebGateway session already canceled... no need for further processing");
                     return;
                 }
 
@@ -99,7 +99,7 @@ namespace Cynotor.Ng.Connections.Vtp.Sessions{
                     return;
                 }
 
-                CLogTrace.FwTraceMultiLineFunctionParameter(Activity.Vtp, "WebGatewayMessage", _WebGatewayMessage.ToString());
+                cynotor.ng.logtrace.FwTraceMultiLineFunctionParameter(Activity.Vtp, "WebGatewayMessage", _WebGatewayMessage.ToString());
                 if (!_WebGatewayMessage.ieHttpResultCode.Present) {
                     _Interface.Failed(this, _ClientReference, "No http resultcode available");
                     _Interface = null;
@@ -128,8 +128,8 @@ namespace Cynotor.Ng.Connections.Vtp.Sessions{
                 }
                 // The payload is copied so that the held-back chunk is not affected when the next
                 // Decode reuses the message buffer.
-                byte[] receivedData = new byte[_WebGatewayMessage.ieBinaryData.data.Value.Length];
-                Buffer.BlockCopy(_WebGatewayMessage.ieBinaryData.data.Value, 0, receivedData, 0, _WebGatewayMessage.ieBinaryData.data.Value.Length);
+                byte[] receivedData = new byte[_WebGatewayMessage.ieBinaryData.data.BufferLength];
+                Buffer.BlockCopy(_WebGatewayMessage.ieBinaryData.data.Value, 0, receivedData, 0, _WebGatewayMessage.ieBinaryData.data.BufferLength);
                 _PreviousReceivedData = receivedData;
             }
         }

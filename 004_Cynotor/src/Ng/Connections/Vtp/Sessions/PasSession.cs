@@ -46,7 +46,7 @@ namespace Cynotor.Ng.Connections.Vtp.Sessions
                 // dropped without a trace.
                 if (rxMessage.Decode(buffer, length))
                 {
-                    CLogTrace.FwTraceMultiLineFunctionParameter(Activity.Vtp, "PasClientMessage", rxMessage.ToString());
+                    cynotor.ng.logtrace.FwTraceMultiLineFunctionParameter(Activity.Vtp, "PasClientMessage", rxMessage.ToString());
 
                     if (rxMessage.ieMessageType.Present)
                     {

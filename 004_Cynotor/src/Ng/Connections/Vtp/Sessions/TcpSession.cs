@@ -103,9 +103,9 @@ namespace Cynotor.Ng.Connections.Vtp.Sessions{
         /// </summary>
         public override void handleData(byte[] buffer, int length) {
             using (CLogTrace.FwFunctionEntry(Activity.Vtp, this)) {
-                CLogTrace.Trace("Length = {0}", length);
+                cynotor.ng.logtrace.Trace("Length = {0}", length);
                 if (rxMessage.Decode(buffer, length)) {
-                    CLogTrace.Trace("Received VtpTcpProxyMessage:\n{0}", rxMessage.ToString());
+                    cynotor.ng.logtrace.Trace("Received VtpTcpProxyMessage:\n{0}", rxMessage.ToString());
 
                     if (rxMessage.ieMessageType.Present) {
                         switch (rxMessage.ieMessageType.m_eMessageType.Value) {
@@ -130,12 +130,12 @@ namespace Cynotor.Ng.Connections.Vtp.Sessions{
                             if (rxMessage.ieData.Present) {
                                 tcpSessionData(rxMessage.ieData.data.Value, rxMessage.ieData.data.BufferLength);
                             } else {
-                                CLogTrace.Log("Missing IE: Data");
+                                cynotor.ng.logtrace.Log("Missing IE: Data");
                             }
                             break;
                         }
                     } else {
-                        CLogTrace.Log("Missing IE: MessageType");
+                        cynotor.ng.logtrace.Log("Missing IE: MessageType");
                     }
                 }
             }

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using cynotor.ng;
+using static cynotor.ng;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Connections.Vtp.messages;
 using Cynotor.Ng.Connections.Vtp.Private;
@@ -446,10 +446,10 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                             if (goodData)
                             {
                                 logtrace.FwTrace(Activity.Vtp, "  {0}:{1}", a.IpAddress.Value,a.Port.Value);
-                                // DNS entries are appended to the live settings and not to
-                                // newSettings. If readAndCompare later swaps in newSettings, these
-                                // entries are dropped.
+                                // Added to the live settings and to newSettings, so they are
+                                // kept when readAndCompare swaps in newSettings.
                                 this.VtpSettings.lDns.Add(new VtpSettings.Dns(message.ieDnsResponse[i].Name.Value, new VtpSettings.Dns.EndPoint(address, (uint)a.Port.Value)));
+                                newSettings.lDns.Add(new VtpSettings.Dns(message.ieDnsResponse[i].Name.Value, new VtpSettings.Dns.EndPoint(address, (uint)a.Port.Value)));
                             }
                         }
                         

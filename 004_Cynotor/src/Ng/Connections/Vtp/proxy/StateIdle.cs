@@ -1,4 +1,4 @@
-using cynotor.ng;
+using static cynotor.ng;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Connections.Vtp.Private;
 using Cynotor.Ng.Connections.Vtp.proxy.normal;

@@ -1,7 +1,7 @@
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Connections.Vtp.messages;
 
-using cynotor.ng;
+using static cynotor.ng;
 
 namespace Cynotor.Ng.Connections.Vtp.proxy.emergency
 {

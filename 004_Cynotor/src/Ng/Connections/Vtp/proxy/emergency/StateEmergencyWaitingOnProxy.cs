@@ -1,8 +1,8 @@
 using Cynotor.Ng.LogTrace;
 
-using VtpSettings;
+using Proxy = Cynotor.Ng.Connections.Vtp.proxy.VtpSettings.Proxy;
 
-using cynotor.ng;
+using static cynotor.ng;
 
 using IpAddress = Cynotor.Ng.Connections.Vtp.Private.IpAddress;
 

@@ -1,6 +1,5 @@
 using Cynotor.Ng.Connections.Vtp.messages;
 using Cynotor.Ng.LogTrace;
-using static cynotor.ng.logtrace;
 
 namespace Cynotor.Ng.Connections.Vtp.proxy.enforced
 {
@@ -32,7 +31,7 @@ namespace Cynotor.Ng.Connections.Vtp.proxy.enforced
         {
             using (CLogTrace.FwFunctionEntry(Activity.Vtp, this))
             {
-                FwTrace(Activity.Vtp, "Reason: {0}", reason);
+                cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Reason: {0}", reason);
                 Context.stopPasResponseTimer();
                 Context.disconnectFromProxy(reason);
                 Context.reportDisconnectDuringPas(reason);

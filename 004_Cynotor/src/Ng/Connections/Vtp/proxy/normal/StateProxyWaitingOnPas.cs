@@ -1,6 +1,5 @@
 using Cynotor.Ng.Connections.Vtp.messages;
 using Cynotor.Ng.LogTrace;
-using static cynotor.ng.logtrace;
 
 namespace Cynotor.Ng.Connections.Vtp.proxy.normal
 {
@@ -36,7 +35,7 @@ namespace Cynotor.Ng.Connections.Vtp.proxy.normal
         {
             using (CLogTrace.FwFunctionEntry(Activity.Vtp, Name))
             {
-                FwTrace(Activity.Vtp, "Reason: {0}", reason);
+                cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Reason: {0}", reason);
                 Context.stopPasResponseTimer();
                 Context.reportDisconnectDuringPas(reason);
                 Context.disconnectFromProxy(reason);
@@ -109,7 +108,7 @@ namespace Cynotor.Ng.Connections.Vtp.proxy.normal
                 {
                     // if max retry is reached return to operational state
 
-                    FwTrace(Activity.Vtp, "Maximum number of PAS connect attempts retried");
+                    cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Maximum number of PAS connect attempts retried");
 
                     // This goes through Context.setState instead of the inherited setState used
                     // elsewhere in the class.
