@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
+using Cynotor.Ng.LogTrace;
 
 namespace Cynotor.Vccb
 {
@@ -299,7 +300,7 @@ namespace Cynotor.Vccb
                                     break;
                                 case "The connection was closed":
                                 case "Tcp connection was closed":
-                                case "ssl connection was closed":
+                                case "Ssl connection was closed":
                                     sError = "Disconnected";
                                     break;
                                 case "No emergency proxies left to connect to":
@@ -643,7 +644,7 @@ namespace Cynotor.Vccb
 												}
 												else
 												{
-													eCountry = Ng.Misc.NumberPlan.ECountry.eUnknown;
+													eCountry = Ng.Misc.NumberPlan.ECountry.cUnknown;
 												}
 
 												if (e.UserAccountMessage.ieOptions.Present)
@@ -1240,7 +1241,7 @@ namespace Cynotor.Vccb
 		{
 			using (Ng.LogTrace.CLogTrace.FunctionEntry(CLogLevel.Info))
 			{
-				Ng.TimersV2.CTimers.Start( 15 * 60 * 1000 , true , this , null , out _SystemReferenceKeepAliveTimer );  // every 15 minuts...
+				global::cynotor.ng.timersv2.Start( 15 * 60 * 1000 , true , this , null , out _SystemReferenceKeepAliveTimer );  // every 15 minuts...
 			}
 		}
 
@@ -1248,8 +1249,8 @@ namespace Cynotor.Vccb
 		{
 			using (Ng.LogTrace.CLogTrace.FunctionEntry(CLogLevel.Info))
 			{
-				global::cynotor.ng.timersv2.Cancel( _SystemReferenceKeepAliveTimer );
-				_SystemReferenceKeepAliveTimer = null;
+				if (_SystemReferenceKeepAliveTimer != null)
+					global::cynotor.ng.timersv2.Cancel( ref _SystemReferenceKeepAliveTimer );
 			}
 		}
 

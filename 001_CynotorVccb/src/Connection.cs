@@ -1,7 +1,7 @@
 using System;
 using System.Net.NetworkInformation;
 using Messages;
-using cynotor.ng;
+using static cynotor.ng;
 using Cynotor.Ng.Connections;
 using Cynotor.Ng.Connections.Ssl;
 using Cynotor.Ng.Connections.Tcp;
@@ -387,7 +387,7 @@ namespace Cynotor.Vccb
         {
             using (CLogTrace.FunctionEntry(0))
             {
-                timersv2.Start(Connection._VtpTryConnectRetryWhenCallTimeoutMs, this, null, ref this._SystemReferenceVtpTimer);
+                timersv2.Start(Connection._VtpTryConnectRetryWhenCallTimeoutMs, this, null, out this._SystemReferenceVtpTimer);
             }
         }
 
@@ -395,7 +395,7 @@ namespace Cynotor.Vccb
         {
             using (CLogTrace.FunctionEntry(0))
             {
-                timersv2.Start(Connection._VtpTryConnectTcpTimeoutMilliSeconds, this, null, ref this._SystemReferenceVtpTimer);
+                timersv2.Start(Connection._VtpTryConnectTcpTimeoutMilliSeconds, this, null, out this._SystemReferenceVtpTimer);
             }
         }
 
@@ -405,7 +405,7 @@ namespace Cynotor.Vccb
             {
                 // This is the fixed 10 s wait used by both the auto-reconnect path and the
                 // no-internet path.
-                timersv2.Start(10000U, this, null, ref this._SystemReferenceReconnectTimer);
+                timersv2.Start(10000U, this, null, out this._SystemReferenceReconnectTimer);
             }
         }
 
@@ -567,7 +567,7 @@ namespace Cynotor.Vccb
         {
             using (CLogTrace.FunctionEntry(0))
             {
-                cynotor.ng.connections.vtp.connectionserver.Start(systemReferenceClient, this, null, ref this._VtpConnection, Connection._CustomConnectionServerAddress, Connection._CustomConnectionServerPort);
+                cynotor.ng.connections.vtp.connectionserver.Start(systemReferenceClient, this, null, out this._VtpConnection, Connection._CustomConnectionServerAddress, Connection._CustomConnectionServerPort);
             }
         }
 
@@ -695,11 +695,11 @@ namespace Cynotor.Vccb
                     case Connection.ConnectionTypeEnum.Ssl:
                         this.SslConnectionAttempts++;
                         logtrace.Trace("Starting SSL connection");
-                        cynotor.ng.connections.ssl.client.Start(this, null, ref this._SslClient, Connection.ConnectionServerAddress, Connection.ConnectionServerPort, DataProtocol.Framed, true, "", "");
+                        cynotor.ng.connections.ssl.client.Start(this, null, out this._SslClient, Connection.ConnectionServerAddress, Connection.ConnectionServerPort, DataProtocol.Cynotor, true, "", "");
                         return;
                     case Connection.ConnectionTypeEnum.Tcp:
                         logtrace.Trace("Starting TCP connection");
-                        cynotor.ng.connections.tcp.client.Start(this, null, ref this._TcpClient, Connection.ConnectionServerAddress, Connection.ConnectionServerPort, DataProtocol.Framed, "");
+                        cynotor.ng.connections.tcp.client.Start(this, null, out this._TcpClient, Connection.ConnectionServerAddress, Connection.ConnectionServerPort, DataProtocol.Cynotor, "");
                         return;
                     case Connection.ConnectionTypeEnum.Vtp:
                         logtrace.Trace("Starting VTP connection");
@@ -707,10 +707,10 @@ namespace Cynotor.Vccb
                         // client use vccb._iVtpSettings alone.
                         if (Connection._CustomVTPProxy != null)
                         {
-                            cynotor.ng.connections.vtp.client.Start(this, null, ref this._VtpClient, vccb._iVtpSettings, Connection._CustomVTPProxy);
+                            cynotor.ng.connections.vtp.client.Start(this, null, out this._VtpClient, vccb._iVtpSettings, Connection._CustomVTPProxy);
                             return;
                         }
-                        cynotor.ng.connections.vtp.client.Start(this, null, ref this._VtpClient, vccb._iVtpSettings, null);
+                        cynotor.ng.connections.vtp.client.Start(this, null, out this._VtpClient, vccb._iVtpSettings, null);
                         return;
                     default:
                         throw new Exception("Unsupported ConnectionType used");

@@ -1,7 +1,6 @@
-using Cynotor.Ng.MessagesCore;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng;
-using Cynotor.Vccb.Session.Call.Voip;
+using static Cynotor.Vccb.Session.Call.Voip;
 
 namespace Cynotor.Vccb
 {

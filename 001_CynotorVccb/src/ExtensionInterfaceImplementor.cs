@@ -1,10 +1,8 @@
 using System;
 using Cynotor.Ng.Connections;
 using Cynotor.Ng;
-using NativeInterop;
-using Cynotor.Vccb.Session.Call.Voip;
+using static Cynotor.Vccb.Session.Call.Voip;
 using Cynotor.Ng.LogTrace;
-using Cynotor.Vccb.Session.Call.Voip.Tunnelling;
 
 namespace Cynotor.Vccb
 {

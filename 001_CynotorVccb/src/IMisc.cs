@@ -1,6 +1,6 @@
 using Cynotor.Ng.Messaging;
-using Cynotor.Vccb.Enums;
-using Messages.UserAccountMessage;
+using Cynotor.Enums;
+using static Messages.UserAccountMessage;
 
 namespace Cynotor.Vccb
 {

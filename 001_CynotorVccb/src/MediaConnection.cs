@@ -3,10 +3,9 @@ using Cynotor.Ng.Connections.Vtp;
 using Cynotor.Ng;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Connections;
-using Cynotor.Vccb.Session.Call.Voip;
+using static Cynotor.Vccb.Session.Call.Voip;
 using System.Linq;
 using System.Net;
-using NativeInterop;
 
 namespace Cynotor.Vccb
 {
@@ -15,7 +14,7 @@ namespace Cynotor.Vccb
     /// preferred, audio goes out on all of them; once RTCP loss figures are in, the route with the
     /// least loss is chosen.
     /// </summary>
-    class MediaConnection : IMedia
+    class MediaConnection : Cynotor.Ng.Connections.Vtp.IMedia
     {
         /////////////////////////////////////////////////////////////////////////// MediaEndPoint
         public class MediaEndPoint
@@ -302,7 +301,8 @@ namespace Cynotor.Vccb
                         }
                         switch (Connection.ConnectionType)
                         {
-                            case Connection.ConnectionTypeEnum.Wifi:
+                            case Connection.ConnectionTypeEnum.Tcp:
+                            case Connection.ConnectionTypeEnum.Ssl:
                                 // A new direct UDP route starts thinned until it receives audio.
                                 // Tunnel routes start unthinned.
                                 oldMep.DdosDetectionPreventionActive = true;
@@ -318,7 +318,7 @@ namespace Cynotor.Vccb
                                 // Samples per frame, where FrameSize is in ms. Example: 8000 Hz
                                 // and 20 ms give 160 samples.
                                 var audioFrameLength = (int)(audioParams.SampleRate * audioParams.FrameSize / 1000);
-                                global::cynotor.ng.connections.vtp.media.Start(vccb.connection.GetVtpClient(), this, oldMep, ref oldMep.SystemReferenceVTP, oldMep.RtpIP, oldMep.RtpPort, audioParams.PayloadType, audioFrameLength, audioParams.FixedPayloadSize);
+                                global::cynotor.ng.connections.vtp.media.Start(vccb.connection.GetVtpClient(), this, oldMep, out oldMep.SystemReferenceVTP, oldMep.RtpIP, oldMep.RtpPort, audioParams.PayloadType, audioFrameLength, audioParams.FixedPayloadSize);
                                 MediaConnectionUp = true;
                                 break;
                         }
@@ -521,7 +521,7 @@ namespace Cynotor.Vccb
             }
         }
 
-        void IMedia.RtpData(object systemReference, object clientReference, byte[] data, int offset, int count, short sequenceNumber, int timestamp)
+        void Cynotor.Ng.Connections.Vtp.IMedia.RtpData(object systemReference, object clientReference, byte[] data, int offset, int count, short sequenceNumber, int timestamp)
         {
             if (MediaDataReceived != null)
             {
@@ -557,7 +557,7 @@ namespace Cynotor.Vccb
             }
         }
 
-        void IMedia.Failed(object systemReference, object clientReference, string description)
+        void Cynotor.Ng.Connections.Vtp.IMedia.Failed(object systemReference, object clientReference, string description)
         {
             using (Cynotor.Ng.LogTrace.CLogTrace.FunctionEntry(0))
             {

@@ -1,5 +1,4 @@
 using System;
-using Cynotor.Ng.Audio;
 using Cynotor.Ng.LogTrace;
 #nullable enable
 

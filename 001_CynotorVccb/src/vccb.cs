@@ -1,7 +1,5 @@
 using System;
 using Cynotor.Ng.LogTrace;
-using Cynotor.Ng.Collections;
-using Cynotor.Ng.Concurrency;
 using Cynotor.Ng.Connections.Vtp;
 
 namespace Cynotor.Vccb

@@ -69,6 +69,9 @@ namespace Messages
             {
                 InsufficientBalance,
                 InvalidNumber,
+                END_CAUSE_DESTINATION_OUT_OF_ORDER,
+                END_CAUSE_INSUFFICIENT_CREDIT,
+                END_CAUSE_BILLING_SYSTEM_FAILURE,
             };
 
             public CEnumField<EEndCause> m_eValue = new CEnumField<EEndCause>();

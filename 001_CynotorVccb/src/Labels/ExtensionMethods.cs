@@ -1,4 +1,4 @@
-using Messages.UserAccountMessage;
+using static Messages.UserAccountMessage;
 
 namespace Cynotor.Vccb.Labels
 {

@@ -35,7 +35,7 @@ namespace Cynotor.Vccb.Portal
             out object systemReference,
             CMessage message)
         {
-            using (new CLogTrace("Session", "Start"))
+            using (CLogTrace.FunctionEntry())
             {
                 try
                 {
@@ -77,7 +77,7 @@ namespace Cynotor.Vccb.Portal
         public static void Cancel (
             object systemReference)
         {
-            using (new CLogTrace("Session", "Cancel"))
+            using (CLogTrace.FunctionEntry())
             {
                 Session Session = (Session)systemReference;
                 SessionList.Instance.Remove(Session);
@@ -93,7 +93,7 @@ namespace Cynotor.Vccb.Portal
             ISession interFace,
             object clientReference)
         {
-            using (new CLogTrace("Session", "CSession"))
+            using (CLogTrace.FunctionEntry())
             {
                 _SystemReferenceConnection = systemReferenceConnection;
                 _SessionId = sessionId;
@@ -108,7 +108,7 @@ namespace Cynotor.Vccb.Portal
         /// </summary>
         internal void Clear()
         {
-            using (new CLogTrace("Session", "Clear"))
+            using (CLogTrace.FunctionEntry())
             {
                 _SystemReferenceConnection = null;
                 _Interface = null;
@@ -134,7 +134,7 @@ namespace Cynotor.Vccb.Portal
 
         public void Add(Session session)
         {
-            using (new CLogTrace("SessionList", "Add"))
+            using (CLogTrace.FunctionEntry())
             {
                 _OutboundSessionList.Add(session);
             }
@@ -142,7 +142,7 @@ namespace Cynotor.Vccb.Portal
 
         public void Remove(Session session)
         {
-            using (new CLogTrace("SessionList", "Remove"))
+            using (CLogTrace.FunctionEntry())
             {
                 // Clearing before removal also detaches a session that is not in the list, since
                 // List.Remove then just returns false.
@@ -155,7 +155,7 @@ namespace Cynotor.Vccb.Portal
             object systemReferenceConnection,
             uint sessionId)
         {
-            using (new CLogTrace("SessionList", "Get"))
+            using (CLogTrace.FunctionEntry())
             {
                 // SingleOrDefault returns null when nothing matches but throws if two sessions
                 // share a connection and id, which can happen once the id counter wraps.

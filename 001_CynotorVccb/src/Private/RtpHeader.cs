@@ -1,9 +1,7 @@
 using System;
 using Cynotor.Ng.LogTrace;
-using Cynotor.Ng.Concurrency;
 using Cynotor.Ng.TimersV2;
 using System.Net.NetworkInformation;
-using Cynotor.Ng.Audio;
 
 namespace Cynotor.Vccb.Private
 {

@@ -101,8 +101,8 @@ namespace Cynotor.Vccb.Private
 
         // Both DNS timers start before the first query. The interval timer drives the retries and
         // the total timer bounds them.
-        CTimers.Instance.Start(paramDnsAttemptInterval, this, null, ref _SystemReferenceTimerDnsAttemptInterval);
-        CTimers.Instance.Start(paramTotalDnsTimeoutMs, this, null, ref _SystemReferenceTimerTotalDnsTimeout);
+        CTimers.Instance.Start(paramDnsAttemptInterval, this, null, out _SystemReferenceTimerDnsAttemptInterval);
+        CTimers.Instance.Start(paramTotalDnsTimeoutMs, this, null, out _SystemReferenceTimerTotalDnsTimeout);
         _iNumberOfDnsQueryAttempts = 0;
         _uiRxCount = 0;
         // The first query is sent right away; the interval timer sends the rest.
@@ -292,8 +292,8 @@ namespace Cynotor.Vccb.Private
       using (CLogTrace.FunctionEntry())
       {
         // The test window starts when the link comes up, not when DNS finished.
-        CTimers.Instance.Start(paramUdpTestTimeout, this, null, ref _SystemReferenceTimerUdpTestTimeout);
-        CTimers.Instance.Start(paramUdpSendTimeoutMs, this, null, ref _SystemReferenceTimerUdpSendTimeout);
+        CTimers.Instance.Start(paramUdpTestTimeout, this, null, out _SystemReferenceTimerUdpTestTimeout);
+        CTimers.Instance.Start(paramUdpSendTimeoutMs, this, null, out _SystemReferenceTimerUdpSendTimeout);
         // The first packet goes out at once; the send timer paces the rest.
         SendBuffer();
       }
@@ -389,7 +389,7 @@ namespace Cynotor.Vccb.Private
           // Cancel skips it.
           if (StartTest())
           {
-            CTimers.Instance.Start(paramDnsAttemptInterval, this, null, ref _SystemReferenceTimerDnsAttemptInterval);
+            CTimers.Instance.Start(paramDnsAttemptInterval, this, null, out _SystemReferenceTimerDnsAttemptInterval);
           }
           else
           {
@@ -423,7 +423,7 @@ namespace Cynotor.Vccb.Private
           // Stops after the sixth packet. _uiTxCount is reset to 0 each time a host resolves.
           if (_uiTxCount < 6)
           {
-            CTimers.Instance.Start(paramUdpSendTimeoutMs, this, null, ref _SystemReferenceTimerUdpSendTimeout);
+            CTimers.Instance.Start(paramUdpSendTimeoutMs, this, null, out _SystemReferenceTimerUdpSendTimeout);
           }
         }
         else if (systemReference == _SystemReferenceTimerUdpTestTimeout)
@@ -493,7 +493,7 @@ namespace Cynotor.Vccb.Private
           sIpAddress += "dsfsfdsfd";
         }
 
-        cynotor.ng.connections.udp.Start(this, null, ref _SystemReferenceUdpConnection, sIpAddress, 8192);
+        cynotor.ng.connections.udp.Start(this, null, out _SystemReferenceUdpConnection, sIpAddress, 8192);
       }
     }
 

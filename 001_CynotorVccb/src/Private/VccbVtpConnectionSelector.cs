@@ -1,14 +1,9 @@
 using Cynotor.Ng.LogTrace;
-using Cynotor.Ng.Concurrency;
 using Cynotor.Ng.Connections;
-using Cynotor.Ng.Connections.IP;
 using Cynotor.Ng.Connections.Ssl;
 using Cynotor.Ng.Connections.Tcp;
 using Cynotor.Ng.Connections.Udp;
-using Cynotor.Ng.Collections;
-using Cynotor.Ng.OperatingSystem;
 
-using vccbsettings = Cynotor.Vccb.Settings;
 
 namespace Cynotor.Vccb.Private
 {
@@ -29,7 +24,7 @@ namespace Cynotor.Vccb.Private
             // are seven checks before Timeout.
             this._iRetryCount = -1;
             this._iMaxRetries = 6;
-            Ng.TimersV2.CTimers.Instance.Start(10, this, this, ref this._SystemReference);
+            Ng.TimersV2.CTimers.Instance.Start(10, this, this, out this._SystemReference);
         }
         public void Cancel()
         {
@@ -61,7 +56,7 @@ namespace Cynotor.Vccb.Private
             }
             else
             {
-                Ng.TimersV2.CTimers.Instance.Start(500, this, this, ref this._SystemReference);
+                Ng.TimersV2.CTimers.Instance.Start(500, this, this, out this._SystemReference);
                 this._bIsTimerRunning = true;
             }
         }
@@ -239,7 +234,7 @@ namespace Cynotor.Vccb
                     {
                         // Returns without a result; it comes later through the IClient Success or
                         // Failed callbacks.
-                        cynotor.ng.connections.ssl.client.Start(this, null, ref this._SystemReferenceSsl, this._CsAddress, this._CsPort, Ng.Connections.DataProtocol.Raw, true, "", "");
+                        cynotor.ng.connections.ssl.client.Start(this, null, out this._SystemReferenceSsl, this._CsAddress, this._CsPort, Ng.Connections.DataProtocol.Raw, true, "", "");
                         return;
                     }
                     if (this._iVtpConnectionSelector != null)

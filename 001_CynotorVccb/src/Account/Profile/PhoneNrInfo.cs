@@ -1,4 +1,4 @@
-using Messages.UserAccountMessage;
+using static Messages.UserAccountMessage;
 using Cynotor.Ng.Messaging;
 
 

@@ -16,7 +16,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer
             out object systemReference,
             Messages.ErrorServerMessage message)
         {
-            using (new CLogTrace("CErrorServer", "Start"))
+            using (CLogTrace.FunctionEntry())
             {
                 // Assigned up front so the out parameter is set even when CConnectionServer.Start
                 // returns false.
@@ -51,7 +51,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer
         }
         public static void Cancel(object systemReference)
         {
-            using (new CLogTrace("CErrorServer", "Cancel"))
+            using (CLogTrace.FunctionEntry())
             {
                 CConnectionServer.Cancel(systemReference);
             }
@@ -63,7 +63,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer
             object clientReference,
             string description)
         {
-            using (new CLogTrace("CErrorServer", "Failed"))
+            using (CLogTrace.FunctionEntry())
             {
                 // _Interface is cleared after every failure, so any later callback on this object
                 // throws a NullReferenceException.
@@ -77,7 +77,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer
             object clientReference,
             Messages.ConnectionServerMessage message)
         {
-            using (new CLogTrace("CErrorServer", "Message"))
+            using (CLogTrace.FunctionEntry())
             {
                 if (message.iePayload.Present)
                 {
@@ -121,7 +121,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer
             object clientReference,
             Messages.ConnectionServerMessage message)
         {
-            using (new CLogTrace("CErrorServer", "Success"))
+            using (CLogTrace.FunctionEntry())
             {
                 // The final reply is checked in order: result present, then success, then payload
                 // present and decodable. Each failed check reports once and detaches the

@@ -16,7 +16,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer
             out object systemReference,
             Messages.LocalAccessMessage message)
         {
-            using (new CLogTrace("CLocalAccessServer", "Start"))
+            using (CLogTrace.FunctionEntry())
             {
                 // The out parameter is set even when the start fails.
                 systemReference = null;
@@ -49,7 +49,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer
         }
         public static void Cancel(object systemReference)
         {
-            using (new CLogTrace("CLocalAccessServer", "Cancel"))
+            using (CLogTrace.FunctionEntry())
             {
                 CConnectionServer.Cancel(systemReference);
             }
@@ -61,7 +61,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer
             object clientReference,
             string description)
         {
-            using (new CLogTrace("CLocalAccessServer", "Failed"))
+            using (CLogTrace.FunctionEntry())
             {
                 // After this call _Interface is null, and any later callback on this object
                 // throws.
@@ -75,7 +75,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer
             object clientReference,
             Messages.ConnectionServerMessage message)
         {
-            using (new CLogTrace("CLocalAccessServer", "Message"))
+            using (CLogTrace.FunctionEntry())
             {
                 if (message.iePayload.Present)
                 {
@@ -118,7 +118,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer
             object clientReference,
             Messages.ConnectionServerMessage message)
         {
-            using (new CLogTrace("CLocalAccessServer", "Success"))
+            using (CLogTrace.FunctionEntry())
             {
                 // The final reply must carry a result, a success flag and a decodable payload; the
                 // first check that fails produces IFailed and detaches the interface.

@@ -166,7 +166,7 @@ namespace Cynotor.Vccb.Session.Account
         lock (cynotor.ng.synchronization)
         {
           UserAccountMessage instance = UserAccountMessage.Instance;
-          vccb.connection.Send((CMessage)instance);
+          vccb.connection.Send(instance);
         }
       }
     }

@@ -4,7 +4,6 @@ using Messages;
 
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Messaging;
-using MessageEventArgs = Cynotor.Ng.Networking.MessageEventArgs;
 using Cynotor.Vccb.Session;
 using Cynotor.Vccb.Session.Account;
 
@@ -136,8 +135,8 @@ namespace Cynotor.Vccb.Session.Call
             }
             set
             {
-                CLogTrace.TraceFunctionParameter(0, "Old state", _State);
-                CLogTrace.TraceFunctionParameter(0, "New state", value);
+                cynotor.ng.logtrace.TraceFunctionParameter(0, "Old state", _State);
+                cynotor.ng.logtrace.TraceFunctionParameter(0, "New state", value);
                 if (_State != value)
                 {
                     _State = value;

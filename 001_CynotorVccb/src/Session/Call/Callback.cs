@@ -24,7 +24,7 @@ namespace Cynotor.Vccb.Session.Call
 
 		public Callback( Connection connection, CAccount account )
 		{
-			using ( LogTrace.API( this, LogTrace.Level.Advanced ) )
+			using ( CLogTrace.FunctionEntry( CLogTrace.ZERO, this ) )
 			{
 				_Connection = connection;
 				_Account = account;
@@ -92,7 +92,7 @@ namespace Cynotor.Vccb.Session.Call
 
 		public bool Start( string ANr, string BNr, object ClientReference )
 		{
-			using ( LogTrace.API( this, LogTrace.Level.Advanced ) )
+			using ( CLogTrace.FunctionEntry( CLogTrace.ZERO, this ) )
 			{
 				// A new reference is drawn on every call, even when the current state then rejects
 				// Start.
@@ -103,7 +103,7 @@ namespace Cynotor.Vccb.Session.Call
 
 		public bool Start( string ANr, string BNr )
 		{
-			using ( LogTrace.API( this, LogTrace.Level.Advanced ) )
+			using ( CLogTrace.FunctionEntry( CLogTrace.ZERO, this ) )
 			{
 				CallReference = CallReferenceGenerator.Instance.GetCallReference();
 				return _State.Start( this, ANr, BNr );
@@ -112,7 +112,7 @@ namespace Cynotor.Vccb.Session.Call
 
 		public void End()
 		{
-			using ( LogTrace.API( this, LogTrace.Level.Advanced ) )
+			using ( CLogTrace.FunctionEntry( CLogTrace.ZERO, this ) )
 			{
 				// In StateEnded this does nothing, so calling End again after the call is over is
 				// harmless. In StateNull it throws.
@@ -240,9 +240,9 @@ namespace Cynotor.Vccb.Session.Call
 			}
 			set
 			{
-				TraceFunctionParameter( LogTrace.Level.Advanced, "Old state   ", _State );
-				TraceFunctionParameter( LogTrace.Level.Advanced, "New state   ", value );
-				TraceFunctionParameter( LogTrace.Level.Advanced, "StateChanged", StateChanged == null ? "null" : "valid" );
+				cynotor.ng.logtrace.TraceFunctionParameter( CLogTrace.ZERO, "Old state   ", _State );
+				cynotor.ng.logtrace.TraceFunctionParameter( CLogTrace.ZERO, "New state   ", value );
+				cynotor.ng.logtrace.TraceFunctionParameter( CLogTrace.ZERO, "StateChanged", StateChanged == null ? "null" : "valid" );
 				if ( _State != value )
 				{
 					_State = value;
@@ -289,7 +289,7 @@ namespace Cynotor.Vccb.Session.Call
 
 		private void _Connection_Disconnected( object sender, EventArgs e )
 		{
-			using ( LogTrace.API( this, LogTrace.Level.Advanced ) )
+			using ( CLogTrace.FunctionEntry( CLogTrace.ZERO, this ) )
 			{
 				_State.Disconnected( this );
 			}
@@ -297,7 +297,7 @@ namespace Cynotor.Vccb.Session.Call
 
 		private void _Connection_Message( object sender, MessageEventArgs e )
 		{
-			using ( LogTrace.API( this, LogTrace.Level.Advanced ) )
+			using ( CLogTrace.FunctionEntry( CLogTrace.ZERO, this ) )
 			{
 				// Only messages that carry a message type are handled. Every other type falls out
 				// of the switch and is ignored.
@@ -379,7 +379,7 @@ namespace Cynotor.Vccb.Session.Call
 		/// </summary>
 		private void AddEventHandlers()
 		{
-			using ( LogTrace.API( this, LogTrace.Level.Advanced ) )
+			using ( CLogTrace.FunctionEntry( CLogTrace.ZERO, this ) )
 			{
 				_Account.StateChanged += _Account_StateChanged;
 				_Connection.MessageEvent += _Connection_Message;
@@ -389,7 +389,7 @@ namespace Cynotor.Vccb.Session.Call
 
 		private void RemoveEventHandlers()
 		{
-			using ( LogTrace.API( this, LogTrace.Level.Advanced ) )
+			using ( CLogTrace.FunctionEntry( CLogTrace.ZERO, this ) )
 			{
 				_Account.StateChanged -= _Account_StateChanged;
 				_Connection.MessageEvent -= _Connection_Message;
@@ -498,7 +498,7 @@ namespace Cynotor.Vccb.Session.Call
 
 		private void SendSessionStartMessage( uint CallReference, string ANr, string BNr )
 		{
-			using ( LogTrace.API( this, LogTrace.Level.Advanced ) )
+			using ( CLogTrace.FunctionEntry( CLogTrace.ZERO, this ) )
 			{
 				// The outgoing message is a shared instance. It is cleared first so that fields
 				// from the previous message are not sent again.
@@ -530,7 +530,7 @@ namespace Cynotor.Vccb.Session.Call
 
 		private void SendSessionStopMessage( uint CallReference )
 		{
-			using ( LogTrace.API( this, LogTrace.Level.Advanced ) )
+			using ( CLogTrace.FunctionEntry( CLogTrace.ZERO, this ) )
 			{
 				Messages.Phone2PhoneMessage.Instance.Clear();
 
@@ -643,7 +643,7 @@ namespace Cynotor.Vccb.Session.Call
 			/// </summary>
 			internal override bool Start( Callback context, string ANr, string BNr )
 			{
-				using ( LogTrace.API( this, LogTrace.Level.Advanced ) )
+				using ( CLogTrace.FunctionEntry( CLogTrace.ZERO, this ) )
 				{
 					context.AddEventHandlers();
 					if ( context.AccountState == CAccount.StateChangedEventArgs.StateEnum.SignedIn )
@@ -672,7 +672,7 @@ namespace Cynotor.Vccb.Session.Call
 			/// </summary>
 			internal override bool Start( Callback context, string ANr, string BNr, object ClientReference )
 			{
-				using ( LogTrace.API( this, LogTrace.Level.Advanced ) )
+				using ( CLogTrace.FunctionEntry( CLogTrace.ZERO, this ) )
 				{
 					context.AddEventHandlers();
 					if ( context.AccountState == CAccount.StateChangedEventArgs.StateEnum.SignedIn )
@@ -1023,7 +1023,7 @@ namespace Cynotor.Vccb.Session.Call
 
 			internal override void LocalEnd( Callback context )
 			{
-				using ( LogTrace.API( this, LogTrace.Level.Advanced ) )
+				using ( CLogTrace.FunctionEntry( CLogTrace.ZERO, this ) )
 				{
 				}
 			}

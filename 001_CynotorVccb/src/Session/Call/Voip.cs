@@ -4,7 +4,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using Messages;
 using Cynotor.Ng.LogTrace;
-using Cynotor.Ng.MsgSerialization;
 using VoipCommonCodeBase.Extendable;
 
 namespace Cynotor.Vccb.Session.Call {
@@ -399,7 +398,7 @@ namespace Cynotor.Vccb.Session.Call {
                   state.OnMediaCodecInfo(this, codec.Codec, codec.PayloadType, codec.FrameSize, (int)codec.DataRate, codec.SampleRate, ssrc, codec.FixedPayloadSize);
                   break;
                 } catch (InvalidOperationException) {
-                  CLogTrace.Trace("Trying to start a call without codecs");
+                  cynotor.ng.logtrace.Trace("Trying to start a call without codecs");
                   continue;
                 }
               }
@@ -760,7 +759,7 @@ namespace Cynotor.Vccb.Session.Call {
         if (_MediaConnection != null) {
           _MediaConnection.CancelMediaLink();
         } else {
-          CLogTrace.Trace("The medialink was not started");
+          cynotor.ng.logtrace.Trace("The medialink was not started");
         }
       }
     }
@@ -1004,7 +1003,7 @@ namespace Cynotor.Vccb.Session.Call {
 
       internal override void OnDtmf(Voip context, string Dtmf, bool PlayOnASide) {
         using (CLogTrace.FunctionEntry()) {
-          CLogTrace.Trace("Dtmf ignored in this state");
+          cynotor.ng.logtrace.Trace("Dtmf ignored in this state");
         }
       }
 
@@ -1129,7 +1128,7 @@ namespace Cynotor.Vccb.Session.Call {
 
       internal override void OnDtmf(Voip context, string Dtmf, bool PlayOnASide) {
         using (CLogTrace.FunctionEntry()) {
-          CLogTrace.Trace("Dtmf ignored in this state");
+          cynotor.ng.logtrace.Trace("Dtmf ignored in this state");
         }
       }
 
@@ -1341,7 +1340,7 @@ namespace Cynotor.Vccb.Session.Call {
 
       internal override void OnDtmf(Voip context, string Dtmf, bool PlayOnASide) {
         using (CLogTrace.FunctionEntry()) {
-          CLogTrace.Trace("Dtmf ignored in this state");
+          cynotor.ng.logtrace.Trace("Dtmf ignored in this state");
         }
       }
 

@@ -1,6 +1,6 @@
 using System;
 using Cynotor.Ng.LogTrace;
-using Cynotor.Messages;
+using Messages;
 
 namespace Cynotor.Vccb.Session.ConnectionServer
 {

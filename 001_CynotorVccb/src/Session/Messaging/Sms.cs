@@ -1,7 +1,7 @@
 using System;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Messaging;
-using Cynotor.Messages;
+using Messages;
 
 namespace Cynotor.Vccb.Session.Messaging
 {
@@ -74,7 +74,7 @@ namespace Cynotor.Vccb.Session.Messaging
       }
     }
 
-    public void Start( Object clientReference, String BNr, String Text, Interfaces.ISms itf )
+    public void Start( Object clientReference, String BNr, String Text, ISms itf )
     {
       using( CLogTrace.FunctionEntry( 0 ) )
       {
@@ -505,7 +505,7 @@ namespace Cynotor.Vccb.Session.Messaging
     //
     // Internal data and operations
     //
-    private Interfaces.ISms _Interface;
+    private ISms _Interface;
     private CAccount _Account;
     private Object _ClientReference;
     private DateTime? _Sent;

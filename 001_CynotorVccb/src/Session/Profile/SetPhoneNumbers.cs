@@ -46,8 +46,8 @@ namespace Cynotor.Vccb.Session.Profile
 			get { return _State; }
 			set
 			{
-				log_trace.CLogTrace.TraceFunctionParameter(log_trace.ClassScopeIndex.SetPhoneNumbers, "Old state", _State);
-				log_trace.CLogTrace.TraceFunctionParameter(log_trace.ClassScopeIndex.SetPhoneNumbers, "New state", value);
+				global::cynotor.ng.logtrace.TraceFunctionParameter(log_trace.ClassScopeIndex.SetPhoneNumbers, "Old state", _State);
+				global::cynotor.ng.logtrace.TraceFunctionParameter(log_trace.ClassScopeIndex.SetPhoneNumbers, "New state", value);
 				if (_State != value)
 				{
 					_State = value;
@@ -101,7 +101,7 @@ namespace Cynotor.Vccb.Session.Profile
 							else
 							{
 								// The error is reported as its numeric code, not as text.
-								_State.StorageFailed(this, string.Format("Unable to store the number (error {0})", Convert.ToInt32(e.UserAccountMessage.ieResult.m_eError)));
+								_State.StorageFailed(this, string.Format("Unable to store the number (error {0})", (int)e.UserAccountMessage.ieResult.m_eError.Value));
 							}
 						}
 						else

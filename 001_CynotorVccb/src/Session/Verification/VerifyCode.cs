@@ -57,8 +57,8 @@ namespace Cynotor.Vccb.Session.Verification
 			get { return _State; }
 			set
 			{
-				log_trace.CLogTrace.TraceFunctionParameter(log_trace.ClassScopeIndex.VerifyCode, "Old state", _State);
-				log_trace.CLogTrace.TraceFunctionParameter(log_trace.ClassScopeIndex.VerifyCode, "New state", value);
+				global::cynotor.ng.logtrace.TraceFunctionParameter(log_trace.ClassScopeIndex.VerifyCode, "Old state", _State);
+				global::cynotor.ng.logtrace.TraceFunctionParameter(log_trace.ClassScopeIndex.VerifyCode, "New state", value);
 				if (_State != value)
 				{
 					_State = value;

@@ -806,6 +806,14 @@ namespace Cynotor.Ng.LogTrace
         }
 
 
+        /// <summary>
+        /// Parameter trace of the application that names no activity.
+        /// </summary>
+        public static void TraceFunctionParameter(string Name, object Value)
+        {
+            instance.TraceFunctionParameter(ZERO, Name, Value);
+        }
+
         public void TraceFunctionParameter(System.Enum activity, string Name, object Value)
         {
             TraceFunctionParameter(Convert.ToInt32(activity), Name, Value);
@@ -842,6 +850,11 @@ namespace Cynotor.Ng.LogTrace
             {
                 trace.Trace(ApplicationPart.Framework, (int)activity, "parameter:{0}= {1}", Name, Value);
             }
+        }
+
+        public static void TraceMultiLineFunctionParameter(string Name, object Value)
+        {
+            instance.TraceMultiLineFunctionParameter(ZERO, Name, Value);
         }
 
         public void TraceMultiLineFunctionParameter(System.Enum activity, string Name, object Value)

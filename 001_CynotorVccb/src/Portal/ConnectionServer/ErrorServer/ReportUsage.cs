@@ -1,10 +1,8 @@
 using Cynotor.Ng.LogTrace;
-using Cynotor.Ng.Misc.NumberPlan;
-using Cynotor.Ng.ModuleInterface;
+using static Cynotor.Ng.Misc.NumberPlan;
 using Cynotor.Ng.Messaging;
 
 using Cynotor.Vccb.Portal.ConnectionServer.ErrorServer;
-using cynotor.vccb.net20.common.connectionserver.errorserver;
 
 
 namespace Cynotor.Vccb.Portal.ConnectionServer.ErrorServer

@@ -1,9 +1,6 @@
 using Cynotor.Ng.LogTrace;
-using Cynotor.Ng.Misc.NumberPlan;
-using Cynotor.Ng.ModuleInterface;
+using static Cynotor.Ng.Misc.NumberPlan;
 using Cynotor.Ng.Messaging;
-using Cynotor.Vccb.Portal.ConnectionServer.LocalAccess;
-using cynotor.vccb.net20.common.connectionserver.localaccess;
 
 namespace Cynotor.Vccb.Portal.ConnectionServer.LocalAccessServer
 {

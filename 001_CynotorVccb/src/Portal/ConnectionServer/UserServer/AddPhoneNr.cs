@@ -20,7 +20,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer.UserServer
             Messages.UserServerMessage.EPhoneNrType phonenumberType,
             Enums.EPlatform platform)
         {
-            using (new CLogTrace ("Ext.UserServer.AddPhoneNr", "Start"))
+            using (CLogTrace.FunctionEntry())
             {
                 systemReference = null;
                 // The local variable is named IUserServer but is an AddPhoneNr instance.
@@ -59,7 +59,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer.UserServer
 
         public static void Cancel(object systemReference)
         {
-            using (new CLogTrace("Ext.UserServer.AddPhoneNr", "Cancel"))
+            using (CLogTrace.FunctionEntry())
             {
                 CConnectionServer.Cancel(systemReference);
             }
@@ -71,7 +71,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer.UserServer
             object clientReference,
             string description)
         {
-            using (new CLogTrace("Ext.UserServer.AddPhoneNr", "Failed"))
+            using (CLogTrace.FunctionEntry())
             {
                 // With no result code from the server, 0 is passed as the code.
                 _Interface.IAddPhoneNrFailed(
@@ -87,10 +87,10 @@ namespace Cynotor.Vccb.Portal.ConnectionServer.UserServer
             object clientReference,
             Messages.UserServerMessage message)
         {
-            using (new CLogTrace("Ext.UserServer.AddPhoneNr", "Message"))
+            using (CLogTrace.FunctionEntry())
             {
                 // This request expects no unsolicited messages, so they are logged and ignored.
-                Cynotor.Ng.LogTrace.CLogTrace.Log("Unexpected message received");
+                cynotor.ng.logtrace.Log("Unexpected message received");
             }
         }
 
@@ -99,7 +99,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer.UserServer
             object clientReference,
             Messages.UserServerMessage message)
         {
-            using (new CLogTrace("Ext.UserServer.AddPhoneNr", "Success"))
+            using (CLogTrace.FunctionEntry())
             {
                 if (message.ieResult.Present)
                 {

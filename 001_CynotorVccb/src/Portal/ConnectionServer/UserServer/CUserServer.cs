@@ -16,7 +16,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer.UserServer
             out object systemReference,
             Messages.UserServerMessage message)
         {
-            using (new CLogTrace("CUserServer", "Start"))
+            using (CLogTrace.FunctionEntry())
             {
                 // The out parameter is preset so it is defined when the start fails.
                 systemReference = null;
@@ -52,7 +52,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer.UserServer
         }
         public static void Cancel(object systemReference)
         {
-            using (new CLogTrace("CUserServer", "Cancel"))
+            using (CLogTrace.FunctionEntry())
             {
                 CConnectionServer.Cancel(systemReference);
             }
@@ -64,7 +64,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer.UserServer
             object clientReference,
             string description)
         {
-            using (new CLogTrace("CUserServer", "Failed"))
+            using (CLogTrace.FunctionEntry())
             {
                 _Interface.IFailed(systemReference, clientReference, description);
                 _Interface = null;
@@ -76,7 +76,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer.UserServer
             object clientReference,
             Messages.ConnectionServerMessage message)
         {
-            using (new CLogTrace("CUserServer", "Message"))
+            using (CLogTrace.FunctionEntry())
             {
                 if (message.iePayload.Present)
                 {
@@ -120,7 +120,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer.UserServer
             object clientReference,
             Messages.ConnectionServerMessage message)
         {
-            using (new CLogTrace("CUserServer", "Success"))
+            using (CLogTrace.FunctionEntry())
             {
                 // The checks run in order: result, success flag, payload, decode. Each failure
                 // calls IFailed and then nulls _Interface.

@@ -17,7 +17,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer.UserServer
             string username,
             string phonenumber)
         {
-            using (new CLogTrace ("Ext.UserServer.DeletePhoneNr", "Start"))
+            using (CLogTrace.FunctionEntry())
             {
                 systemReference = null;
                 DeletePhoneNr IUserServer = new DeletePhoneNr();
@@ -50,7 +50,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer.UserServer
 
         public static void Cancel(object systemReference)
         {
-            using (new CLogTrace("Ext.UserServer.DeletePhoneNr", "Cancel"))
+            using (CLogTrace.FunctionEntry())
             {
                 CConnectionServer.Cancel(systemReference);
             }
@@ -62,7 +62,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer.UserServer
             object clientReference,
             string description)
         {
-            using (new CLogTrace("Ext.UserServer.DeletePhoneNr", "Failed"))
+            using (CLogTrace.FunctionEntry())
             {
                 // Unlike the add path, the delete failure callback has no result code argument.
                 _Interface.IDeletePhoneNrFailed(
@@ -77,10 +77,10 @@ namespace Cynotor.Vccb.Portal.ConnectionServer.UserServer
             object clientReference,
             Messages.UserServerMessage message)
         {
-            using (new CLogTrace("Ext.UserServer.DeletePhoneNr", "Message"))
+            using (CLogTrace.FunctionEntry())
             {
                 // Unsolicited messages are only logged for this request.
-                Cynotor.Ng.LogTrace.CLogTrace.Log("Unexpected message received");
+                cynotor.ng.logtrace.Log("Unexpected message received");
             }
         }
 
@@ -89,7 +89,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer.UserServer
             object clientReference,
             Messages.UserServerMessage message)
         {
-            using (new CLogTrace("Ext.UserServer.DeletePhoneNr", "Success"))
+            using (CLogTrace.FunctionEntry())
             {
                 if (message.ieResult.Present)
                 {

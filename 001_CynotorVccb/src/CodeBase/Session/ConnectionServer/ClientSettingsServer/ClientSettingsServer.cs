@@ -4,10 +4,7 @@ using System.Linq;
 using Cynotor.Ng.LogTrace;
 using Cynotor.Ng.Messaging;
 
-using Cynotor.Vccb.Connection.Vnme;
-using Cynotor.Vccb.CodeBase.Session.ConnectionServer.ClientSettings;
 using Cynotor.Vccb.Portal.ConnectionServer.ErrorServer;
-using cynotor.vccb.net20.common.connectionserver.clientsettings;
 
 namespace Cynotor.Vccb.CodeBase.Session.ConnectionServer.ClientSettingsServer 
 {
@@ -245,10 +242,7 @@ namespace Cynotor.Vccb.CodeBase.Session.ConnectionServer.ClientSettingsServer
 		{
 			using (CLogTrace.FunctionEntry())
 			{
-				if (cMsg.Decode(message))
-				{
-					cynotor.ng.logtrace.TraceMultiLineFunctionParameter(0, "Received message from ClientSettingsServer:\n%s", cMsg.ToString());
-				}
+				cynotor.ng.logtrace.TraceMultiLineFunctionParameter(0, "Received message from ClientSettingsServer:\n%s", message.ToString());
 			}
 	}
 

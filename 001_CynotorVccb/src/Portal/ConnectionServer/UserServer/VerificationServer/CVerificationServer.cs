@@ -16,7 +16,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer.UserServer.VerificationServer
             out object systemReference,
             Messages.VerificationServerMessage message)
         {
-            using (new CLogTrace("CVerificationServer", "Start"))
+            using (CLogTrace.FunctionEntry())
             {
                 systemReference = null;
                 CVerificationServer IVerificationServer = new CVerificationServer();
@@ -48,7 +48,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer.UserServer.VerificationServer
         }
         public static void Cancel(object systemReference)
         {
-            using (new CLogTrace("CVerificationServer", "Cancel"))
+            using (CLogTrace.FunctionEntry())
             {
                 // Calls CUserServer.Cancel, which in turn cancels at the connection level.
                 CUserServer.Cancel(systemReference);
@@ -61,7 +61,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer.UserServer.VerificationServer
             object clientReference,
             string description)
         {
-            using (new CLogTrace("CVerificationServer", "Failed"))
+            using (CLogTrace.FunctionEntry())
             {
                 _Interface.IFailed(systemReference, clientReference, description);
                 _Interface = null;
@@ -73,7 +73,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer.UserServer.VerificationServer
             object clientReference,
             Messages.UserServerMessage message)
         {
-            using (new CLogTrace("CVerificationServer", "Message"))
+            using (CLogTrace.FunctionEntry())
             {
                 if (message.iePayload.Present)
                 {
@@ -116,7 +116,7 @@ namespace Cynotor.Vccb.Portal.ConnectionServer.UserServer.VerificationServer
             object clientReference,
             Messages.UserServerMessage message)
         {
-            using (new CLogTrace("CVerificationServer", "Success"))
+            using (CLogTrace.FunctionEntry())
             {
                 // Result, success, payload and decode are checked in that order; each failure
                 // reports once and detaches the interface.

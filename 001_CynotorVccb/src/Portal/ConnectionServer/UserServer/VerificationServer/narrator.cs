@@ -1,9 +1,5 @@
 using Cynotor.Ng.LogTrace;
-using Cynotor.Ng.ModuleInterface;
 using Cynotor.Ng.Messaging;
-using Cynotor.Vccb.CCB.Portal.ConnectionServer.UserServer.VerificationServer;
-using Cynotor.Vccb.Portal.ConnectionServer.Services.Verification;
-using cynotor.vccb.net20.services;
 
 namespace Cynotor.Vccb.Portal.ConnectionServer.UserServer.VerificationServer
 {
