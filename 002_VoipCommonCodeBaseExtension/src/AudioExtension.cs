@@ -1,4 +1,3 @@
-using Messages.AdditionalCallControlVoipBearerMessage.EncryptionV2;
 using NativeAudio;
 using System;
 using System.Collections.Generic;
@@ -10,8 +9,6 @@ using Cynotor.Ng.TimersV2;
 using Cynotor.Vccb;
 using VoipCommonCodeBase.Extendable;
 using static cynotor.ng;
-using static cynotor.ng.logtrace;
-using static cynotor.ng.timersv2;
 
 namespace VoipCommonCodeBase.Extension
 {
@@ -93,7 +90,7 @@ namespace VoipCommonCodeBase.Extension
                     this._Media.StartRender(resolvedRenderDeviceId);
                     // Repeating 10-second timer; each expiry calls ITimers.Expired, which reports
                     // playout quality while a session exists.
-                    cynotor.ng.timersv2.Start(10_000, true, this, null, ref this._SystemReferencePlayoutQualityTimer);
+                    cynotor.ng.timersv2.Start(10_000, true, this, null, out this._SystemReferencePlayoutQualityTimer);
                     return true;
                 }
             }
@@ -269,12 +266,12 @@ namespace VoipCommonCodeBase.Extension
 
         void NativeAudio.IEnvironment.PopIndent()
         {
-            indent.Pop();
+            logtrace.indent.Pop();
         }
 
         void NativeAudio.IEnvironment.PushIndent()
         {
-            indent.Push();
+            logtrace.indent.Push();
         }
 
         void NativeAudio.IEnvironment.Trace(string format, object[] args)

@@ -1,3 +1,5 @@
+using cynotor.audiolib.clr;
+
 internal unsafe partial class Module1
 {
 	/// <summary>
@@ -214,54 +216,36 @@ internal unsafe partial class Module1
 		int application,
 		int* error);
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void* memmove(
 		void* destination,
 		void* source,
 		ulong count);
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void __std_exception_destroy(
 		__std_exception_data* data);
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void __std_exception_copy(
 		__std_exception_data* source,
 		__std_exception_data* destination);
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void _CxxThrowException(
 		void* exceptionObject,
 		_s__ThrowInfo* throwInfo);
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void ThrowStdError(
 		sbyte* message);
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void* __RTDynamicCast(
 		void* pointer,
@@ -630,10 +614,7 @@ internal unsafe partial class Module1
 	internal static extern void* NewArray(
 		ulong size);
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void _invoke_watson(
 		char* expression,
@@ -649,10 +630,7 @@ internal unsafe partial class Module1
 		CStringW* left,
 		CStringW* right);
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void _Cnd_do_broadcast_at_thread_exit();
 
@@ -662,25 +640,16 @@ internal unsafe partial class Module1
 		CStringW* text,
 		CStringW* source);
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern _Thrd_result _Thrd_detach(
 		_Thrd_t thread);
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void CoUninitialize();
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void Sleep(
 		uint milliseconds);
@@ -691,10 +660,7 @@ internal unsafe partial class Module1
 	internal static extern bool StringIsEmpty(
 		CStringW* text);
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern int CoInitialize(
 		void* reserved);
@@ -710,56 +676,35 @@ internal unsafe partial class Module1
 		CStringW* text,
 		CStringW* source);
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern ulong GetTickCount64();
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern uint _Thrd_id();
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern _Thrd_result _Thrd_join(
 		_Thrd_t thread,
 		int* result);
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void ThrowCppError(
 		int code);
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void OutputDebugStringW(
 		char* text);
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void terminate();
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern int PropVariantClear(
 		tagPROPVARIANT* value);
@@ -770,18 +715,12 @@ internal unsafe partial class Module1
 		CStringW* text,
 		char* source);
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void CoTaskMemFree(
 		void* pointer);
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern int CoCreateInstance(
 		_GUID* classId,
@@ -829,18 +768,12 @@ internal unsafe partial class Module1
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern int QueryCapability();
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void __ExceptionPtrDestroy(
 		void* pointer);
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void __ExceptionPtrCopy(
 		void* destination,
@@ -850,17 +783,11 @@ internal unsafe partial class Module1
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void* _getFiberPtrId();
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void _cexit();
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void abort();
 
@@ -868,24 +795,15 @@ internal unsafe partial class Module1
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void __security_init_cookie();
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void** __current_exception_context();
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern void** __current_exception();
 
-	[System.Runtime.InteropServices.DllImport("", EntryPoint="",
-		SetLastError = true,
-		CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
-	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
 	[System.Security.SuppressUnmanagedCodeSecurity]
 	internal static extern int __FrameUnwindFilter(
 		_EXCEPTION_POINTERS* exceptionPointers);

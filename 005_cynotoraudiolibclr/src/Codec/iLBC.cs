@@ -1,7 +1,7 @@
 using System.Runtime.CompilerServices;
 using System.Runtime.Versioning;
 using System.Runtime.InteropServices;
-namespace cynotor.audiolib.clr.Codec
+namespace Codec
 {
     /// <summary>
     /// Opaque 40-byte native codec object; managed code only reserves its size.
@@ -12,4 +12,4 @@ namespace cynotor.audiolib.clr.Codec
     {
         long data;
     } // iLBC
-} // cynotor.audiolib.clr.Codec
+} // Codec

@@ -1,7 +1,7 @@
 using System.Runtime.CompilerServices;
 using System.Runtime.Versioning;
 using System.Runtime.InteropServices;
-namespace cynotor.audiolib.clr.CrtSupport
+namespace CrtSupport
 {
     /// <summary>
     /// Opaque 8-byte layout, fully covered by its long field.
@@ -12,4 +12,4 @@ namespace cynotor.audiolib.clr.CrtSupport
     {
         long data;
     } // LanguageSupport
-} // cynotor.audiolib.clr.CrtSupport
+} // CrtSupport

@@ -1,7 +1,7 @@
 using System.Runtime.CompilerServices;
 using System.Runtime.Versioning;
 using System.Runtime.InteropServices;
-namespace cynotor.audiolib.clr.NativeAudio
+namespace NativeAudio
 {
     /// <summary>
     /// Opaque 32-byte native object; its size must match the native class exactly.
@@ -12,4 +12,4 @@ namespace cynotor.audiolib.clr.NativeAudio
     {
         long data;
     } // CAudioLibItf
-} // cynotor.audiolib.clr.NativeAudio
+} // NativeAudio

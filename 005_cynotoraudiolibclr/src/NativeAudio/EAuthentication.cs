@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Runtime.Versioning;
-namespace cynotor.audiolib.clr.NativeAudio
+namespace NativeAudio
 {
     /// <summary>
     /// SRTP authentication choice; numeric values are fixed because they cross into native code.
@@ -11,4 +11,4 @@ namespace cynotor.audiolib.clr.NativeAudio
         HMAC_SHA1_80 = 1,
         HMAC_SHA1_32 = 2,
     } // EAuthentication
-} // cynotor.audiolib.clr.NativeAudio
+} // NativeAudio

@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Runtime.Versioning;
-namespace cynotor.audiolib.clr.NativeAudio
+namespace NativeAudio
 {
     /// <summary>
     /// Why a stream stopped; zero is the default when no reason is known.
@@ -10,5 +10,9 @@ namespace cynotor.audiolib.clr.NativeAudio
         Unknown = 0,
         NoAccess = 1,
         Unavailable = 2,
+        /// <summary>
+        /// No reason: the stop was asked for (same value as Unknown).
+        /// </summary>
+        NONE = Unknown,
     } // EStopReason
-} // cynotor.audiolib.clr.NativeAudio
+} // NativeAudio

@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Runtime.Versioning;
-namespace cynotor.audiolib.clr.NativeAudio
+namespace NativeAudio
 {
     /// <summary>
     /// Which side stopped; zero is the default when the source is unknown.
@@ -10,5 +10,9 @@ namespace cynotor.audiolib.clr.NativeAudio
         Unknown = 0,
         Capture = 1,
         Render = 2,
+        /// <summary>
+        /// The user (the host) stopped the stream through Media.Stop.
+        /// </summary>
+        USER = 3,
     } // EStopSource
-} // cynotor.audiolib.clr.NativeAudio
+} // NativeAudio

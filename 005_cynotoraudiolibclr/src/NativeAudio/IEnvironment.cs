@@ -2,7 +2,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Versioning;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
-namespace cynotor.audiolib.clr.NativeAudio
+namespace NativeAudio
 {
     /// <summary>
     /// Host services the engine calls into for locking, trace indentation and persisted settings.
@@ -27,4 +27,4 @@ namespace cynotor.audiolib.clr.NativeAudio
         bool GetSetting(string key, out string value);
         void SetSetting(string key, string value);
     }
-} // cynotor.audiolib.clr.NativeAudio
+} // NativeAudio

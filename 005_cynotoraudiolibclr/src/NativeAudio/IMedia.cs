@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Runtime.Versioning;
-namespace cynotor.audiolib.clr.NativeAudio
+namespace NativeAudio
 {
     /// <summary>
     /// Callbacks from a Media instance for outgoing packets, stops and RTCP reports.
@@ -22,4 +22,4 @@ namespace cynotor.audiolib.clr.NativeAudio
         void IMediaRtcpSent(Media media, int connectionIdx, TRtcpData data);
         void IMediaRtcpReceived(Media media, int connectionIdx, TRtcpData data);
     }
-} // cynotor.audiolib.clr.NativeAudio
+} // NativeAudio

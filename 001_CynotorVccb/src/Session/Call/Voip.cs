@@ -5,6 +5,7 @@ using System.Security.Cryptography;
 using Messages;
 using Cynotor.Ng.LogTrace;
 using VoipCommonCodeBase.Extendable;
+using NativeAudio;
 
 namespace Cynotor.Vccb.Session.Call {
   public class Voip : IMediaOut {
