@@ -37,6 +37,8 @@ namespace Cynotor.Tests
             sent.m_ieErrorServerMessage.Message = error;
             sent.iePayload.Present = true;
             sent.iePayload.Data = payload;
+            var created = new DateTime(2026, 12, 13, 10, 30, 0, DateTimeKind.Utc);
+            sent.ieWebSessions[0].UtcCreation = created;
             byte[] wire = Encoded(sent);
 
             var got = new UserServerMessage();
@@ -51,6 +53,7 @@ namespace Cynotor.Tests
             var gotPayload = new ConnectionServerMessage();
             Assert.True(gotPayload.Decode(got.iePayload.Data));
             Assert.Equal("relayed", gotPayload.ieResult.m_sDescription.Value);
+            Assert.Equal(created.Ticks, got.ieWebSessions[0].UtcCreation.Value.Ticks);
             Assert.Equal(wire, Encoded(got));
         }
 

@@ -124,23 +124,15 @@ namespace Cynotor.Ng.Messaging
         public DateTime Value { get; set; }
     }
 
+    /// <summary>
+    /// The ticks go on the wire as a CInt64Field.
+    /// </summary>
     internal static class DateTimeTicks
     {
         internal static bool Encode(long i64Ticks, ref byte[] aBuffer, ref int iBufferPos)
         {
-            if (aBuffer.Length < iBufferPos + 8)
-                return (false);
-
-            Buffer.SetByte(aBuffer, iBufferPos++, (byte)(i64Ticks >> (8 * 7)));
-            Buffer.SetByte(aBuffer, iBufferPos++, (byte)(i64Ticks >> (8 * 6)));
-            Buffer.SetByte(aBuffer, iBufferPos++, (byte)(i64Ticks >> (8 * 5)));
-            Buffer.SetByte(aBuffer, iBufferPos++, (byte)(i64Ticks >> (8 * 4)));
-            Buffer.SetByte(aBuffer, iBufferPos++, (byte)(i64Ticks >> (8 * 3)));
-            Buffer.SetByte(aBuffer, iBufferPos++, (byte)(i64Ticks >> (8 * 2)));
-            Buffer.SetByte(aBuffer, iBufferPos++, (byte)(i64Ticks >> (8 * 1)));
-            Buffer.SetByte(aBuffer, iBufferPos++, (byte)(i64Ticks >> (8 * 0)));
-
-            return (true);
+            CInt64Field cTicks = i64Ticks;
+            return (cTicks.Encode(ref aBuffer, ref iBufferPos));
         }
 
         /// <summary>
@@ -148,24 +140,14 @@ namespace Cynotor.Ng.Messaging
         /// </summary>
         internal static bool Decode(ref byte[] aBuffer, ref int iBufferPos, out long i64Ticks)
         {
+            CInt64Field cTicks = new CInt64Field();
+            int iPos = iBufferPos;
             i64Ticks = 0;
-            if (aBuffer.Length < iBufferPos + 8)
+            if (!cTicks.Decode(ref aBuffer, ref iPos) || cTicks.Value < DateTime.MinValue.Ticks || cTicks.Value > DateTime.MaxValue.Ticks)
                 return (false);
 
-            long i64Value = (Int64)((UInt64)aBuffer[iBufferPos + 0] << (8 * 7)
-                          | (UInt64)aBuffer[iBufferPos + 1] << (8 * 6)
-                          | (UInt64)aBuffer[iBufferPos + 2] << (8 * 5)
-                          | (UInt64)aBuffer[iBufferPos + 3] << (8 * 4)
-                          | (UInt64)aBuffer[iBufferPos + 4] << (8 * 3)
-                          | (UInt64)aBuffer[iBufferPos + 5] << (8 * 2)
-                          | (UInt64)aBuffer[iBufferPos + 6] << (8 * 1)
-                          | (UInt64)aBuffer[iBufferPos + 7] << (8 * 0));
-
-            if (i64Value < DateTime.MinValue.Ticks || i64Value > DateTime.MaxValue.Ticks)
-                return (false);
-
-            iBufferPos += 8;
-            i64Ticks = i64Value;
+            iBufferPos = iPos;
+            i64Ticks = cTicks.Value;
             return (true);
         }
     }

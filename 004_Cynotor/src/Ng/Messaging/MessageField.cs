@@ -101,23 +101,12 @@ namespace Cynotor.Ng.Messaging
 
         public bool Decode(ref byte[] aBuffer, ref int iBufferPos)
         {
-            if (aBuffer.Length < iBufferPos + 4)
+            CBinaryField cEncoded = new CBinaryField();
+            if (!cEncoded.Decode(ref aBuffer, ref iBufferPos))
                 return (false);
-
-            int iLength = aBuffer[iBufferPos + 0] << (8 * 3)
-                        | aBuffer[iBufferPos + 1] << (8 * 2)
-                        | aBuffer[iBufferPos + 2] << (8 * 1)
-                        | aBuffer[iBufferPos + 3] << (8 * 0);
-
-            if (iLength < 0 || iLength > aBuffer.Length - iBufferPos - 4)
-                return (false);
-
-            iBufferPos += 4;
 
             m_cValue = null;
-            m_abEncoded = new byte[iLength];
-            Buffer.BlockCopy(aBuffer, iBufferPos, m_abEncoded, 0, iLength);
-            iBufferPos += iLength;
+            m_abEncoded = cEncoded.Value;
 
             return (true);
         }
