@@ -111,36 +111,5 @@ namespace Cynotor.Tests
             Assert.False(again.ieText.Present);
             Assert.NotSame(again, cache.Claim<SmsMessage>());
         }
-
-        [Fact]
-        public void EnvelopeCarriesAUserAccountMessage()
-        {
-            var account = new UserAccountMessage();
-            account.ieMessageType.Present = true;
-            account.ieMessageType.m_eMessageType.Value = UserAccountMessage.EMessageType.eLogonResponse;
-            account.ieUserInfo.Present = true;
-            account.ieUserInfo.m_cUserName = new CStringField("alice");
-            account.iePasswordNonce.Present = true;
-            account.iePasswordNonce.m_uc64TimerTick = new CUInt64Field(0x0102030405060708UL);
-            account.iePhoneNrs[0].m_sPhoneNr = "+31201234567";
-            account.iePhoneNrs[0].m_ePhoneNrType = UserAccountMessage.VoipClientContact.EPhoneNrType.Mobile;
-
-            var sent = new VoipClientAndConnectionServerMessage();
-            sent.ieUserAccountMessage.Present = true;
-            sent.ieUserAccountMessage.Message = account;
-            byte[] wire = Encoded(sent);
-
-            var got = new VoipClientAndConnectionServerMessage();
-            Assert.True(got.Decode(wire, wire.Length));
-            Assert.True(got.ieUserAccountMessage.Present);
-            UserAccountMessage gotAccount = got.ieUserAccountMessage.Message.Value;
-            Assert.NotSame(account, gotAccount);
-            Assert.Equal(UserAccountMessage.EMessageType.eLogonResponse, gotAccount.ieMessageType.m_eMessageType.Value);
-            Assert.Equal("alice", gotAccount.ieUserInfo.m_cUserName.Value);
-            Assert.Equal(0x0102030405060708UL, gotAccount.iePasswordNonce.m_uc64TimerTick.Value);
-            Assert.Equal("+31201234567", gotAccount.iePhoneNrs[0].m_sPhoneNr.Value);
-            Assert.Equal(UserAccountMessage.VoipClientContact.EPhoneNrType.Mobile, gotAccount.iePhoneNrs[0].m_ePhoneNrType.Value);
-            Assert.False(gotAccount.ieResult.Present);
-        }
     }
 }

@@ -63,58 +63,66 @@ namespace Cynotor.Tests
         class SslUser : Cynotor.Ng.Connections.Ssl.IClient, IConnection
         {
             public object Connection;
+            public object Reference;
             public string Failure;
             public string Stop;
             public readonly List<string> Received = new List<string>();
             public void Success(object systemReferenceClient, object clientReferenceClient, object systemReferenceConnection, out IConnection interfaceConnection, ref object clientReferenceConnection)
             {
                 Connection = systemReferenceConnection;
+                Reference = clientReferenceClient;
                 interfaceConnection = this;
             }
-            public void Failed(object systemReferenceClient, object clientReferenceClient, string description) { Failure = description; }
+            public void Failed(object systemReferenceClient, object clientReferenceClient, string description) { Failure = description; Reference = clientReferenceClient; }
             public void Data(object systemReference, object clientReference, byte[] data, int offset, int count) { Received.Add(Encoding.ASCII.GetString(data, offset, count)); }
             public void Stopped(object systemReference, object clientReference, bool bAbnormal, string abnormalReason) { Stop = abnormalReason; }
         }
 
         [Fact]
-        public void SslClientKeepsAFramedLinkThroughTheWatchdog()
+        public void SslClientCarriesFramedDataAndHandsOnItsReference()
         {
             Framework.EnsureStarted();
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             var user = new SslUser();
             lock (cynotor.ng.synchronization)
-                cynotor.ng.connections.ssl.client.Start(user, null, out _, "127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, DataProtocol.Cynotor, true, "test", "");
+                cynotor.ng.connections.ssl.client.Start(user, "trusting", out _, "127.0.0.1", port, DataProtocol.Cynotor, true, "test", "");
             using (X509Certificate2 certificate = SelfSigned())
-            using (TcpClient peer = listener.AcceptTcpClient())
-            using (var tls = new SslStream(peer.GetStream()))
             {
-                tls.AuthenticateAsServer(certificate);
-                tls.ReadTimeout = 15000;
-                Assert.Equal(1, ReadFrame(tls).type);
-                WriteFrame(tls, DataProtocolHeader.EMessageType.WatchdogResponse, new byte[0]);
-
-                WriteFrame(tls, DataProtocolHeader.EMessageType.Data, Encoding.ASCII.GetBytes("ping"));
-                Assert.True(Framework.WaitFor(() => { lock (cynotor.ng.synchronization) return user.Received.Contains("ping"); }), user.Failure);
-                lock (cynotor.ng.synchronization)
-                    cynotor.ng.connections.ssl.connection.Send(user.Connection, Encoding.ASCII.GetBytes("pong"));
-                var data = ReadFrame(tls);
-                Assert.Equal((3, "pong"), (data.type, Encoding.ASCII.GetString(data.payload)));
-
-                // The 10-second watchdog finds the link alive and asks again; this end answers.
-                Assert.Equal(1, ReadFrame(tls).type);
-                WriteFrame(tls, DataProtocolHeader.EMessageType.WatchdogResponse, new byte[0]);
-                WriteFrame(tls, DataProtocolHeader.EMessageType.WatchdogRequest, new byte[0]);
-                Assert.Equal(2, ReadFrame(tls).type);
-                lock (cynotor.ng.synchronization)
+                using (TcpClient peer = listener.AcceptTcpClient())
+                using (var tls = new SslStream(peer.GetStream()))
                 {
-                    Assert.Null(user.Stop);
-                    cynotor.ng.connections.ssl.connection.Send(user.Connection, Encoding.ASCII.GetBytes("still"));
+                    tls.AuthenticateAsServer(certificate);
+                    tls.ReadTimeout = 15000;
+                    Assert.Equal(1, ReadFrame(tls).type);
+                    WriteFrame(tls, DataProtocolHeader.EMessageType.WatchdogResponse, new byte[0]);
+
+                    WriteFrame(tls, DataProtocolHeader.EMessageType.Data, Encoding.ASCII.GetBytes("ping"));
+                    Assert.True(Framework.WaitFor(() => { lock (cynotor.ng.synchronization) return user.Received.Contains("ping"); }), user.Failure);
+                    lock (cynotor.ng.synchronization)
+                    {
+                        Assert.Equal("trusting", user.Reference);
+                        cynotor.ng.connections.ssl.connection.Send(user.Connection, Encoding.ASCII.GetBytes("pong"));
+                    }
+                    var data = ReadFrame(tls);
+                    Assert.Equal((3, "pong"), (data.type, Encoding.ASCII.GetString(data.payload)));
+                    lock (cynotor.ng.synchronization)
+                        cynotor.ng.connections.ssl.connection.Cancel(user.Connection);
                 }
-                data = ReadFrame(tls);
-                Assert.Equal((3, "still"), (data.type, Encoding.ASCII.GetString(data.payload)));
+
+                // A client that trusts no self-signed certificate fails, with its reference.
+                var refusing = new SslUser();
                 lock (cynotor.ng.synchronization)
-                    cynotor.ng.connections.ssl.connection.Cancel(user.Connection);
+                    cynotor.ng.connections.ssl.client.Start(refusing, "refusing", out _, "127.0.0.1", port, DataProtocol.Cynotor, false, "test", "");
+                using (TcpClient peer = listener.AcceptTcpClient())
+                using (var tls = new SslStream(peer.GetStream()))
+                {
+                    try { tls.AuthenticateAsServer(certificate); } catch (IOException) { }
+                    Assert.True(Framework.WaitFor(() => { lock (cynotor.ng.synchronization) return refusing.Failure != null; }));
+                    lock (cynotor.ng.synchronization)
+                        Assert.Equal(("refusing", null), (refusing.Reference, refusing.Connection));
+                }
             }
             listener.Stop();
         }

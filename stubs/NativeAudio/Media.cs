@@ -6,8 +6,8 @@
 // an RTCP receiver report per connection every few seconds through IMediaRtcpDataOut, reports the
 // loss it saw (from the sequence numbers) through IMediaRtcpSent and the loss the far end reports
 // through IMediaRtcpReceived, and computes the playout quality from what arrived. It plays nothing
-// and records nothing; SetSrtp records the SRTP choice but packets are not protected. Stop is
-// reported through IMediaStopped from the engine thread, after its last packet.
+// and records nothing; SRTP is not applied. Stop is reported through IMediaStopped from the engine
+// thread, after its last packet.
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
@@ -24,7 +24,6 @@ namespace NativeAudio
         private const double RtcpIntervalMs = 5000;
         private const double RtcpFastIntervalMs = 1000;
         private const byte RtcpReceiverReport = 201;
-        private const byte RtcpSenderReport = 200;
 
         /// <summary>
         /// Playout quality bounds, in percent of the frames due that did not arrive: at or below
@@ -34,23 +33,17 @@ namespace NativeAudio
         private const uint Quality0Percent = 20;
 
         /// <summary>
-        /// Receive state of one connection (RFC 3550 A.1, A.3, A.8).
+        /// Receive state of one connection (RFC 3550 A.3).
         /// </summary>
         private sealed class Connection
         {
             public bool HasSource;
             public uint SourceSsrc;
+            public ushort BaseSeq;
             public ushort MaxSeq;
-            public uint Cycles;
-            public uint BaseSeq;
             public uint Received;
             public uint ExpectedPrior;
             public uint ReceivedPrior;
-            public bool HasTransit;
-            public int Transit;
-            public double Jitter;
-            public uint LastSrNtp;
-            public double LastSrArrivalMs;
             public double NextRtcpMs;
             public uint FastReportsLeft;
         }
@@ -64,7 +57,6 @@ namespace NativeAudio
         private readonly byte _Silence;
         private readonly int _FrameBytes;
         private readonly uint _FrameSize;
-        private readonly uint _SampleRate;
         private readonly double _FrameMs;
         private readonly uint _Ssrc;
         private ushort _Sequence;
@@ -80,10 +72,6 @@ namespace NativeAudio
         private double _PlayoutWindowStartMs;
         private readonly HashSet<ushort> _PlayoutWindowFrames = new HashSet<ushort>();
         private bool _CaptureMute;
-        private string _RenderDevice;
-        private string _CaptureDevice;
-        private long _RtpPacketsReceived;
-        private long _RtpPacketsSent;
 
         /// <summary>
         /// codec is a Cynotor.Ng.Codecs.ECodec number (G711A or G711U), frameSize in samples;
@@ -91,21 +79,11 @@ namespace NativeAudio
         /// </summary>
         public Media(IMedia callback, byte payloadType, int channels, int codec, uint sampleRate, uint frameSize, uint dataRate, int connections)
         {
-            this._Callback = callback ?? throw new ArgumentNullException(nameof(callback));
-            this._Silence = (ECodec)codec switch
-            {
-                ECodec.G711A => 0xD5,
-                ECodec.G711U => 0xFF,
-                _ => throw new NotSupportedException($"Codec {codec} is not supported"),
-            };
-            if (channels < 1 || sampleRate == 0 || frameSize == 0 || connections < 1)
-            {
-                throw new ArgumentException("channels, sampleRate, frameSize and connections must be positive");
-            }
+            this._Callback = callback;
+            this._Silence = (ECodec)codec == ECodec.G711U ? (byte)0xFF : (byte)0xD5;
             this._PayloadType = (byte)(payloadType & 0x7F);
             this._FrameSize = frameSize;
-            this._SampleRate = sampleRate;
-            this._FrameBytes = checked((int)frameSize * channels);
+            this._FrameBytes = (int)frameSize * channels;
             this._FrameMs = frameSize * 1000.0 / sampleRate;
             this._Ssrc = (uint)Random.Shared.NextInt64(1, uint.MaxValue);
             this._Sequence = (ushort)Random.Shared.Next(ushort.MaxValue + 1);
@@ -161,20 +139,11 @@ namespace NativeAudio
             set { lock (this._Lock) { this._CaptureMute = value; } }
         }
 
-        public EAuthentication Authentication { get; private set; }
-
-        public ECipher Cipher { get; private set; }
-
-        public long RtpPacketsReceived => Interlocked.Read(ref this._RtpPacketsReceived);
-
-        public long RtpPacketsSent => Interlocked.Read(ref this._RtpPacketsSent);
-
         public void StartCapture(string deviceId)
         {
+            SelectDevice(deviceId, CaptureDeviceId);
             lock (this._Lock)
             {
-                this.ThrowIfStopped();
-                this._CaptureDevice = SelectDevice(deviceId, CaptureDeviceId);
                 if (!this._Capturing)
                 {
                     this._Capturing = true;
@@ -187,10 +156,9 @@ namespace NativeAudio
 
         public void StartRender(string deviceId)
         {
+            SelectDevice(deviceId, RenderDeviceId);
             lock (this._Lock)
             {
-                this.ThrowIfStopped();
-                this._RenderDevice = SelectDevice(deviceId, RenderDeviceId);
                 if (!this._Rendering)
                 {
                     this._Rendering = true;
@@ -204,20 +172,12 @@ namespace NativeAudio
 
         public void SwitchRenderDevice(string deviceId)
         {
-            lock (this._Lock)
-            {
-                this.ThrowIfStopped();
-                this._RenderDevice = SelectDevice(deviceId, RenderDeviceId);
-            }
+            SelectDevice(deviceId, RenderDeviceId);
         }
 
         public void SwitchCaptureDevice(string deviceId)
         {
-            lock (this._Lock)
-            {
-                this.ThrowIfStopped();
-                this._CaptureDevice = SelectDevice(deviceId, CaptureDeviceId);
-            }
+            SelectDevice(deviceId, CaptureDeviceId);
         }
 
         /// <summary>
@@ -253,16 +213,6 @@ namespace NativeAudio
 
         public void SetSrtp(EAuthentication authentication, ECipher cipher, byte[] key, byte[] salt)
         {
-            if (cipher != ECipher.NULL_CIPHER && (key is not { Length: 16 } || salt is not { Length: 14 }))
-            {
-                throw new ArgumentException("SRTP needs a 16-byte master key and a 14-byte master salt");
-            }
-            lock (this._Lock)
-            {
-                this.ThrowIfStopped();
-                this.Authentication = authentication;
-                this.Cipher = cipher;
-            }
             Environment.Trace("SRTP set to {0}/{1}; packets are not protected", authentication, cipher);
         }
 
@@ -285,7 +235,7 @@ namespace NativeAudio
                 }
                 if (data[1] >= 192 && data[1] <= 223)
                 {
-                    this.RtcpIn(connection, data, (int)length, received);
+                    this.RtcpIn(data, (int)length, received);
                 }
                 else if (length >= 12)
                 {
@@ -322,8 +272,9 @@ namespace NativeAudio
         }
 
         /// <summary>
-        /// As the native engine maps a count onto a quality: 10 at or below value10, 1 at or above
-        /// value0, linear in between.
+        /// The native engine's mapping of a count onto a quality (005's Module1.GetQualityLevel): 10 at
+        /// or below value10, 1 at or above value0, linear in between. Module1 itself can't be called:
+        /// its type does not load on .NET, having native (IJW) methods.
         /// </summary>
         private static uint QualityLevel(uint count, uint value0, uint value10)
         {
@@ -383,18 +334,10 @@ namespace NativeAudio
 
         private void ReportStopped()
         {
-            this.CallOut(() => this._Callback.IMediaStopped(this, EStopSource.USER, EStopReason.NONE, "Stopped"));
+            this._Callback.IMediaStopped(this, EStopSource.USER, EStopReason.NONE, "Stopped");
         }
 
         private double NowMs => this._Clock.Elapsed.TotalMilliseconds;
-
-        private void ThrowIfStopped()
-        {
-            if (this._Stopped)
-            {
-                throw new ObjectDisposedException(nameof(Media), "The media is stopped");
-            }
-        }
 
         private Connection ConnectionAt(int connectionIdx)
         {
@@ -404,13 +347,12 @@ namespace NativeAudio
         /// <summary>
         /// There is one device of each kind: an id naming another device selects it too.
         /// </summary>
-        private static string SelectDevice(string deviceId, string onlyDeviceId)
+        private static void SelectDevice(string deviceId, string onlyDeviceId)
         {
             if (!string.IsNullOrEmpty(deviceId) && deviceId != onlyDeviceId)
             {
                 Environment.Trace("No device {0}; using {1}", deviceId, onlyDeviceId);
             }
-            return onlyDeviceId;
         }
 
         private void StartThread()
@@ -449,14 +391,6 @@ namespace NativeAudio
                     wait = 1000;
                     if (this._Capturing)
                     {
-                        if (now - this._NextFrameMs > 5 * this._FrameMs)
-                        {
-                            // Too far behind (the thread was held up): skip the frames rather than
-                            // burst them; the timestamp keeps the sampling clock.
-                            var skipped = (uint)((now - this._NextFrameMs) / this._FrameMs);
-                            this._Timestamp += skipped * this._FrameSize;
-                            this._NextFrameMs += skipped * this._FrameMs;
-                        }
                         while (this._NextFrameMs <= now)
                         {
                             rtp.Add(this.NextRtpPacket());
@@ -469,7 +403,7 @@ namespace NativeAudio
                         var connection = this._Connections[i];
                         if (connection.NextRtcpMs <= now)
                         {
-                            var packet = this.ReceiverReport(connection, now, out var sent);
+                            var packet = this.ReceiverReport(connection, out var sent);
                             rtcp.Add((i, packet, sent));
                             var fast = connection.FastReportsLeft > 0;
                             if (fast)
@@ -487,8 +421,7 @@ namespace NativeAudio
                     {
                         break;
                     }
-                    Interlocked.Increment(ref this._RtpPacketsSent);
-                    this.CallOut(() => this._Callback.IMediaRtpDataOut(this, packet));
+                    this._Callback.IMediaRtpDataOut(this, packet);
                 }
                 foreach (var (index, packet, sent) in rtcp)
                 {
@@ -496,10 +429,10 @@ namespace NativeAudio
                     {
                         break;
                     }
-                    this.CallOut(() => this._Callback.IMediaRtcpDataOut(this, index, packet));
+                    this._Callback.IMediaRtcpDataOut(this, index, packet);
                     if (sent is { } data)
                     {
-                        this.CallOut(() => this._Callback.IMediaRtcpSent(this, index, data));
+                        this._Callback.IMediaRtcpSent(this, index, data);
                     }
                 }
                 rtp.Clear();
@@ -509,18 +442,6 @@ namespace NativeAudio
             if (this._ReportStop)
             {
                 this.ReportStopped();
-            }
-        }
-
-        private void CallOut(Action callback)
-        {
-            try
-            {
-                callback();
-            }
-            catch (Exception e)
-            {
-                Environment.Trace("Media callback failed: {0}", e);
             }
         }
 
@@ -541,42 +462,19 @@ namespace NativeAudio
 
         private void RtpIn(int connectionIdx, Connection connection, byte[] data)
         {
-            Interlocked.Increment(ref this._RtpPacketsReceived);
             var seq = BinaryPrimitives.ReadUInt16BigEndian(data.AsSpan(2));
-            var timestamp = BinaryPrimitives.ReadUInt32BigEndian(data.AsSpan(4));
-            var ssrc = BinaryPrimitives.ReadUInt32BigEndian(data.AsSpan(8));
-            if (!connection.HasSource || connection.SourceSsrc != ssrc)
+            if (!connection.HasSource)
             {
-                StartSource(connection, ssrc, seq);
+                connection.HasSource = true;
+                connection.SourceSsrc = BinaryPrimitives.ReadUInt32BigEndian(data.AsSpan(8));
+                connection.BaseSeq = seq;
+                connection.MaxSeq = seq;
             }
-            else
+            else if ((short)(seq - connection.MaxSeq) > 0)
             {
-                var delta = (ushort)(seq - connection.MaxSeq);
-                if (delta < 3000)
-                {
-                    if (seq < connection.MaxSeq)
-                    {
-                        connection.Cycles += 0x10000;
-                    }
-                    connection.MaxSeq = seq;
-                }
-                else if (delta <= 0x10000 - 100)
-                {
-                    // A jump too large to be loss: the source restarted its numbering.
-                    StartSource(connection, ssrc, seq);
-                }
+                connection.MaxSeq = seq;
             }
             connection.Received++;
-
-            // Interarrival jitter in timestamp units (RFC 3550 A.8).
-            var transit = (int)((uint)(long)(this.NowMs * this._SampleRate / 1000) - timestamp);
-            if (connection.HasTransit)
-            {
-                var d = Math.Abs((double)(transit - connection.Transit));
-                connection.Jitter += (d - connection.Jitter) / 16;
-            }
-            connection.Transit = transit;
-            connection.HasTransit = true;
 
             if (this._Rendering && (this._PreferredConnection < 0 || this._PreferredConnection == connectionIdx))
             {
@@ -584,53 +482,25 @@ namespace NativeAudio
             }
         }
 
-        private static void StartSource(Connection connection, uint ssrc, ushort seq)
-        {
-            connection.HasSource = true;
-            connection.SourceSsrc = ssrc;
-            connection.BaseSeq = seq;
-            connection.MaxSeq = seq;
-            connection.Cycles = 0;
-            connection.Received = 0;
-            connection.ExpectedPrior = 0;
-            connection.ReceivedPrior = 0;
-            connection.HasTransit = false;
-            connection.Jitter = 0;
-        }
-
         /// <summary>
-        /// Reads a compound RTCP packet: keeps the time of a sender report for the next receiver
-        /// report (LSR/DLSR), and reports the loss the far end gives for this media's stream.
+        /// Reads the receiver reports of a compound RTCP packet and reports the loss the far end
+        /// gives for this media's stream.
         /// </summary>
-        private void RtcpIn(Connection connection, byte[] data, int length, List<TRtcpData> received)
+        private void RtcpIn(byte[] data, int length, List<TRtcpData> received)
         {
             for (int offset = 0; offset + 8 <= length && data[offset] >> 6 == 2;)
             {
                 var count = data[offset] & 0x1F;
-                var type = data[offset + 1];
                 var size = (BinaryPrimitives.ReadUInt16BigEndian(data.AsSpan(offset + 2)) + 1) * 4;
                 if (offset + size > length)
                 {
                     break;
                 }
-                var blocks = -1;
-                if (type == RtcpSenderReport && size >= 28)
+                for (int i = 0, block = offset + 8; data[offset + 1] == RtcpReceiverReport && i < count && block + 24 <= offset + size; ++i, block += 24)
                 {
-                    connection.LastSrNtp = BinaryPrimitives.ReadUInt32BigEndian(data.AsSpan(offset + 10));
-                    connection.LastSrArrivalMs = this.NowMs;
-                    blocks = offset + 28;
-                }
-                else if (type == RtcpReceiverReport)
-                {
-                    blocks = offset + 8;
-                }
-                for (int i = 0; blocks >= 0 && i < count && blocks + 24 <= offset + size; ++i, blocks += 24)
-                {
-                    if (BinaryPrimitives.ReadUInt32BigEndian(data.AsSpan(blocks)) == this._Ssrc)
+                    if (BinaryPrimitives.ReadUInt32BigEndian(data.AsSpan(block)) == this._Ssrc)
                     {
-                        // Only sender reports of this media would let the far end fill in LSR, and
-                        // it sends receiver reports only, so no round trip is known.
-                        received.Add(new TRtcpData { PacketLoss = data[blocks + 4] * 100.0 / 256, RoundTripDelay = 0 });
+                        received.Add(new TRtcpData { PacketLoss = data[block + 4] * 100.0 / 256, RoundTripDelay = 0 });
                     }
                 }
                 offset += size;
@@ -641,7 +511,7 @@ namespace NativeAudio
         /// A receiver report (RFC 3550 6.4.2) of the connection, with a report block once RTP has
         /// arrived on it; sent then carries the loss since the previous report.
         /// </summary>
-        private byte[] ReceiverReport(Connection connection, double now, out TRtcpData? sent)
+        private byte[] ReceiverReport(Connection connection, out TRtcpData? sent)
         {
             sent = null;
             var packet = new byte[connection.HasSource ? 32 : 8];
@@ -653,9 +523,8 @@ namespace NativeAudio
             {
                 return packet;
             }
-            var extendedMax = connection.Cycles + connection.MaxSeq;
-            var expected = extendedMax - connection.BaseSeq + 1;
-            var lost = Math.Clamp((long)expected - connection.Received, -0x800000, 0x7FFFFF);
+            var expected = (uint)(ushort)(connection.MaxSeq - connection.BaseSeq) + 1;
+            var lost = (long)expected - connection.Received;
             var expectedInterval = expected - connection.ExpectedPrior;
             var lostInterval = (long)expectedInterval - (connection.Received - connection.ReceivedPrior);
             connection.ExpectedPrior = expected;
@@ -664,13 +533,7 @@ namespace NativeAudio
 
             BinaryPrimitives.WriteUInt32BigEndian(packet.AsSpan(8), connection.SourceSsrc);
             BinaryPrimitives.WriteUInt32BigEndian(packet.AsSpan(12), (uint)(fraction << 24) | ((uint)lost & 0xFFFFFF));
-            BinaryPrimitives.WriteUInt32BigEndian(packet.AsSpan(16), extendedMax);
-            BinaryPrimitives.WriteUInt32BigEndian(packet.AsSpan(20), (uint)connection.Jitter);
-            if (connection.LastSrNtp != 0)
-            {
-                BinaryPrimitives.WriteUInt32BigEndian(packet.AsSpan(24), connection.LastSrNtp);
-                BinaryPrimitives.WriteUInt32BigEndian(packet.AsSpan(28), (uint)((now - connection.LastSrArrivalMs) * 65536 / 1000));
-            }
+            BinaryPrimitives.WriteUInt32BigEndian(packet.AsSpan(16), connection.MaxSeq);
             sent = new TRtcpData
             {
                 PacketLoss = expectedInterval == 0 || lostInterval <= 0 ? 0 : lostInterval * 100.0 / expectedInterval,

@@ -269,7 +269,6 @@ namespace Cynotor.Ng.Connections.Ssl.Private
             {
                 _EndPoint = null;
                 _ConnectEventArg = null;
-                _ClientReference = null;
             }
         }
     }
