@@ -608,8 +608,7 @@ namespace Cynotor.Vccb.Session.Call {
             masterSalt.Length);
         }
 
-        // The additional signaling message is not cleared here, so these fields and the reference
-        // add to whatever it already holds.
+        AdditionalCynotorVoipSignalingMessage.Instance.Clear();
         if (!String.IsNullOrWhiteSpace(Connection.ServiceProcessor)) {
           AdditionalCynotorVoipSignalingMessage.Instance.ieServiceProcessor.Present = true;
           AdditionalCynotorVoipSignalingMessage.Instance.ieServiceProcessor.m_sServiceProcessor =
@@ -930,6 +929,7 @@ namespace Cynotor.Vccb.Session.Call {
 
           // The state changes to Dialing before CallStarted fires, so listeners see Dialing.
           context.state = StateDialing.Instance;
+          NumberOfStartedCalls++;
 
           if (CallStarted != null) {
             CallStarted(this, new VoipCallEventArgs(context));
@@ -1047,7 +1047,6 @@ namespace Cynotor.Vccb.Session.Call {
           // Connect time is set before the state changes, so StateChanged listeners can read it.
           context._ConnectStart = DateTime.Now;
           context.state = StateConnected.Instance;
-          NumberOfStartedCalls++;
         }
       }
 
@@ -1167,7 +1166,6 @@ namespace Cynotor.Vccb.Session.Call {
         using (CLogTrace.FunctionEntry()) {
           context._ConnectStart = DateTime.Now;
           context.state = StateConnected.Instance;
-          NumberOfStartedCalls++;
         }
       }
 
