@@ -1,10 +1,11 @@
 using System;
 using Cynotor.Ng.LogTrace;
+using Cynotor.Ng.Messaging;
 using Messages;
 
 namespace Cynotor.Vccb.Session.ConnectionServer
 {
-  public class RelayToLocalAccessServer
+  public class RelayToLocalAccessServer : Cynotor.Vccb.Portal.ISession
   {
     public interface IRelayToLocalAccessServer
     {
@@ -12,6 +13,7 @@ namespace Cynotor.Vccb.Session.ConnectionServer
       void Failed( String error );
     }
     private IRelayToLocalAccessServer _IRelayToLocalAccessServer;
+    private object _SystemReferenceSession;
 
     public RelayToLocalAccessServer( Connection connection )
     {
@@ -99,7 +101,26 @@ namespace Cynotor.Vccb.Session.ConnectionServer
         // The payload takes EncodedBufferSize bytes from EncodedBuffer. The shared message
         // instance is only filled here.
         ConnectionServerMessage.Instance.iePayload.Data.Set( lam.EncodedBuffer, lam.EncodedBufferSize );
+        Cynotor.Vccb.Portal.Session.Start( _Connection, this, null, out _SystemReferenceSession, ConnectionServerMessage.Instance );
       }
+    }
+
+    // The reply comes back as the portal session's end, carrying the ConnectionServerMessage.
+    void Cynotor.Vccb.Portal.ISession.ISessionFailed( object systemReference, object clientReference, string description )
+    {
+      _State.RelayFailed( this, description );
+    }
+
+    void Cynotor.Vccb.Portal.ISession.ISessionMessage( object systemReference, object clientReference, CBinaryField data )
+    { }
+
+    void Cynotor.Vccb.Portal.ISession.ISessionStopped( object systemReference, object clientReference, CBinaryField data )
+    {
+      ConnectionServerMessage csm = new ConnectionServerMessage();
+      if( data != null && csm.Decode( data ) )
+        _State.RelaySuccess( this, csm );
+      else
+        _State.RelayFailed( this, "Error decoding ConnectionServerMessage" );
     }
     //
     // Valid states
