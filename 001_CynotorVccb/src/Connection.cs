@@ -1075,6 +1075,7 @@ namespace Cynotor.Vccb
                     {
                         context.StartConnectionSelectorTimer();
                     }
+                    vccb.state.ConnectionState = Cynotor.Vccb.State.ConnectionStateEnum.Connected;
                     context.state = Connection.StateConnected.Instance;
                     if (context.ConnectedEvent != null)
                     {
@@ -1159,6 +1160,7 @@ namespace Cynotor.Vccb
                 using (CLogTrace.FunctionEntry(0))
                 {
                     context.CancelEverything();
+                    vccb.state.ConnectionState = Cynotor.Vccb.State.ConnectionStateEnum.Null;
                     context.state = Connection.StateNull.Instance;
                 }
             }

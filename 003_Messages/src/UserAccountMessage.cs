@@ -296,6 +296,10 @@ namespace Messages
                 Voip,
                 Fax,
             };
+
+            public CStringField m_sName = new CStringField();
+            public CStringField m_sPhoneNr = new CStringField();
+            public CEnumField<EPhoneNrType> m_ePhoneNrType = new CEnumField<EPhoneNrType>();
         }
 
         public CIEArray<VoipClientContact> ieaVoipClientContact = new CIEArray<VoipClientContact>();

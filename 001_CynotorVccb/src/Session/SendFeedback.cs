@@ -75,10 +75,9 @@ namespace Cynotor.Vccb.Session
     {
       using (CLogTrace.FunctionEntry())
       {
-        // The request number is read from the shared outgoing message instance, not from the
-        // received message. Replies with other message types or no type are ignored.
-        if ((e.UserAccountMessage != null) && UserAccountMessage.Instance.ieClientReference.Present &&
-           (UserAccountMessage.Instance.ieClientReference.m_uiRequestNr.Value == _RequestId) &&
+        // Replies with another request number, other message types or no type are ignored.
+        if ((e.UserAccountMessage != null) && e.UserAccountMessage.ieClientReference.Present &&
+           (e.UserAccountMessage.ieClientReference.m_uiRequestNr.Value == _RequestId) &&
             e.UserAccountMessage.ieMessageType.Present)
         {
           switch (e.UserAccountMessage.ieMessageType.m_eMessageType.Value)

@@ -90,13 +90,21 @@ namespace Cynotor.Vccb.Session.Account
     private void AddEventHandlers()
     {
       using (CLogTrace.FunctionEntry())
+      {
+        vccb.connection.ConnectedEvent += new EventHandler(this.Connection_Connected);
+        vccb.connection.DisconnectedEvent += new EventHandler(this.Connection_Disconnected);
         vccb.connection.MessageEvent += new MessageEventHandler(this.Connection_Message);
+      }
     }
 
     private void RemoveEventHandlers()
     {
       using (CLogTrace.FunctionEntry())
+      {
+        vccb.connection.ConnectedEvent -= new EventHandler(this.Connection_Connected);
+        vccb.connection.DisconnectedEvent -= new EventHandler(this.Connection_Disconnected);
         vccb.connection.MessageEvent -= new MessageEventHandler(this.Connection_Message);
+      }
     }
 
     private void Connect()
@@ -214,6 +222,8 @@ namespace Cynotor.Vccb.Session.Account
           {
             context.Logoff();
             context.state = CreateNewUser.StateAccountLogoff.Instance;
+            // Logoff is done on return (the connection closed too).
+            context._State.AccountLogoffSuccess(context);
             return true;
           }
           if (vccb.connection.IsConnected)
@@ -254,6 +264,8 @@ namespace Cynotor.Vccb.Session.Account
           {
             context.Logoff();
             context.state = CreateNewUser.StateAccountLogoff.Instance;
+            // Logoff is done on return (the connection closed too).
+            context._State.AccountLogoffSuccess(context);
           }
           else
           {
