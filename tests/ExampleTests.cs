@@ -57,7 +57,8 @@ namespace Cynotor.Tests
 
             public void Dispose()
             {
-                _process.StandardInput.WriteLine("quit");
+                try { _process.StandardInput.WriteLine("quit"); }
+                catch (IOException) { }
                 if (!_process.WaitForExit(5000))
                     _process.Kill();
                 _process.Dispose();

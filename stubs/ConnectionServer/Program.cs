@@ -1,3 +1,4 @@
+// Console start of the stand-in connection server (Server.cs says what it stands in for).
 using System;
 using System.IO;
 using System.Threading;
