@@ -683,9 +683,10 @@ namespace Cynotor.Ng.Connections.Vtp
 			{
                 cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Send SessionMessage on Channel: {0}\n{1}", new object[] { ((ChannelInfo)channelReference).Channel, message.ToString() });
 
-                message.Encode();
+                // Copied out: the session message around it is encoded into the same shared buffer.
+                CBinaryField data = message;
 
-				sendSessionData(channelReference, message.EncodedBuffer, message.EncodedBufferSize, encryptionRequred);
+				sendSessionData(channelReference, data.Value, data.BufferLength, encryptionRequred);
 			}
 		}
 

@@ -268,8 +268,8 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                     }
                 }
 
-                // "-1" means no value. parseClientSetting maps it to the default.
-                return "-1"; // returns the default value
+                // null means no value: the callers keep their defaults.
+                return null;
             }
 
         }
