@@ -17,7 +17,7 @@ namespace Cynotor.Tests
         /// <summary>
         /// The example program: Send writes a command, Expect waits for a line it printed since.
         /// </summary>
-        sealed class ExampleProcess : IDisposable
+        internal sealed class ExampleProcess : IDisposable
         {
             readonly Process _process;
             readonly List<string> _lines = new List<string>();
@@ -65,7 +65,7 @@ namespace Cynotor.Tests
             }
         }
 
-        static Server StandIn(TimeSpan? ackInterval = null)
+        internal static Server StandIn(TimeSpan? ackInterval = null)
         {
             Framework.EnsureStarted();
             var server = new Server(Path.Combine(AppContext.BaseDirectory, "data.json"), 0, 0);
@@ -74,12 +74,12 @@ namespace Cynotor.Tests
             return server;
         }
 
-        static ExampleProcess Example(Server server, string type = "ssl")
+        internal static ExampleProcess Example(Server server, string type = "ssl")
         {
             return new ExampleProcess("127.0.0.1", (type == "tcp" ? server.TcpPort : server.TlsPort).ToString(), type);
         }
 
-        static ExampleProcess SignedIn(Server server)
+        internal static ExampleProcess SignedIn(Server server)
         {
             ExampleProcess example = Example(server);
             example.Send("logon alice secret");

@@ -43,6 +43,8 @@ namespace ConnectionServer
         public string PasswordHash { get; set; }
         public string DisplayName { get; set; }
         public List<PhoneNumber> PhoneNumbers { get; set; } = new List<PhoneNumber>();
+        /// <summary>The verification codes handed out and not yet used, by number.</summary>
+        [JsonIgnore] public Dictionary<string, string> Codes { get; } = new Dictionary<string, string>();
         public string VoipIn { get; set; } = "";
         public int Country { get; set; }
         public uint WxxProduct { get; set; }

@@ -89,18 +89,15 @@ namespace Cynotor.Vccb.Session.ConnectionServer
     {
       using( CLogTrace.FunctionEntry( 0 ) )
       {
-        // The message must be encoded before its buffer and size are copied into the payload.
-        lam.Encode();
-
         // ConnectionServerMessage.Instance is shared, so it is cleared before reuse to drop fields
         // from an earlier message.
         ConnectionServerMessage.Instance.Clear();
         ConnectionServerMessage.Instance.ieMessageType.Present = true;
         ConnectionServerMessage.Instance.ieMessageType.m_eMessageType = ConnectionServerMessage.MessageType.EMessageType.RELAY;
         ConnectionServerMessage.Instance.iePayload.Present = true;
-        // The payload takes EncodedBufferSize bytes from EncodedBuffer. The shared message
-        // instance is only filled here.
-        ConnectionServerMessage.Instance.iePayload.Data.Set( lam.EncodedBuffer, lam.EncodedBufferSize );
+        // The payload is a copy of the encoded message: the shared encode buffer is overwritten
+        // when the portal message is encoded.
+        ConnectionServerMessage.Instance.iePayload.Data = lam;
         Cynotor.Vccb.Portal.Session.Start( _Connection, this, null, out _SystemReferenceSession, ConnectionServerMessage.Instance );
       }
     }
