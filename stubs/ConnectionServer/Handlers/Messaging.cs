@@ -33,7 +33,8 @@ namespace ConnectionServer
         static readonly ConditionalWeakTable<Link, Call> Calls = new ConditionalWeakTable<Link, Call>();
 
         /// <summary>
-        /// Setup charge and tariff a minute of a leg to the number, or null without a route.
+        /// A call leg's setup charge and tariff a minute and an SMS's price to the number, or null
+        /// without a route.
         /// </summary>
         static (decimal Setup, decimal PerMinute, decimal Sms)? Tariff(User user, string number)
         {

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Security.Cryptography;
+using Cynotor.Ng.Misc;
 using Messages;
 using static ConnectionServer.Handlers;
 using EResult = Messages.VerificationServerMessage.Result.EVerificationResult;
@@ -22,7 +23,7 @@ namespace ConnectionServer
         static void SetPhoneNumbers(Link link, VoipClientAndConnectionServerMessage request)
         {
             UserAccountMessage.PhoneNr[] numbers = request.ieUserAccountMessage.Message.Value.iePhoneNrs.Where(n => n.m_sPhoneNr.Value != "").ToArray();
-            bool stored = link.User != null && numbers.All(n => LocalAccess.CountryOf(n.m_sPhoneNr.Value, link.User.Country) != Cynotor.Ng.Misc.NumberPlan.ECountry.cUnknown);
+            bool stored = link.User != null && numbers.All(n => LocalAccess.CountryOf(n.m_sPhoneNr.Value, link.User.Country) != NumberPlan.ECountry.cUnknown);
             if (stored)
                 link.User.PhoneNumbers = numbers.Select(n => new PhoneNumber { Number = n.m_sPhoneNr.Value, Type = n.m_ePhoneNrType.Value, Verified = Owned(link.User, n.m_sPhoneNr.Value)?.Verified == true }).ToList();
             UserAccountMessage reply = Result(UserAccountMessage.EMessageType.SetPhoneNrsRequest, stored, UserAccountMessage.EError.NumberNonexistant);
@@ -77,7 +78,7 @@ namespace ConnectionServer
             switch (message.ieMessageType.eMessageType.Value)
             {
                 case UserServerMessage.EMessageType.AddPhoneNr:
-                    if (user != null && LocalAccess.CountryOf(number, user.Country) == Cynotor.Ng.Misc.NumberPlan.ECountry.cUnknown)
+                    if (user != null && LocalAccess.CountryOf(number, user.Country) == NumberPlan.ECountry.cUnknown)
                         refused = "Not a phone number: " + number;
                     if (refused != null)
                         break;
