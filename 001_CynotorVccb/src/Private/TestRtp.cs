@@ -24,7 +24,8 @@ namespace Cynotor.Vccb.Private
     /// </summary>
     static uint paramTotalDnsTimeoutMs = 5000; // maximum DNS query time in MS before client switches to other media
     /// <summary>
-    /// Window for the UDP echo exchange, counted from the moment the connection comes up.
+    /// Window for the UDP echo exchange, counted from the start of the connection, so a connection
+    /// that never comes up fails the test too.
     /// </summary>
     static uint paramUdpTestTimeout = 3000;
     /// <summary>
@@ -291,8 +292,6 @@ namespace Cynotor.Vccb.Private
     {
       using (CLogTrace.FunctionEntry())
       {
-        // The test window starts when the link comes up, not when DNS finished.
-        CTimers.Instance.Start(paramUdpTestTimeout, this, null, out _SystemReferenceTimerUdpTestTimeout);
         CTimers.Instance.Start(paramUdpSendTimeoutMs, this, null, out _SystemReferenceTimerUdpSendTimeout);
         // The first packet goes out at once; the send timer paces the rest.
         SendBuffer();
@@ -493,6 +492,7 @@ namespace Cynotor.Vccb.Private
           sIpAddress += "dsfsfdsfd";
         }
 
+        CTimers.Instance.Start(paramUdpTestTimeout, this, null, out _SystemReferenceTimerUdpTestTimeout);
         cynotor.ng.connections.udp.Start(this, null, out _SystemReferenceUdpConnection, sIpAddress, 8192);
       }
     }

@@ -645,6 +645,7 @@ namespace Cynotor.Vccb.Session.Call {
         SimpleCallControlMessage.Instance.ieEndCause.m_eEndCause.Value =
           SimpleCallControlMessage.EndCause.EEndCause.NormalClearing;
 
+        AdditionalCynotorVoipSignalingMessage.Instance.Clear();
         if (CallInformation.IsPresent) {
           AdditionalCynotorVoipSignalingMessage.Instance.ieReference.Present = true;
           AdditionalCynotorVoipSignalingMessage.Instance.ieReference.m_bReferenceOwner = CallInformation.Initiator;

@@ -718,7 +718,9 @@ namespace Cynotor.Ng.Connections.Vtp
 				txSessionMessage.ieMessageType.m_eMessageType = encryptionRequred ? VtpSessionMessage.MessageType.EMessageType.EncryptedEndPointData : VtpSessionMessage.MessageType.EMessageType.EndPointData;
 
 				txSessionMessage.ieEndPointData.Present = true;
-				txSessionMessage.ieEndPointData.binData.Set(buffer, length);
+				// Copied: the data may lie in the shared buffer the session message is encoded into
+				// (the connection server's messages do).
+				txSessionMessage.ieEndPointData.binData.Set(buffer[..length], length);
 
 				sendMessage(txSessionMessage, channel.Channel, channel.ConnectionReference);
 			}
