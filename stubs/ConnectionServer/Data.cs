@@ -16,6 +16,7 @@ namespace ConnectionServer
     {
         public List<User> Users { get; set; } = new List<User>();
         public List<Label> Labels { get; set; } = new List<Label>();
+        public List<Tariff> Tariffs { get; set; } = new List<Tariff>();
         public List<Setting> ClientSettings { get; set; } = new List<Setting>();
         public List<FacebookToken> Facebook { get; set; } = new List<FacebookToken>();
 

@@ -16,10 +16,11 @@ namespace ConnectionServer
             cynotor.ng.Init("ConnectionServer", "1", 1, 0, 0);
             string data = args.Length > 2 ? args[2] : Path.Combine(AppContext.BaseDirectory, "data.json");
             using (var server = new Server(data, args.Length > 0 ? int.Parse(args[0]) : 0, args.Length > 1 ? int.Parse(args[1]) : 0))
+            using (var probe = new UdpEcho(UdpEcho.ProbePort))
             {
                 server.Arrived += Console.WriteLine;
                 server.Start();
-                Console.WriteLine($"listening on 127.0.0.1, tcp {server.TcpPort}, tls {server.TlsPort}");
+                Console.WriteLine($"listening on 127.0.0.1, tcp {server.TcpPort}, tls {server.TlsPort}, rtp probe echo udp {probe.Port}");
                 Thread.Sleep(Timeout.Infinite);
             }
         }

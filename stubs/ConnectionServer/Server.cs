@@ -41,6 +41,12 @@ namespace ConnectionServer
 
         public Data Data { get; }
 
+        /// <summary>
+        /// The media gateway's RTP and RTCP ends that calls are given (UdpEcho.cs).
+        /// </summary>
+        public UdpEcho Rtp { get; } = new UdpEcho(0);
+        public UdpEcho Rtcp { get; } = new UdpEcho(0);
+
         public int TcpPort => ((IPEndPoint)_tcp.LocalEndpoint).Port;
 
         public int TlsPort => ((IPEndPoint)_tls.LocalEndpoint).Port;
@@ -99,6 +105,8 @@ namespace ConnectionServer
                 foreach (Link link in _links)
                     link.Close();
             _certificate.Dispose();
+            Rtp.Dispose();
+            Rtcp.Dispose();
         }
     }
 
@@ -128,6 +136,8 @@ namespace ConnectionServer
         public User User { get; set; }
         public string Nonce { get; set; }
         public ulong Tick { get; set; }
+        /// <summary>Its calls, alerting or connected (Handlers/CallControl.cs).</summary>
+        public List<Call> Calls { get; } = new List<Call>();
 
         internal void Run()
         {

@@ -3,10 +3,11 @@
 // start) that speaks the tunnel's framing with the project's own VTP messages: it takes the
 // client's identification, echoes the probe packets, answers a PAS channel's info request with its
 // own address as the proxy list and the "connectionserver", "vtpwebgateway" and "vtptcpproxy"
-// records it was given, relays TCP channels to real TCP connections and RTP channels to UDP (adding
-// and stripping the 12-byte RTP header), and serves a channel to the "vtpwebgateway" end point
-// itself: a plain HTTP GET of the requested URL, whose body goes back in chunks. A channel ends
-// with EndSession from either side, answered by the other.
+// records it was given, relays TCP channels to real TCP connections (each session message one data
+// frame of the connection server's framing, DataProtocol.Cynotor, both ways) and RTP channels to
+// UDP (adding and stripping the 12-byte RTP header), and serves a channel to the "vtpwebgateway"
+// end point itself: a plain HTTP GET of the requested URL, whose body goes back in chunks. A
+// channel ends with EndSession from either side, answered by the other.
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
@@ -20,6 +21,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
+using Cynotor.Ng.Connections;
 using Cynotor.Ng.Connections.Vtp.messages;
 using Cynotor.Ng.Messaging;
 using Control = Cynotor.Ng.Connections.Vtp.messages.VtpClientMessage.MessageType.EMessageType;
@@ -400,7 +402,7 @@ namespace VtpProxy
                     case Kind.Tcp:
                         try
                         {
-                            channel.Tcp.GetStream().Write(data);
+                            channel.Tcp.GetStream().Write([.. DataProtocolHeader.Message(DataProtocol.Cynotor, data.Length), .. data]);
                         }
                         catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException)
                         {
@@ -546,12 +548,18 @@ namespace VtpProxy
                     }
                 }
                 SendControl(Control.VtpTcpConnectionEstablished, channel.Number, 0, null);
-                byte[] buffer = new byte[ChunkSize];
+                byte[] header = new byte[5];
                 try
                 {
-                    int count;
-                    while ((count = tcp.GetStream().Read(buffer)) > 0)
-                        SendSession(channel.Number, buffer, count);
+                    // Data frames go on, one session message each; the others are the link's own.
+                    while (true)
+                    {
+                        tcp.GetStream().ReadExactly(header);
+                        byte[] payload = new byte[BinaryPrimitives.ReadInt32BigEndian(header)];
+                        tcp.GetStream().ReadExactly(payload);
+                        if (header[4] == (byte)DataProtocolHeader.EMessageType.Data)
+                            SendSession(channel.Number, payload, payload.Length);
+                    }
                 }
                 catch (IOException)
                 {
