@@ -17,7 +17,8 @@ namespace Example
     }
 
     /// <summary>
-    /// The library's host as a console program: Example address port [tcp|ssl|vtp]. It starts the
+    /// The library's host as a console program: Example address port [tcp|ssl|vtp|auto [vtp proxy]]
+    /// (auto or nothing: the automatic choice; vtp proxy: the proxy's IPv4 address). It starts the
     /// framework and the library, then reads one command per line from standard input and makes
     /// the command's one library call under the framework's lock. Everything the library reports
     /// is printed as one line: "state X value", "event Name values", "callback Session.Member
@@ -39,7 +40,7 @@ namespace Example
         {
             if (args.Length < 2)
             {
-                Console.WriteLine("usage: Example address port [tcp|ssl|vtp]");
+                Console.WriteLine("usage: Example address port [tcp|ssl|vtp|auto [vtp proxy]]");
                 return 1;
             }
             // SendFeedback takes the application type from this name.
@@ -49,8 +50,8 @@ namespace Example
             {
                 vccb.extensions.audio = new VoipCommonCodeBase.Extension.AudioExtension();
                 vccb.Start(args[0], host, host, host, host, host, true, cynotor.ng.ApplicationName, 1, 0, 0);
-                Connection.ConnectionTypeEnum? type = args.Length > 2 ? Enum.Parse<Connection.ConnectionTypeEnum>(args[2], true) : null;
-                vccb.connection.SetConnectionParameters(args[0], int.Parse(args[1]), type, null, null, null);
+                Connection.ConnectionTypeEnum? type = args.Length > 2 && args[2] != "auto" ? Enum.Parse<Connection.ConnectionTypeEnum>(args[2], true) : null;
+                vccb.connection.SetConnectionParameters(args[0], int.Parse(args[1]), type, args.ElementAtOrDefault(3), null, null);
                 vccb.state.ConnectionStateChanged += (s, e) => Print("state Connection", vccb.state.ConnectionState);
                 vccb.state.AccountStateChanged += (s, e) => Print("state Account", vccb.state.AccountState);
                 vccb.account.SigningInEvent += (s, e) => Print("event SigningIn");

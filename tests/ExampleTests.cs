@@ -17,7 +17,7 @@ namespace Cynotor.Tests
         /// <summary>
         /// The example program: Send writes a command, Expect waits for a line it printed since.
         /// </summary>
-        sealed class ExampleProcess : IDisposable
+        internal sealed class ExampleProcess : IDisposable
         {
             readonly Process _process;
             readonly List<string> _lines = new List<string>();
@@ -47,10 +47,10 @@ namespace Cynotor.Tests
             /// <summary>
             /// The first line starting with the text printed since the last Send.
             /// </summary>
-            public string Expect(string start)
+            public string Expect(string start, int milliseconds = 10000)
             {
                 string line = null;
-                Assert.True(Framework.WaitFor(() => { lock (_lines) return (line = _lines.Skip(_mark).FirstOrDefault(l => l.StartsWith(start))) != null; }, 10000),
+                Assert.True(Framework.WaitFor(() => { lock (_lines) return (line = _lines.Skip(_mark).FirstOrDefault(l => l.StartsWith(start))) != null; }, milliseconds),
                     "No \"" + start + "\" in:\n" + string.Join("\n", _lines));
                 return line;
             }
@@ -65,7 +65,7 @@ namespace Cynotor.Tests
             }
         }
 
-        static Server StandIn(TimeSpan? ackInterval = null)
+        internal static Server StandIn(TimeSpan? ackInterval = null)
         {
             Framework.EnsureStarted();
             var server = new Server(Path.Combine(AppContext.BaseDirectory, "data.json"), 0, 0);
