@@ -23,7 +23,10 @@ namespace Example
             ExtensionInterfaceImplementor.Instance.QualityChanged += CallQualityChanged;
             _call = call;
             bool started = call.Start(a[0], a.ElementAtOrDefault(1), a.ElementAtOrDefault(2));
-            Print("result call", started, started ? "" : call.EndCause);
+            if (started)
+                Print("result call", started);
+            else
+                Print("result call", started, call.EndCause);
         }
 
         static void CallStateChanged(Voip call, VoipCallStateChangedEventArgs e)
