@@ -47,10 +47,10 @@ namespace Cynotor.Tests
             /// <summary>
             /// The first line starting with the text printed since the last Send.
             /// </summary>
-            public string Expect(string start)
+            public string Expect(string start, int milliseconds = 10000)
             {
                 string line = null;
-                Assert.True(Framework.WaitFor(() => { lock (_lines) return (line = _lines.Skip(_mark).FirstOrDefault(l => l.StartsWith(start))) != null; }, 10000),
+                Assert.True(Framework.WaitFor(() => { lock (_lines) return (line = _lines.Skip(_mark).FirstOrDefault(l => l.StartsWith(start))) != null; }, milliseconds),
                     "No \"" + start + "\" in:\n" + string.Join("\n", _lines));
                 return line;
             }
