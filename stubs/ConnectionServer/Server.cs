@@ -1,5 +1,6 @@
 // Stands in for the connection server and the servers behind it (user server, error server,
-// client settings server, the Facebook sign-in check), which can't be had: it listens on
+// client settings server, verification, local access, SMS, phone-to-phone, GSM proxy and call
+// control servers, a media echo, the Facebook sign-in check), which can't be had: it listens on
 // 127.0.0.1 over TCP and over TLS (a self-signed certificate made at start) with the project's
 // own framing and messages, keeps its users and their data in memory (seeded from data.json) and
 // computes every answer from that state (Handlers/).
