@@ -683,10 +683,9 @@ namespace Cynotor.Ng.Connections.Vtp
 			{
                 cynotor.ng.logtrace.FwTrace(Activity.Vtp, "Send SessionMessage on Channel: {0}\n{1}", new object[] { ((ChannelInfo)channelReference).Channel, message.ToString() });
 
-                // Copied out: the session message around it is encoded into the same shared buffer.
-                CBinaryField data = message;
+                message.Encode();
 
-				sendSessionData(channelReference, data.Value, data.BufferLength, encryptionRequred);
+				sendSessionData(channelReference, message.EncodedBuffer, message.EncodedBufferSize, encryptionRequred);
 			}
 		}
 
