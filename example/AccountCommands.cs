@@ -37,7 +37,7 @@ namespace Example
         static void Account(string[] a)
         {
             CAccount account = vccb.account;
-            Print("result account", account.DisplayName, "phones=" + string.Join(",", account.PhoneNrs.Select(p => p.PhoneNr + ":" + p.PhoneNrType + (p.Verified ? ":verified" : ""))),
+            Print("result account", account.DisplayName, "phones=" + Numbers(account.PhoneNrs),
                 "voipin=" + account.VoipInPhoneNr, "country=" + account.eCountry, "wxx=" + account.WxxProductNr, "publicaddress=" + account.PublicAddress);
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Cynotor.Vccb;
 using Cynotor.Vccb.Account.Profile;
@@ -79,11 +80,16 @@ namespace Example
         /// </summary>
         static PhoneNrInfo Phone(string number) => vccb.account.PhoneNrs.FirstOrDefault(p => p.PhoneNr == number) ?? new PhoneNrInfo { PhoneNr = number };
 
+        /// <summary>
+        /// number:type[:verified],...
+        /// </summary>
+        static string Numbers(IEnumerable<PhoneNrInfo> numbers) => string.Join(",", numbers.Select(p => p.PhoneNr + ":" + p.PhoneNrType + (p.Verified ? ":verified" : "")));
+
         static ECountry Country(string[] a, int index) => a.Length > index ? (ECountry)int.Parse(a[index]) : vccb.account.eCountry;
 
         class ProfileCallbacks : SetPhoneNumbers.ISetPhoneNumbers, RequestCode.IRequestCode, VerifyCode.ValviVioCode, INarrator, ISms, IValidateCode, IAddPhoneNr, IDeletePhoneNr, ICheckAllowed, RelayToLocalAccessServer.IRelayToLocalAccessServer
         {
-            void SetPhoneNumbers.ISetPhoneNumbers.Success(PhonenumberList list) => Print("callback SetPhoneNumbers.Success", string.Join(",", list.Select(p => p.PhoneNr + ":" + p.PhoneNrType + (p.Verified ? ":verified" : ""))));
+            void SetPhoneNumbers.ISetPhoneNumbers.Success(PhonenumberList list) => Print("callback SetPhoneNumbers.Success", Numbers(list));
             void SetPhoneNumbers.ISetPhoneNumbers.Failed(string error) => Print("callback SetPhoneNumbers.Failed", error);
             void RequestCode.IRequestCode.Progress() => Print("callback RequestCode.Progress");
             void RequestCode.IRequestCode.Success() => Print("callback RequestCode.Success");

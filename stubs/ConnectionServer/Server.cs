@@ -15,6 +15,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Cynotor.Ng.Connections;
+using Cynotor.Ng.Messaging;
 using Messages;
 
 namespace ConnectionServer
@@ -205,10 +206,8 @@ namespace ConnectionServer
         /// </summary>
         public void Send(VoipClientAndConnectionServerMessage message)
         {
-            message.Encode();
-            byte[] payload = new byte[message.EncodedBufferSize];
-            Array.Copy(message.EncodedBuffer, payload, payload.Length);
-            Write(DataProtocolHeader.Message(DataProtocol.Cynotor, payload.Length), payload);
+            CBinaryField payload = message;
+            Write(DataProtocolHeader.Message(DataProtocol.Cynotor, payload.BufferLength), payload.Value);
         }
 
         void Write(byte[] header, byte[] payload)

@@ -452,11 +452,16 @@ namespace VtpProxy
             private VtpSessionMessage Session(CMessage message)
             {
                 CBinaryField data = message;
+                return Session(data.Value, data.BufferLength);
+            }
+
+            private VtpSessionMessage Session(byte[] data, int count)
+            {
                 _session.Clear();
                 _session.ieMessageType.Present = true;
                 _session.ieMessageType.m_eMessageType = VtpSessionMessage.MessageType.EMessageType.EndPointData;
                 _session.ieEndPointData.Present = true;
-                _session.ieEndPointData.binData = data;
+                _session.ieEndPointData.binData.Set(data, count);
                 return _session;
             }
 
@@ -464,14 +469,7 @@ namespace VtpProxy
             {
                 byte[] frame;
                 lock (cynotor.ng.synchronization)
-                {
-                    _session.Clear();
-                    _session.ieMessageType.Present = true;
-                    _session.ieMessageType.m_eMessageType = VtpSessionMessage.MessageType.EMessageType.EndPointData;
-                    _session.ieEndPointData.Present = true;
-                    _session.ieEndPointData.binData.Set(data, count);
-                    frame = Frame(number, _session);
-                }
+                    frame = Frame(number, Session(data, count));
                 Write(frame);
             }
 

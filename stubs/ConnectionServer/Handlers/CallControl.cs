@@ -171,12 +171,7 @@ namespace ConnectionServer
             invoice.ieTotalChargeForCall.m_i64Charge = Millionths(charge);
             link.Server.Record($"CallEnded {call.Reference} duration={duration} charge={charge}");
             link.Send(end);
-            UserAccountMessage balance = Handlers.Reply(UserAccountMessage.EMessageType.eGetBalanceResponse);
-            balance.ieBalance.Present = true;
-            // The client shows the value divided by -100000.
-            balance.ieBalance.m_i64Balance = (long)(call.User.Balance * -100000);
-            balance.ieBalance.m_sCurrency = call.User.Currency;
-            link.Send(Handlers.Envelope(balance));
+            Handlers.SendBalance(link, call.User);
         }
 
         /// <summary>

@@ -119,6 +119,18 @@ namespace ConnectionServer
             return envelope;
         }
 
+        /// <summary>
+        /// Pushes the user's balance to the client, which shows the value divided by -100000.
+        /// </summary>
+        public static void SendBalance(Link link, User user)
+        {
+            UserAccountMessage balance = Reply(UserAccountMessage.EMessageType.eGetBalanceResponse);
+            balance.ieBalance.Present = true;
+            balance.ieBalance.m_i64Balance = (long)(user.Balance * -100000);
+            balance.ieBalance.m_sCurrency = user.Currency;
+            link.Send(Envelope(balance));
+        }
+
         public static UserAccountMessage Reply(UserAccountMessage.EMessageType type)
         {
             var reply = new UserAccountMessage();

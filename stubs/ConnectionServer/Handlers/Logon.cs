@@ -110,12 +110,7 @@ namespace ConnectionServer
             foreach (PhoneNumber contact in user.Contacts)
                 contacts.ieaVoipClientContact.Add(new UserAccountMessage.VoipClientContact { Present = true, m_sName = contact.Name, m_sPhoneNr = contact.Number, m_ePhoneNrType = contact.Type });
             link.Send(Envelope(contacts));
-            UserAccountMessage balance = Reply(UserAccountMessage.EMessageType.eGetBalanceResponse);
-            balance.ieBalance.Present = true;
-            // The client shows the value divided by -100000.
-            balance.ieBalance.m_i64Balance = (long)(user.Balance * -100000);
-            balance.ieBalance.m_sCurrency = user.Currency;
-            link.Send(Envelope(balance));
+            SendBalance(link, user);
             // The client takes this as the end of the contacts.
             link.Send(Envelope(Reply(UserAccountMessage.EMessageType.eGetLabelsResponse)));
         }

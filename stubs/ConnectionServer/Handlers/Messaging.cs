@@ -164,11 +164,7 @@ namespace ConnectionServer
         {
             user.Balance -= Math.Round(amount, 5);
             link.Server.Record($"Charged {user.Name} {Math.Round(amount, 5)} {user.Currency}, balance {user.Balance}");
-            UserAccountMessage balance = Reply(UserAccountMessage.EMessageType.eGetBalanceResponse);
-            balance.ieBalance.Present = true;
-            balance.ieBalance.m_i64Balance = (long)(user.Balance * -100000);
-            balance.ieBalance.m_sCurrency = user.Currency;
-            link.Send(Envelope(balance));
+            SendBalance(link, user);
         }
     }
 }
