@@ -23,7 +23,7 @@ namespace Cynotor.Tests
         public class Servers : IDisposable
         {
             public readonly TcpListener TcpEcho = new TcpListener(IPAddress.Loopback, 0);
-            public readonly UdpClient UdpEcho = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            public readonly ConnectionServer.UdpEcho UdpEcho = new ConnectionServer.UdpEcho(0);
             public readonly HttpListener Http = new HttpListener();
             public readonly string Url;
             public readonly byte[] Page = Enumerable.Range(0, 10000).Select(i => (byte)i).ToArray();
@@ -41,7 +41,6 @@ namespace Cynotor.Tests
                 Http.Prefixes.Add(Url);
                 Http.Start();
                 Run(() => { while (true) { TcpClient peer = TcpEcho.AcceptTcpClient(); Interlocked.Increment(ref OpenTcp); Run(() => Echo(peer)); } });
-                Run(() => { IPEndPoint from = null; while (true) UdpEcho.Send(UdpEcho.Receive(ref from), from); });
                 Run(() => { while (true) using (HttpListenerResponse response = Http.GetContext().Response) response.OutputStream.Write(Page); });
                 var tcpEcho = (IPEndPoint)TcpEcho.LocalEndpoint;
                 Proxy = new VtpProxy.Proxy(tcpEcho, new IPEndPoint(IPAddress.Loopback, VtpProxy.Proxy.Port), tcpEcho);
@@ -179,14 +178,22 @@ namespace Cynotor.Tests
             Cancel(tunnel);
         }
 
-        [Fact]
-        public void ConnectionServerChannelRelaysToTcp()
+        /// <summary>
+        /// A tunnel through the enforced proxy with a session to "connectionserver", the TCP echo.
+        /// </summary>
+        static Tunnel ConnectionServerSession(out object session)
         {
             Tunnel tunnel = Connect(new Settings(), "127.0.0.1");
-            object session;
             lock (cynotor.ng.synchronization)
                 Assert.True(cynotor.ng.connections.vtp.connectionserver.Start(tunnel.Client, tunnel, null, out session, null, null));
             Assert.True(Until(() => tunnel.SessionUp), tunnel.SessionFailure);
+            return tunnel;
+        }
+
+        [Fact]
+        public void ConnectionServerChannelRelaysToTcp()
+        {
+            Tunnel tunnel = ConnectionServerSession(out object session);
             lock (cynotor.ng.synchronization)
                 cynotor.ng.connections.vtp.connectionserver.Send(session, Encoding.ASCII.GetBytes("hello"));
             Assert.True(Until(() => Encoding.ASCII.GetString(tunnel.Data.ToArray()) == "hello"));
@@ -201,7 +208,7 @@ namespace Cynotor.Tests
             object media;
             lock (cynotor.ng.synchronization)
             {
-                Assert.True(cynotor.ng.connections.vtp.media.Start(tunnel.Client, tunnel, null, out media, "127.0.0.1", ((IPEndPoint)_servers.UdpEcho.Client.LocalEndPoint).Port, 8, 160, 160));
+                Assert.True(cynotor.ng.connections.vtp.media.Start(tunnel.Client, tunnel, null, out media, "127.0.0.1", _servers.UdpEcho.Port, 8, 160, 160));
                 cynotor.ng.connections.vtp.media.Send(media, payload);
             }
             Assert.True(Until(() => tunnel.Rtp.Count > 0), tunnel.SessionFailure);
@@ -231,11 +238,7 @@ namespace Cynotor.Tests
         [Fact]
         public void CancelOfAConnectedTunnelEndsItsSessions()
         {
-            Tunnel tunnel = Connect(new Settings(), "127.0.0.1");
-            object session;
-            lock (cynotor.ng.synchronization)
-                Assert.True(cynotor.ng.connections.vtp.connectionserver.Start(tunnel.Client, tunnel, null, out session, null, null));
-            Assert.True(Until(() => tunnel.SessionUp), tunnel.SessionFailure);
+            Tunnel tunnel = ConnectionServerSession(out object session);
             lock (cynotor.ng.synchronization)
                 cynotor.ng.connections.vtp.connectionserver.Send(session, new byte[] { 1 });
             Assert.True(Until(() => tunnel.Data.Count == 1));
