@@ -157,11 +157,6 @@ namespace VtpProxy
             private readonly PasClientMessage _pas = new PasClientMessage();
             private readonly WebGatewayMessage _web = new WebGatewayMessage();
 
-            /// <summary>
-            /// The client's identification: description and version.
-            /// </summary>
-            public string Identification;
-
             public Link(Proxy proxy, TcpClient client)
             {
                 _proxy = proxy;
@@ -309,11 +304,6 @@ namespace VtpProxy
                     {
                         rtp.PayloadType = _control.ieRtpVarPayloadSessionInfo.payloadType.Value;
                         rtp.FrameSize = _control.ieRtpVarPayloadSessionInfo.samplesPerFrame.Value;
-                    }
-                    if (type == Control.ClientIdentification)
-                    {
-                        VtpClientMessage.ClientIdentification id = _control.ieClientIdentification;
-                        Identification = string.Format("{0} {1}.{2}.{3}", id.description.Value, id.majorVersion.Value, id.minorVersion.Value, id.build.Value);
                     }
                 }
 
