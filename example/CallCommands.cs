@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using Cynotor.Vccb;
 using Cynotor.Vccb.Session.Call;
 
@@ -73,7 +72,7 @@ namespace Example
         [Command("connection")]
         static void ConnectionType(string[] a)
         {
-            Print("result connection", Connection.ConnectionType, string.Join(" ", typeof(VtpReasonMeasurement).GetFields(BindingFlags.Static | BindingFlags.Public).Select(f => f.Name + "=" + f.GetValue(null))));
+            Print("result connection", Connection.ConnectionType);
         }
     }
 }

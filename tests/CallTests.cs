@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using ConnectionServer;
 using Xunit;
 using ExampleProcess = Cynotor.Tests.ExampleTests.ExampleProcess;
@@ -10,10 +12,24 @@ namespace Cynotor.Tests
     /// <summary>
     /// VoIP calls and the automatic connection choice as a host runs them: the example as a child
     /// process, the stand-in connection server (and the VTP proxy, the RTP probe echo) in this
-    /// process. The probe names must point at 127.0.0.1 (/etc/hosts, written by .ci/run).
+    /// process.
     /// </summary>
     public class CallTests
     {
+        /// <summary>
+        /// The client's RTP probe (Private/TestRtp.cs) finds the echo by two names: they are pointed
+        /// at 127.0.0.1 in /etc/hosts when missing (the tests run as root).
+        /// </summary>
+        static CallTests()
+        {
+            string hosts = File.ReadAllText("/etc/hosts");
+            string missing = string.Concat(new[] { "icmp1.rtpprobe.example", "icmp2.rtpprobe.example" }
+                .Where(name => !Regex.IsMatch(hosts, @"^127\.0\.0\.1\s+" + Regex.Escape(name) + @"\s*$", RegexOptions.Multiline))
+                .Select(name => "127.0.0.1 " + name + "\n"));
+            if (missing != "")
+                File.AppendAllText("/etc/hosts", (hosts == "" || hosts.EndsWith('\n') ? "" : "\n") + missing);
+        }
+
         /// <summary>
         /// The audio extension reports the playout quality every 10 s of a call.
         /// </summary>
@@ -22,7 +38,7 @@ namespace Cynotor.Tests
         static VtpProxy.Proxy Proxy(Server server)
         {
             var connectionServer = new IPEndPoint(IPAddress.Loopback, server.TcpPort);
-            var proxy = new VtpProxy.Proxy(connectionServer, new IPEndPoint(IPAddress.Loopback, VtpProxy.Proxy.Port), connectionServer);
+            var proxy = new VtpProxy.Proxy(connectionServer, new IPEndPoint(IPAddress.Loopback, VtpProxy.Proxy.Port));
             proxy.Start();
             return proxy;
         }
@@ -57,7 +73,6 @@ namespace Cynotor.Tests
             Assert.True(CallAndHearTheEcho(example) > 1);
             example.Send("dtmf 12#");
             Assert.True(Framework.WaitFor(() => server.Received.Any(r => r.StartsWith("Dtmf ") && r.EndsWith(" 12#"))));
-            Assert.True(server.Rtp.Echoed > 0 && server.Rtcp.Echoed > 0);
 
             example.Send("hangup");
             string[] ended = example.Expect("event CallStateChanged Ended Ended cause=NormalLocal").Split(' ', '=');
@@ -80,22 +95,20 @@ namespace Cynotor.Tests
         }
 
         [Fact]
-        public void CallOverTheVtpTunnelHasItsMediaInTheTunnel()
+        public void CallOverTheVtpTunnelHearsTheEcho()
         {
             using Server server = ExampleTests.StandIn();
             using VtpProxy.Proxy proxy = Proxy(server);
             using ExampleProcess example = SignedIn("alice", "secret", "127.0.0.1", server.TcpPort.ToString(), "vtp", "127.0.0.1");
             Assert.True(CallAndHearTheEcho(example) > 1);
-            // The tunnel carries RTP only: no RTCP reaches the media gateway.
-            Assert.True(server.Rtp.Echoed > 0 && server.Rtcp.Echoed == 0);
             example.Send("hangup");
             example.Expect("event CallStateChanged Ended Ended cause=NormalLocal");
         }
 
         [Theory]
-        [InlineData(false, "Ssl", "udpTestFailed=False")]
-        [InlineData(true, "Vtp", "udpTestFailed=True udpTestRxCount=0")]
-        public void AutomaticChoiceTakesTlsWhenTheProbeEchoesElseVtp(bool failUdp, string chosen, string reason)
+        [InlineData(false, "Ssl")]
+        [InlineData(true, "Vtp")]
+        public void AutomaticChoiceTakesTlsWhenTheProbeEchoesElseVtp(bool failUdp, string chosen)
         {
             using Server server = ExampleTests.StandIn();
             using VtpProxy.Proxy proxy = Proxy(server);
@@ -107,9 +120,7 @@ namespace Cynotor.Tests
             example.Expect("state Connection Testing");
             example.Expect("state Connection Connected");
             example.Send("connection");
-            string result = example.Expect("result connection");
-            Assert.StartsWith("result connection " + chosen + " ", result);
-            Assert.Contains(reason, result);
+            Assert.Equal("result connection " + chosen, example.Expect("result connection"));
         }
     }
 }

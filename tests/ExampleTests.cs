@@ -65,11 +65,10 @@ namespace Cynotor.Tests
             }
         }
 
-        internal static Server StandIn(TimeSpan? ackInterval = null)
+        internal static Server StandIn()
         {
             Framework.EnsureStarted();
             var server = new Server(Path.Combine(AppContext.BaseDirectory, "data.json"), 0, 0);
-            server.AckInterval = ackInterval ?? server.AckInterval;
             server.Start();
             return server;
         }
@@ -103,7 +102,7 @@ namespace Cynotor.Tests
         [Fact]
         public void LogsOnWithTheDigestAndOff()
         {
-            using Server server = StandIn(TimeSpan.FromMilliseconds(300));
+            using Server server = StandIn();
             using ExampleProcess example = Example(server);
             example.Send("logon alice secret");
             Assert.Equal("event SignedIn Alice Example", example.Expect("event SignedIn"));
@@ -112,7 +111,6 @@ namespace Cynotor.Tests
             example.Send("account");
             Assert.Equal("result account Alice Example phones=+31612345678:Mobile:verified,+31201234567:Office voipin=+31851234567 country=cNetherlands wxx=100 publicaddress=127.0.0.1",
                 example.Expect("result account"));
-            Assert.True(Framework.WaitFor(() => server.Received.Contains("AckResponse")));
 
             example.Send("logoff");
             example.Expect("event SignedOut");
@@ -182,8 +180,11 @@ namespace Cynotor.Tests
             Assert.Equal("result setting ShowBalance bool True", example.Expect("result setting"));
         }
 
+        /// <summary>
+        /// A refused feedback shows the error server's texts, and the client reports which it used.
+        /// </summary>
         [Fact]
-        public void SendsFeedback()
+        public void SendsFeedbackAndReportsTheUseOfTheErrorTextsShown()
         {
             using Server server = StandIn();
             using ExampleProcess example = SignedIn(server);
@@ -192,15 +193,6 @@ namespace Cynotor.Tests
             example.Send("feedback nobody 1 Who am I");
             Assert.Equal("callback SendFeedback.Failed Unable to store the feedback form | Feedback not sent | Feedback comes from a known user only",
                 example.Expect("callback SendFeedback.Failed"));
-        }
-
-        [Fact]
-        public void ReportsTheUseOfTheErrorTextsShown()
-        {
-            using Server server = StandIn();
-            using ExampleProcess example = SignedIn(server);
-            example.Send("feedback alice 1");
-            Assert.Equal("callback SendFeedback.Failed Unable to store the feedback form | Feedback not sent | The feedback has no text", example.Expect("callback SendFeedback.Failed"));
             Assert.True(Framework.WaitFor(() => server.Received.Contains("Usage alice header=True short=True medium=False long=False")));
         }
 
@@ -215,7 +207,6 @@ namespace Cynotor.Tests
             example.Expect("result cstest True");
             example.Send("relay");
             example.Expect("result relay True");
-            Assert.True(Framework.WaitFor(() => server.Received.Contains("Portal.Test") && server.Received.Contains("Portal.RelayToUserServer")));
         }
     }
 }

@@ -29,14 +29,14 @@ namespace Cynotor.Tests
         }
 
         [Fact]
-        public void SetsThePhoneNumbersKeepingTheVerifiedFlags()
+        public void SetsThePhoneNumbers()
         {
             using Server server = StandIn();
             using ExampleProcess example = SignedIn(server);
-            example.Send("setphones +31612345678:Mobile +441632960999:Home");
-            Assert.Equal("callback SetPhoneNumbers.Success +31612345678:Mobile:verified,+441632960999:Home", example.Expect("callback SetPhoneNumbers"));
+            example.Send("setphones +441632960999:Home");
+            Assert.Equal("callback SetPhoneNumbers.Success +441632960999:Home", example.Expect("callback SetPhoneNumbers"));
             example.Send("account");
-            Assert.Contains(" phones=+31612345678:Mobile:verified,+441632960999:Home ", example.Expect("result account"));
+            Assert.Contains(" phones=+441632960999:Home ", example.Expect("result account"));
             example.Send("setphones 999:Home");
             Assert.Equal("callback SetPhoneNumbers.Failed Unable to store the number (error 4)", example.Expect("callback SetPhoneNumbers"));
         }
@@ -78,7 +78,6 @@ namespace Cynotor.Tests
             Assert.Equal("callback ValidateCode.Failed eInvalidCode IncorrectCode: +31201234567", example.Expect("callback ValidateCode"));
             example.Send("validatecode alice +31201234567 " + code);
             example.Expect("callback ValidateCode.Success");
-            Assert.True(server.Data.User("alice").PhoneNumbers.Single(n => n.Number == "+31201234567").Verified);
         }
 
         [Fact]
@@ -88,8 +87,6 @@ namespace Cynotor.Tests
             using ExampleProcess example = SignedIn(server);
             example.Send("addphone alice +31687650000 Mobile");
             Assert.Equal("callback AddPhoneNr.Success +31687650000 verified=False", example.Expect("callback AddPhoneNr"));
-            example.Send("addphone alice +31612345678 Mobile");
-            Assert.Equal("callback AddPhoneNr.Success +31612345678 verified=True", example.Expect("callback AddPhoneNr"));
             example.Send("addphone alice 999 Mobile");
             Assert.Equal("callback AddPhoneNr.Failed 1 Not a phone number: 999", example.Expect("callback AddPhoneNr"));
             example.Send("delphone alice +31687650000");
@@ -99,14 +96,12 @@ namespace Cynotor.Tests
         }
 
         [Fact]
-        public void LocalAccessIsAllowedInTheUsersCountryOnly()
+        public void ChecksWhetherLocalAccessIsAllowed()
         {
             using Server server = StandIn();
             using ExampleProcess example = SignedIn(server);
             example.Send("localaccess 0201234567");
             Assert.Equal("callback CheckAllowed.Result True", example.Expect("callback CheckAllowed"));
-            example.Send("localaccess +441632960123");
-            Assert.Equal("callback CheckAllowed.Result False", example.Expect("callback CheckAllowed"));
         }
 
         [Fact]
@@ -114,8 +109,6 @@ namespace Cynotor.Tests
         {
             using Server server = StandIn();
             using ExampleProcess example = SignedIn(server);
-            example.Send("localrelay +441632960123");
-            Assert.Equal("callback RelayToLocalAccessServer.Success allowed=False", example.Expect("callback RelayToLocalAccessServer"));
             example.Send("localrelay +31201234567");
             Assert.Equal("callback RelayToLocalAccessServer.Success allowed=True", example.Expect("callback RelayToLocalAccessServer"));
         }

@@ -43,7 +43,7 @@ namespace Cynotor.Tests
                 Run(() => { while (true) { TcpClient peer = TcpEcho.AcceptTcpClient(); Interlocked.Increment(ref OpenTcp); Run(() => Echo(peer)); } });
                 Run(() => { while (true) using (HttpListenerResponse response = Http.GetContext().Response) response.OutputStream.Write(Page); });
                 var tcpEcho = (IPEndPoint)TcpEcho.LocalEndpoint;
-                Proxy = new VtpProxy.Proxy(tcpEcho, new IPEndPoint(IPAddress.Loopback, VtpProxy.Proxy.Port), tcpEcho);
+                Proxy = new VtpProxy.Proxy(tcpEcho, new IPEndPoint(IPAddress.Loopback, VtpProxy.Proxy.Port));
                 Proxy.Start();
             }
 
@@ -153,12 +153,6 @@ namespace Cynotor.Tests
         }
 
         [Fact]
-        public void TunnelConnectsThroughTheEnforcedProxy()
-        {
-            Cancel(Connect(new Settings(), "127.0.0.1"));
-        }
-
-        [Fact]
         public void TunnelProbesTheProxyOfTheSettingsAndSavesThePasRecords()
         {
             var settings = new Settings { Proxies = new List<VtpSettings.Proxy> { Loopback("configured") } };
@@ -191,7 +185,7 @@ namespace Cynotor.Tests
         }
 
         [Fact]
-        public void ConnectionServerChannelRelaysToTcp()
+        public void TunnelConnectsThroughTheEnforcedProxyAndRelaysAConnectionServerChannelToTcp()
         {
             Tunnel tunnel = ConnectionServerSession(out object session);
             lock (cynotor.ng.synchronization)

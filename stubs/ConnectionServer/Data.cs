@@ -1,3 +1,4 @@
+// Stand-in connection server (Server.cs): the data of the servers behind it, which can't be had.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -56,7 +56,7 @@ namespace ConnectionServer
         /// <summary>
         /// Time between two ieAckRequests on a link.
         /// </summary>
-        public TimeSpan AckInterval { get; set; } = TimeSpan.FromSeconds(30);
+        public TimeSpan AckInterval { get; } = TimeSpan.FromSeconds(30);
 
         /// <summary>
         /// Raised with the name of each request as it arrives ("UserAccount.eLogonRequest",

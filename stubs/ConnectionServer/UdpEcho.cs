@@ -20,7 +20,6 @@ namespace ConnectionServer
         public const int ProbePort = 8192;
 
         readonly UdpClient _socket;
-        int _echoed;
 
         /// <summary>
         /// 0 picks a free port.
@@ -33,11 +32,6 @@ namespace ConnectionServer
 
         public int Port => ((IPEndPoint)_socket.Client.LocalEndPoint).Port;
 
-        /// <summary>
-        /// Datagrams sent back so far.
-        /// </summary>
-        public int Echoed => Volatile.Read(ref _echoed);
-
         void Run()
         {
             IPEndPoint from = null;
@@ -46,7 +40,6 @@ namespace ConnectionServer
                 try
                 {
                     _socket.Send(_socket.Receive(ref from), from);
-                    Interlocked.Increment(ref _echoed);
                 }
                 // A datagram to a client that has gone reports back on the next receive.
                 catch (SocketException e) when (e.SocketErrorCode == SocketError.ConnectionReset) { }

@@ -1,13 +1,13 @@
 // Stand-in for the VTP proxy and the proxy access server (PAS) behind it, servers that are not in
 // the source. A TLS server on 127.0.0.1:443 (the client's fixed proxy port, certificate made at
-// start) that speaks the tunnel's framing with the project's own VTP messages: it takes the
-// client's identification, echoes the probe packets, answers a PAS channel's info request with its
-// own address as the proxy list and the "connectionserver", "vtpwebgateway" and "vtptcpproxy"
-// records it was given, relays TCP channels to real TCP connections (each session message one data
-// frame of the connection server's framing, DataProtocol.Cynotor, both ways) and RTP channels to
-// UDP (adding and stripping the 12-byte RTP header), and serves a channel to the "vtpwebgateway"
-// end point itself: a plain HTTP GET of the requested URL, whose body goes back in chunks. A
-// channel ends with EndSession from either side, answered by the other.
+// start) that speaks the tunnel's framing with the project's own VTP messages: it reads the
+// client's identification and leaves it unanswered, echoes the probe packets, answers a PAS
+// channel's info request with its own address as the proxy list and the "connectionserver" and
+// "vtpwebgateway" records it was given, relays TCP channels to real TCP connections (each session
+// message one data frame of the connection server's framing, DataProtocol.Cynotor, both ways) and
+// RTP channels to UDP (adding and stripping the 12-byte RTP header), and serves a channel to the
+// "vtpwebgateway" end point itself: a plain HTTP GET of the requested URL, whose body goes back in
+// chunks. A channel ends with EndSession from either side, answered by the other.
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
@@ -42,14 +42,13 @@ namespace VtpProxy
         private X509Certificate2 _certificate;
         private bool _disposed;
 
-        public Proxy(IPEndPoint connectionServer, IPEndPoint webGateway, IPEndPoint tcpProxy)
+        public Proxy(IPEndPoint connectionServer, IPEndPoint webGateway)
         {
             _webGateway = webGateway;
             _records = new Dictionary<string, IPEndPoint>
             {
                 { "connectionserver", connectionServer },
                 { "vtpwebgateway", webGateway },
-                { "vtptcpproxy", tcpProxy },
             };
         }
 

@@ -1,3 +1,4 @@
+// Stand-in connection server (Server.cs): the user server's account requests.
 using System;
 using System.Security.Cryptography;
 using System.Text;

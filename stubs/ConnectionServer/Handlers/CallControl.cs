@@ -1,3 +1,4 @@
+// Stand-in connection server (Server.cs): the call control server and its tariffs.
 using System;
 using System.Linq;
 using System.Net;

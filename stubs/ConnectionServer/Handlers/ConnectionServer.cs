@@ -1,3 +1,5 @@
+// Stand-in connection server (Server.cs): its own portal sessions, the client settings server
+// and the error server.
 using System;
 using Messages;
 

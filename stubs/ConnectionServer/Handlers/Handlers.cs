@@ -1,3 +1,5 @@
+// Stand-in connection server (Server.cs): the dispatch of requests and portal sessions to the
+// handlers that stand in for the servers behind it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -155,14 +157,6 @@ namespace ConnectionServer
         public Link Link { get; }
         public uint Id { get; }
         public ConnectionServerMessage.MessageType.EMessageType Type { get; }
-
-        /// <summary>
-        /// A message within the session, before its end.
-        /// </summary>
-        public void Message(CMessage payload)
-        {
-            Send(PortalMessage.MessageType.EMessageType.Message, Wrap(payload), null);
-        }
 
         public void Stop(PortalAnswer answer)
         {

@@ -1,3 +1,4 @@
+// Stand-in connection server (Server.cs): the local access server and the GSM proxy.
 using System.Linq;
 using Cynotor.Ng.Misc;
 using Messages;

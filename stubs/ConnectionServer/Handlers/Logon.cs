@@ -1,3 +1,4 @@
+// Stand-in connection server (Server.cs): the user server's sign-in and the Facebook sign-in check.
 using System;
 using System.Security.Cryptography;
 using System.Text;

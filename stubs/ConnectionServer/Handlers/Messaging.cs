@@ -1,3 +1,4 @@
+// Stand-in connection server (Server.cs): the SMS server and the phone-to-phone (callback) server.
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading;

@@ -1,3 +1,5 @@
+// Stand-in connection server (Server.cs): the user server's profile requests and the verification
+// server.
 using System.Linq;
 using System.Security.Cryptography;
 using Cynotor.Ng.Misc;

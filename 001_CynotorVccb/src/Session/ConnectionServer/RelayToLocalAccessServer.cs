@@ -105,19 +105,26 @@ namespace Cynotor.Vccb.Session.ConnectionServer
     // The reply comes back as the portal session's end, carrying the ConnectionServerMessage.
     void Cynotor.Vccb.Portal.ISession.ISessionFailed( object systemReference, object clientReference, string description )
     {
-      _State.RelayFailed( this, description );
+      using( CLogTrace.FunctionEntry( 0 ) )
+        _State.RelayFailed( this, description );
     }
 
     void Cynotor.Vccb.Portal.ISession.ISessionMessage( object systemReference, object clientReference, CBinaryField data )
-    { }
+    {
+      using( CLogTrace.FunctionEntry( 0 ) )
+      { }
+    }
 
     void Cynotor.Vccb.Portal.ISession.ISessionStopped( object systemReference, object clientReference, CBinaryField data )
     {
-      ConnectionServerMessage csm = new ConnectionServerMessage();
-      if( data != null && csm.Decode( data ) )
-        _State.RelaySuccess( this, csm );
-      else
-        _State.RelayFailed( this, "Error decoding ConnectionServerMessage" );
+      using( CLogTrace.FunctionEntry( 0 ) )
+      {
+        ConnectionServerMessage csm = new ConnectionServerMessage();
+        if( data != null && csm.Decode( data ) )
+          _State.RelaySuccess( this, csm );
+        else
+          _State.RelayFailed( this, "Error decoding ConnectionServerMessage" );
+      }
     }
     //
     // Valid states

@@ -719,7 +719,9 @@ namespace Cynotor.Ng.Connections.Vtp
 				txSessionMessage.ieEndPointData.Present = true;
 				// Copied: the data may lie in the shared buffer the session message is encoded into
 				// (the connection server's messages do).
-				txSessionMessage.ieEndPointData.binData.Set(buffer[..length], length);
+				byte[] copy = new byte[length];
+				Buffer.BlockCopy(buffer, 0, copy, 0, length);
+				txSessionMessage.ieEndPointData.binData.Set(copy, length);
 
 				sendMessage(txSessionMessage, channel.Channel, channel.ConnectionReference);
 			}
