@@ -147,6 +147,11 @@ namespace Cynotor.Vccb.CodeBase.Session.ConnectionServer.ClientSettingsServer
 							_Interface = null;
 						}
 					}
+					else
+					{
+						_Interface.IFailed(systemReference, clientReference, "Unsuccessful IE Result in ConnectionServerMessage");
+						_Interface = null;
+					}
 				}
 				else
 				{
