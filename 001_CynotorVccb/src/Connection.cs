@@ -788,6 +788,10 @@ namespace Cynotor.Vccb
                     cynotor.ng.connections.vtp.connectionserver.Cancel(ref this._VtpConnection);
                     logtrace.Trace("vtp connection server session canceled");
                 }
+                if (this._SystemReferenceVtpSelector != null)
+                {
+                    VtpConnectionSelector.Cancel(ref this._SystemReferenceVtpSelector);
+                }
                 if (this._SystemReferenceVtpTimer != null)
                 {
                     timersv2.Cancel(ref this._SystemReferenceVtpTimer);
@@ -1304,6 +1308,7 @@ namespace Cynotor.Vccb
             {
                 using (CLogTrace.FunctionEntry(0))
                 {
+                    context.CancelEverything();
                     vccb.state.ConnectionState = Cynotor.Vccb.State.ConnectionStateEnum.Null;
                     context.state = Connection.StateNull.Instance;
                     if (context.DisconnectedEvent != null)
