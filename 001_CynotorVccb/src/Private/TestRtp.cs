@@ -227,6 +227,8 @@ namespace Cynotor.Vccb.Private
         }
 
         // Called after the attempt counter was reset, so the new host starts again at slot 0.
+        CTimers.Instance.Start(paramDnsAttemptInterval, this, null, out _SystemReferenceTimerDnsAttemptInterval);
+        CTimers.Instance.Start(paramTotalDnsTimeoutMs, this, null, out _SystemReferenceTimerTotalDnsTimeout);
         StartTest();
       }
     }
