@@ -223,6 +223,7 @@ namespace Cynotor.Vccb.Session.Call
                         context._CallStart = DateTime.Now;
                         return true;
                     }
+                    context.RemoveEventHandlers();
                     return false;
                 }
             }
@@ -242,8 +243,17 @@ namespace Cynotor.Vccb.Session.Call
                         context._CallStart = DateTime.Now;
                         return true;
                     }
+                    context.RemoveEventHandlers();
                     return false;
                 }
+            }
+
+            /// <summary>
+            /// With no request running, a sign-out is ignored instead of throwing as the base class
+            /// would.
+            /// </summary>
+            internal override void SignedOut(GeoCall context)
+            {
             }
         }
 
@@ -283,6 +293,13 @@ namespace Cynotor.Vccb.Session.Call
             /// attempted.
             /// </summary>
             internal override void Disconnected(GeoCall context)
+            {
+                context.ResponseError = ResponseErrorEnum.ConnectionLost;
+                context.RemoveEventHandlers();
+                context.state = StateEnded.Instance;
+            }
+
+            internal override void SignedOut(GeoCall context)
             {
                 context.ResponseError = ResponseErrorEnum.ConnectionLost;
                 context.RemoveEventHandlers();
