@@ -135,8 +135,8 @@ namespace Cynotor.Vccb.Session.Call
 				_sbDuration.Clear();
 				if ( ConnectStart.HasValue )
 				{
-					// _ts is set only here, so CallSummary converts the span from the last read of
-					// this property. It stays zero if the property was never read.
+					// _ts is set here and again by CallSummary when the call ends. It stays zero
+					// if the B side never connected.
 					_ts = DateTime.UtcNow - ConnectStart.Value;
 					// Under an hour this gives "mm:ss", for example 4 min 7 s becomes "04:07".
 					// From an hour on it gives "hh:mm:ss", for example 75 minutes becomes
@@ -167,6 +167,10 @@ namespace Cynotor.Vccb.Session.Call
 		{
 			// Convert.ToUInt32 rounds to the nearest second, so 12.6 s becomes 13. A negative span
 			// throws.
+			if ( ConnectStart.HasValue )
+			{
+				_ts = DateTime.UtcNow - ConnectStart.Value;
+			}
 			_TotalDuration = System.Convert.ToUInt32( _ts.TotalSeconds );
 		}
 
