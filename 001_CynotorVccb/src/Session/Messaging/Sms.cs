@@ -374,8 +374,9 @@ namespace Cynotor.Vccb.Session.Messaging
       {
         using( CLogTrace.FunctionEntry( 0 ) )
         {
-          // Handlers are attached before the account check. On a false return they stay attached
-          // while the state stays Null.
+          // Handlers are attached once, before the account check. On a false return they stay
+          // attached while the state stays Null.
+          context.RemoveEventHandlers();
           context.AddEventHandlers();
 
           // AccountState is only set by the account StateChanged event. Until that event fires,
@@ -415,6 +416,14 @@ namespace Cynotor.Vccb.Session.Messaging
 
           return false;
         }
+      }
+
+      internal override void Disconnected( Sms context )
+      {
+      }
+
+      internal override void SignedOut( Sms context )
+      {
       }
     }
 
