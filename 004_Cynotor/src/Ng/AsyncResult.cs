@@ -210,9 +210,9 @@ namespace Cynotor.Ng
                 Description = "Ok";
                 IsSuccessful = true;
                 _WaitObject.Set();
-                // Handlers run on the caller's thread with null event args; only handlers added
-                // after completion get real values.
-                if (_Finished != null) _Finished(this, null);
+                // Handlers run on the caller's thread and are given the final Description and
+                // IsSuccessful values.
+                if (_Finished != null) _Finished(this, new AsyncResultEventArgs { description = Description, success = IsSuccessful });
             }
         }
 
@@ -263,7 +263,7 @@ namespace Cynotor.Ng
                 _WaitObject.Set();
 
                 if (_Finished != null)
-                    _Finished(this, null);
+                    _Finished(this, new AsyncResultEventArgs { description = Description, success = IsSuccessful });
             }
         }
         #endregion
