@@ -198,8 +198,7 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
                                 }
                             }
 
-                            // Raw path. The buffer is sized from ContentLength, so this path needs
-                            // a known length.
+                            // Raw path. The buffer is sized from ContentLength when it is known.
                             if (!bReadHandled)
                             {
                                 using (var response_stream = response.GetResponseStream())
@@ -312,10 +311,17 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
         }
 
         /// <summary>
-        /// Fills a buffer of exactly contentLength bytes, reading until the stream returns 0.
+        /// Fills a buffer of exactly contentLength bytes, reading until the stream returns 0. An
+        /// unknown length reads the stream to its end instead.
         /// </summary>
         private void HandleRaw(System.IO.Stream responseStream, Int64 contentLength, out byte[] responseContent)
         {
+            if (contentLength < 0)
+            {
+                HandleChunked(responseStream, out responseContent);
+                return;
+            }
+
             responseContent = new byte[contentLength];
 
             int readBytes = 0;
