@@ -128,7 +128,7 @@ namespace Cynotor.Ng.Connections.Http.Client.Post.Private
 
             // Chain errors are accepted only in a test environment. A name mismatch or a missing
             // certificate is still rejected there.
-            if (CYNOTORInfo.RunningInTestEnvironment && sslPolicyErrors.HasFlag(System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors))
+            if (CYNOTORInfo.RunningInTestEnvironment && sslPolicyErrors == System.Net.Security.SslPolicyErrors.RemoteCertificateChainErrors)
                 return true;
 
             return false; // Don't allow the conenction
