@@ -60,6 +60,7 @@ namespace Cynotor.Ng.Connections.Ssl.Private
 
                 foreach (var cert in store.Certificates)
                 {
+                    if (!cert.HasPrivateKey) continue;
                     cynotor.ng.logtrace.Log("Found certificate with privatekey:{0}", cert.IssuedTo());
                     String sExpire = cert.GetExpirationDateString();
                     DateTime dtExpire;
@@ -102,11 +103,11 @@ namespace Cynotor.Ng.Connections.Ssl.Private
             X509Certificate2 cert;
 
             try {
-                return certificates.Single(x => string.Compare(x.FriendlyName, sName, true) == 0);
+                return certificates.First(x => string.Compare(x.FriendlyName, sName, true) == 0);
             }catch(InvalidOperationException ex) {
                 try
                 {
-                    return certificates.Single(x => string.Compare(x.IssuedTo(), sName, true) == 0);
+                    return certificates.First(x => string.Compare(x.IssuedTo(), sName, true) == 0);
                 }
                 catch (InvalidOperationException ex1) { }
             }
