@@ -284,9 +284,9 @@ namespace Cynotor.Ng.Connections.Udp
                             {
                                 _UdpSocket.Close();
                                 _UdpSocket = null;
-                            }
 
-                            cynotor.ng.timersv2.Start(10000u, this, null, out _SystemReferenceTimer);
+                                cynotor.ng.timersv2.Start(10000u, this, null, out _SystemReferenceTimer);
+                            }
                         }
 
                         // Set after Down is reported, so a handler that calls Send during Down
@@ -308,9 +308,15 @@ namespace Cynotor.Ng.Connections.Udp
 
                 if (!_UdpSocket.ReceiveAsync(receiveBuffer))
                 {
-                    // A synchronous completion is handled inline on this thread, so many receives
-                    // that complete at once chain calls on the same stack.
-                    _udpReceiveArg_Completed(this, receiveBuffer);
+                    // A synchronous completion is handled on a pool thread under the shared lock,
+                    // so many receives that complete at once do not chain calls on one stack.
+                    System.Threading.ThreadPool.QueueUserWorkItem(state =>
+                    {
+                        lock (cynotor.ng.synchronization)
+                        {
+                            _udpReceiveArg_Completed(this, receiveBuffer);
+                        }
+                    });
                 }
             }
         }
