@@ -27,7 +27,7 @@ namespace Cynotor.Ng.Connections.Vtp.Private
         private const int DEF_PROXY_NUMBER_OF_PROBE_PACKETS = 50;
         private const int MAX_PROXY_NUMBER_OF_PROBE_PACKETS = 3000;
 
-        private const int MIN_PROXY_PROBE_PAYLOAD_BYTES = 1;
+        private const int MIN_PROXY_PROBE_PAYLOAD_BYTES = 9;
         private const int DEF_PROXY_PROBE_PAYLOAD_BYTES = 36;
         private const int MAX_PROXY_PROBE_PAYLOAD_BYTES = 1024;
 
@@ -159,6 +159,7 @@ namespace Cynotor.Ng.Connections.Vtp.Private
         {
             using (CLogTrace.FwFunctionEntry(Activity.Vtp, this)) {
                 this._Stopped = false;
+                pasSessionRetryCount = 0;
                 // Context is set before every state call because the states are shared singletons,
                 // such as StateIdle.Instance. The owner must be rebound each time.
                 _State.Context = this;
@@ -499,8 +500,8 @@ namespace Cynotor.Ng.Connections.Vtp.Private
                 ++pasSessionRetryCount;
                 logtrace.FwTrace(Activity.Vtp, "Retry count = {0} (Max {1})", pasSessionRetryCount, MAX_PAS_SESSION_RETRIES);
 
-                // The counter is incremented before the comparison and is never reset in this
-                // class. With a maximum of 3, the first two calls return true and every later call
+                // The counter is incremented before the comparison and is reset only by start().
+                // With a maximum of 3, the first two calls return true and every later call
                 // returns false.
                 if (pasSessionRetryCount < MAX_PAS_SESSION_RETRIES)
                 {
@@ -811,8 +812,8 @@ namespace Cynotor.Ng.Connections.Vtp.Private
                 }
 
                 _State.Context = this;
-                // payload[0] is the wrapped 8-bit counter, so isLastEchoResponse compares
-                // numberOfProbePackets against a value of at most 255.
+                // payload[0] is the wrapped 8-bit counter, so isLastEchoResponse restores the
+                // full packet number from echoCounter before comparing.
                 _State.echoResponse(payload[0]); // only the index is used in echoResponse
             }
         }
@@ -821,6 +822,8 @@ namespace Cynotor.Ng.Connections.Vtp.Private
         {
             using (CLogTrace.FwFunctionEntry(Activity.Vtp, this)) {
                 logtrace.FwTrace(Activity.Vtp, "PacketNumber = {0}", packetNumber);
+                // The index is wrapped to 8 bits on the wire; restore it relative to echoCounter.
+                packetNumber = echoCounter - ((echoCounter - packetNumber) & 0xFF);
                 if (packetNumber >= numberOfProbePackets)
                 {
                     return true;
@@ -982,9 +985,9 @@ namespace Cynotor.Ng.Connections.Vtp.Private
                     logtrace.FwTrace(Activity.Vtp, "Delay standard deviation: {0} ms is lower than {1} ms limit", dDelayStdDevValue, dMaxAllowedStdDelayMsec);
                 }
 
-                // totalRoundTrip is the sum of all round trips measured, not an average. With 50
-                // packets, the default 750 ms limit allows an average of about 15 ms per packet.
-                if (totalRoundTrip > nMaxAllowedDelay)
+                // totalRoundTrip is the sum of all round trips measured, so it is divided by the
+                // number of stored replies and the average is compared against the limit.
+                if (totalRoundTrip / PacketTimes.Count > nMaxAllowedDelay)
                 {
                     logtrace.FwTrace(Activity.Vtp, "Measured delay: {0}ms is higher than allowed", totalRoundTrip);
                     bLimitsExceeded = true;
