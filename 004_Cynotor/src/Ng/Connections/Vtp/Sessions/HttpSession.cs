@@ -158,14 +158,17 @@ namespace Cynotor.Ng.Connections.Vtp.Sessions{
 
         /// <summary>
         /// A normal end delivers the held-back last chunk as the final one. If no chunk was
-        /// received, nothing reaches the client here.
+        /// received, the client gets a failure with the end reason.
         /// </summary>
         public override void vtpSessionEnded(string reason) {
             using (CLogTrace.FwFunctionEntry(Activity.Vtp, this)) {
                 if (_Interface != null) {
                     if (_PreviousReceivedData != null) {
                         _Interface.Data(this, _ClientReference, _PreviousReceivedData, true);
+                    } else {
+                        _Interface.Failed(this, _ClientReference, string.Format("VTP session ended without data: {0}", reason));
                     }
+                    _Interface = null;
                 }
             }
         }
