@@ -67,13 +67,9 @@ namespace Cynotor.Ng.Connections.Vtp.Sessions{
             }
         }
 
-        /// <summary>
-        /// A failure before NotifyConnected is not reported to the subclass, because the error
-        /// callback only fires while connected.
-        /// </summary>
         public override void vtpSessionConnectError(string error) {
             using (CLogTrace.FwFunctionEntry(Activity.Vtp, this)) {
-                if (_connected) tcpSessionConnectError(error);
+                tcpSessionConnectError(error);
                 _connected = false;
             }
         }
@@ -117,7 +113,7 @@ namespace Cynotor.Ng.Connections.Vtp.Sessions{
                         case VtpTcpProxyMessage.MessageType.EMessageType.NotifyConnectError:
                             // The error callback gets an empty string, because the notification
                             // carries no error text.
-                            if (_connected) tcpSessionConnectError("");
+                            tcpSessionConnectError("");
                             _connected = false;
                             break;
 
