@@ -231,7 +231,7 @@ namespace Cynotor.Ng.Dns
         if (result != 0)
         {
           // this one seems to have failed...
-          return false;
+          throw new System.ComponentModel.Win32Exception(result);
         }
 
         // The answer is a linked list ending in a zero pNext. It can hold records of other types
