@@ -106,6 +106,12 @@ namespace Cynotor.Ng.LogTrace
                     cynotor.ng.connections.tcp.connection.Cancel(_SystemReferenceConnection);
                     _SystemReferenceConnection = null;
                 }
+                if (_SystemReferenceTimer != null)
+                {
+                    Debug.WriteLine("Stop previous Timer");
+                    cynotor.ng.timersv2.Cancel(_SystemReferenceTimer);
+                    _SystemReferenceTimer = null;
+                }
                 StartConnection();
             }
         }
