@@ -874,7 +874,8 @@ public class CIEArray<T> : List<T>, IIE, IToStringable, IClearable where T : CIE
             }
 
                 IIE j = InnerList[i];
-            j.Decode(ref pbBuffer, ref iBufferPos, iIESize);
+            if (!j.Decode(ref pbBuffer, ref iBufferPos, iIESize))
+                return false;
 
             // I don't think this is the correct location but we have no IE size for the entire IE
             if (InnerList[i] != null)
