@@ -615,8 +615,10 @@ namespace Cynotor.Ng.Misc
 								{
 									// No IDP, NDP or area code applies; CheckForDefaultPrefixes
 									// only decides whether the digits look like they already carry
-									// a country code, and Cleaned is not changed.
+									// a country code, and a single leading zero is then replaced by CC.
 									CountryCodePresent = CheckForDefaultPrefixes(Cleaned, CC);
+									if(CountryCodePresent && Cleaned[0] == '0' && Cleaned[1] != '0')
+										Cleaned = Cleaned.Remove(0, 1).Insert(0, CC);
 								}
 							}
 							break;
@@ -649,6 +651,8 @@ namespace Cynotor.Ng.Misc
 							} else
 							{
 								CountryCodePresent = CheckForDefaultPrefixes(Cleaned, CC);
+								if(CountryCodePresent && Cleaned[0] == '0' && Cleaned[1] != '0')
+									Cleaned = Cleaned.Remove(0, 1).Insert(0, CC);
 							}
 							break;
 						// Unknown home country: only the default "00" IDP can be recognised, and
