@@ -34,7 +34,8 @@ namespace Cynotor.Ng.Stoppable.Private
         internal void Add(StoppableInstanceBase instance)
         {
             // SortedDictionary.Add throws on a duplicate key; the unique Id prevents this.
-            _Instances.Add(new Tuple<int, int>(instance.Level, instance.Id), new WeakReference(instance));
+            lock (cynotor.ng.synchronization)
+                _Instances.Add(new Tuple<int, int>(instance.Level, instance.Id), new WeakReference(instance));
         }
 
         internal void Remove(StoppableInstanceBase instance)
@@ -45,7 +46,8 @@ namespace Cynotor.Ng.Stoppable.Private
             // is harmless.
             try
             {
-                _Instances.Remove(key);
+                lock (cynotor.ng.synchronization)
+                    _Instances.Remove(key);
             }
             catch
             {
@@ -77,7 +79,7 @@ namespace Cynotor.Ng.Stoppable.Private
         /// <summary>
         /// Get new Id, running sequence
         /// </summary>
-        internal int GetId { get { return _IdSequence++; } }
+        internal int GetId { get { return Interlocked.Increment(ref _IdSequence) - 1; } }
 
         /// <summary>
         /// Start the stop procedure
