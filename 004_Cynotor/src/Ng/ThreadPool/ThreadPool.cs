@@ -95,6 +95,7 @@ namespace Cynotor.Ng.ThreadPool
         public void StartThread(string name, Priority priority, ThreadFunction worker)
         {
             using (Cynotor.Ng.LogTrace.CLogTrace.FwFunctionEntry(Cynotor.Ng.LogTrace.Activity.ThreadPool)) {
+                lock (cynotor.ng.synchronization) {
                 Private.Thread Thread = null;
 
                 if (AvailableThreads.Count > 0)
@@ -106,6 +107,7 @@ namespace Cynotor.Ng.ThreadPool
                     Thread = new Private.Thread();
                 } 
                 Thread.Start(name, priority, worker);
+                }
             }
         }
     }
