@@ -289,14 +289,14 @@ namespace Cynotor.Ng.TimersV2
         public void Cancel(object SystemReference)
         {
             using (CLogTrace.FwFunctionEntry(Activity.Timers)) {
-                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Timers, "SystemReference", SystemReference.GetHashCode());
+                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Timers, "SystemReference", SystemReference?.GetHashCode());
 
                 TTimer Timer = SystemReference as TTimer;
 
                 // Also rejects null or non-timer references, since the as-cast yields null and the
                 // list never holds null.
                 if (!ActiveTimers.Contains(Timer)) {
-                    guard.SendMailToProgrammer("Canceling a timer that is not running is not a nice thing to do ({0})", SystemReference.GetHashCode());
+                    guard.SendMailToProgrammer("Canceling a timer that is not running is not a nice thing to do ({0})", SystemReference?.GetHashCode());
                     return;
                 }
 
@@ -331,7 +331,7 @@ namespace Cynotor.Ng.TimersV2
         public void Restart(object SystemReference)
         {
             using (CLogTrace.FwFunctionEntry(Activity.Timers)) {
-                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Timers, "SystemReference", SystemReference.GetHashCode());
+                cynotor.ng.logtrace.FwTraceFunctionParameter(Activity.Timers, "SystemReference", SystemReference?.GetHashCode());
 
                 TTimer Timer = SystemReference as TTimer;
 
