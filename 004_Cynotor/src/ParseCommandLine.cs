@@ -117,6 +117,7 @@ namespace Cynotor
 								sOptValue += ch;
 							else
 							{
+								if (!bOptFlag) sOptName = String.Empty;
 								bOptFlag = true;
 								bOpt = false;
 								bOptArg = false;
@@ -160,7 +161,7 @@ namespace Cynotor
 						// A name with no value, such as "-verbose", becomes an argument for
 						// HasArgument.
 						_arguments.Add(sOptName);
-						sOptName = String.Empty;
+						bOptFlag = false;
 					}
 				}
 			}
