@@ -261,15 +261,19 @@ namespace Cynotor.Sockets
         {
             StopListening();
 
-            int iCount = connections.Count;
+            int iCount;
+            lock (_globalLock)
+            {
+                iCount = connections.Count;
+                if (iCount != 0)
+                {
+                    _bIsStopping = true;
+                }
+            }
+
             if (iCount == 0)
             {
                 return true;
-            }
-
-            lock (_globalLock)
-            {
-                _bIsStopping = true;
             }
 
             if (bForceEndConnections)
@@ -626,7 +630,13 @@ namespace Cynotor.Sockets
                                     }
                                     else
                                     {
-                                        throw new SocketException((int)e.SocketError);
+                                        if (e.AcceptSocket != null)
+                                        {
+                                            e.AcceptSocket.Close();
+                                        }
+
+                                        e.Completed -= new EventHandler<SocketAsyncEventArgs>(OnSocketAccepted);
+                                        e.Dispose();
                                     }
                                 }                                
                             }
