@@ -23,6 +23,7 @@ namespace Cynotor.Sockets.Parsers
         private string _sTermination;
         private bool _bRemoveTermination;
         private bool _bUnicode;
+        private Decoder _unicodeDecoder = Encoding.Unicode.GetDecoder();
 
         public StringParser()
         {
@@ -44,13 +45,18 @@ namespace Cynotor.Sockets.Parsers
 
             if (_bUnicode == true)
             {
-                data = Encoding.Unicode.GetString(buf, 0, iSize);
+                char[] chars = new char[_unicodeDecoder.GetCharCount(buf, 0, iSize)];
+                int charCount = _unicodeDecoder.GetChars(buf, 0, iSize, chars, 0);
+                data = new string(chars, 0, charCount);
             }
             else
             {
                 data = Encoding.ASCII.GetString(buf, 0, iSize);
             }
           
+            data = _builder.ToString() + data;
+            _builder.Length = 0;
+
             int bufIndex = data.IndexOf(_sTermination);
 
             if (bufIndex == -1)
@@ -66,7 +72,7 @@ namespace Cynotor.Sockets.Parsers
                     if (bufIndex == -1)
                     {
                         // No packets, just add it
-                        if (oldBufIndex == iSize)
+                        if (oldBufIndex == data.Length)
                         {
                             // Clean buffer
                             _builder.Length = 0;
@@ -102,7 +108,7 @@ namespace Cynotor.Sockets.Parsers
 
                     bufIndex = data.IndexOf(_sTermination, oldBufIndex);
                 }
-                while (oldBufIndex < iSize);
+                while (oldBufIndex < data.Length);
             }
         }
     }
