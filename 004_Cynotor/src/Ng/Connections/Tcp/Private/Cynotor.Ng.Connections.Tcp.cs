@@ -357,9 +357,14 @@ namespace Cynotor.Ng.Connections.Tcp.Private {
 			using( Cynotor.Ng.LogTrace.CLogTrace.FwFunctionEntry( Cynotor.Ng.LogTrace.Activity.TcpConnection, this ) ) {
 				System.Net.Sockets.SocketAsyncEventArgs socketAsyncEventArgsReceive = SocketAsyncEventArgsPool.Instance.Pop(this, LogTrace.Activity.TcpConnection, _receiveEventArg_Completed, 8192);
 				// ReceiveAsync returns false when it completed synchronously. In that case the
-				// completion event does not fire, so the handler is called directly.
+				// completion event does not fire, so the handler is queued on a pool thread under
+				// the shared lock; handling it inline would chain receives on one stack.
 				if(!_socket.ReceiveAsync(socketAsyncEventArgsReceive)) {
-					_receiveEventArg_Completed(this, socketAsyncEventArgsReceive);
+					System.Threading.ThreadPool.QueueUserWorkItem(state => {
+						lock( cynotor.ng.synchronization ) {
+							_receiveEventArg_Completed(this, socketAsyncEventArgsReceive);
+						}
+					});
 				}
 			}
 		}
