@@ -42,6 +42,18 @@ namespace Cynotor.Sockets.Parsers
 
             longBuffer = null;
         }
+
+        private void EnsureLongBuffer(int needed)
+        {
+            int current = (longBuffer == null) ? 0 : longBuffer.Length;
+            if (current >= needed)
+            {
+                return;
+            }
+
+            int newSize = Math.Min(wantedDataSize, Math.Max(needed, Math.Max(current * 2, defaultBufferSize * 2)));
+            Array.Resize(ref longBuffer, newSize);
+        }
         #endregion
 
         #region Events
@@ -120,7 +132,7 @@ namespace Cynotor.Sockets.Parsers
                                 // Init whatever buffer we should do
                                 if (wantedDataSize > defaultBufferSize)
                                 {
-                                    longBuffer = new byte[wantedDataSize];
+                                    EnsureLongBuffer(Math.Min(wantedDataSize, defaultBufferSize * 2));
                                 }
                                 break;
                             default:
@@ -145,6 +157,7 @@ namespace Cynotor.Sockets.Parsers
 
                     if (wantedDataSize > defaultBufferSize)
                     {
+                        EnsureLongBuffer(dataCursor + size - cursor);
                         Buffer.BlockCopy(buffer, cursor, longBuffer, dataCursor, size - cursor);
                         dataCursor += size - cursor;
                         return true;
@@ -163,6 +176,7 @@ namespace Cynotor.Sockets.Parsers
                     if (wantedDataSize > defaultBufferSize)
                     {
                         int iCopySize = wantedDataSize - dataCursor;
+                        EnsureLongBuffer(wantedDataSize);
                         Buffer.BlockCopy(buffer, cursor, longBuffer, dataCursor, iCopySize);
 
                         result.SetBuffer(longBuffer, wantedDataSize);
