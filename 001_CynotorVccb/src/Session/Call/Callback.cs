@@ -697,6 +697,14 @@ namespace Cynotor.Vccb.Session.Call
 					return false;
 				}
 			}
+
+			/// <summary>
+			/// With no call running, a sign-out or a lost connection is ignored instead of throwing
+			/// as the base class would.
+			/// </summary>
+			internal override void Disconnected( Callback context )
+			{
+			}
 		}
 
 		#endregion

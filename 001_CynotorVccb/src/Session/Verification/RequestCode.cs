@@ -245,6 +245,14 @@ namespace Cynotor.Vccb.Session.Verification
 					return false;
 				}
 			}
+
+			/// <summary>
+			/// With no request running, a sign-out is ignored instead of throwing as the base class
+			/// would.
+			/// </summary>
+			internal override void SignedOut(RequestCode context)
+			{
+			}
 		}
 
 		private class StateRequestingCode : State

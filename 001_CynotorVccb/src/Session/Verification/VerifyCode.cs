@@ -211,6 +211,14 @@ namespace Cynotor.Vccb.Session.Verification
 					return false;
 				}
 			}
+
+			/// <summary>
+			/// With no request running, a sign-out is ignored instead of throwing as the base class
+			/// would.
+			/// </summary>
+			internal override void SignedOut(VerifyCode context)
+			{
+			}
 		}
 
 		private class StateVerifyingCode : State
