@@ -163,5 +163,23 @@ namespace Cynotor.Tests
             example.Expect("callback GeoCall.StateChanged Ended InvalidNumber");
             example.Expect("storage Store GeoCall Ended");
         }
+
+        [Fact]
+        public void JobsStartedBeforeLogOnAreRefusedAndLeaveTheLogOffWorking()
+        {
+            using Server server = StandIn();
+            using ExampleProcess example = ExampleTests.Example(server);
+            foreach (string command in new[] { "geocall +31612345678 +441632960123 Carol", "callback +31612345678 +441632960123", "requestcode +31201234567", "verifycode +31201234567 123456" })
+            {
+                example.Send(command);
+                Assert.StartsWith("result " + command.Split(' ')[0] + " False", example.Expect("result "));
+            }
+            example.Send("sms +31612345678 Hello");
+            Assert.Equal("result sms Null NoError", example.Expect("result "));
+            example.Send("logon alice secret");
+            example.Expect("state Account SignedIn");
+            example.Send("logoff");
+            example.Expect("event SignedOut");
+        }
     }
 }

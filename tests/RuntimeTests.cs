@@ -110,14 +110,20 @@ namespace Cynotor.Tests
             Framework.EnsureStarted();
             var ok = new Operation();
             var failed = new Operation();
+            AsyncResultEventArgs okArgs = null, failedArgs = null;
             using (Synchronization.Lock())
             {
+                ok.Finished += (s, e) => okArgs = e ?? new AsyncResultEventArgs();
+                failed.Finished += (s, e) => failedArgs = e ?? new AsyncResultEventArgs();
                 cynotor.ng.threadpool.StartThread("succeed", () => ok.Succeed());
                 cynotor.ng.threadpool.StartThread("fail", () => failed.Fail("no route"));
                 Assert.True(ok.EndAndIsSuccessful());
                 Assert.False(failed.EndAndIsSuccessful());
             }
             Assert.Equal("no route", failed.Description);
+            Assert.True(Framework.WaitFor(() => okArgs != null && failedArgs != null));
+            Assert.Equal((true, "Ok"), (okArgs.success, okArgs.description));
+            Assert.Equal((false, "no route"), (failedArgs.success, failedArgs.description));
         }
 
         [Fact]

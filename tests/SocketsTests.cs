@@ -181,10 +181,17 @@ namespace Cynotor.Tests
             var lines = new List<string>();
             parser.StringReceived += (s, e) => lines.Add(e.sResult);
 
-            foreach (string read in new[] { "ab", "c\r\nde\r\nf", "g\r\n" })
+            foreach (string read in new[] { "ab", "c\r\nde\r", "\nf", "g\r\n" })
                 parser.Parse(Encoding.ASCII.GetBytes(read), read.Length);
 
             Assert.Equal(new[] { "abc", "de", "fg" }, lines);
+
+            var unicode = new StringParser("\n", true, true);
+            unicode.StringReceived += (s, e) => lines.Add(e.sResult);
+            byte[] bytes = Encoding.Unicode.GetBytes("h\u00e9\n");
+            unicode.Parse(bytes, 3);
+            unicode.Parse(bytes.Skip(3).ToArray(), bytes.Length - 3);
+            Assert.Equal("h\u00e9", lines.Last());
         }
 
         class DnsAnswer : IDns

@@ -106,6 +106,7 @@ namespace Cynotor.Tests
             Assert.True(parser.HasArgument("verbose"));
             Assert.Equal("none", parser.GetParam("missing", "none"));
             Assert.Equal(7, parser.GetParam("missing", 7));
+            Assert.Equal("x.log", Parse("program", "-log", ":x.log").GetParam("log"));
         }
 
         [Fact]

@@ -225,7 +225,9 @@ namespace Cynotor.Tests
                 int n = tunnel.Chunks.Count;
                 Assert.True(n > 1);
                 Assert.Equal(Enumerable.Range(0, n).Select(i => i == n - 1), tunnel.Chunks.Select(c => c.final));
+                Assert.True(cynotor.ng.connections.vtp.webgateway.Start(tunnel.Client, tunnel, null, out web, "http://127.0.0.1:1/page"));
             }
+            Assert.True(Until(() => tunnel.SessionFailure != null));
             Cancel(tunnel);
         }
 
