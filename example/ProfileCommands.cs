@@ -87,15 +87,15 @@ namespace Example
 
         static ECountry Country(string[] a, int index) => a.Length > index ? (ECountry)int.Parse(a[index]) : vccb.account.eCountry;
 
-        class ProfileCallbacks : SetPhoneNumbers.ISetPhoneNumbers, RequestCode.IRequestCode, VerifyCode.ValviVioCode, INarrator, ISms, IValidateCode, IAddPhoneNr, IDeletePhoneNr, ICheckAllowed, RelayToLocalAccessServer.IRelayToLocalAccessServer
+        class ProfileCallbacks : SetPhoneNumbers.ISetPhoneNumbers, RequestCode.IRequestCode, VerifyCode.IVerifyCode, INarrator, ISms, IValidateCode, IAddPhoneNr, IDeletePhoneNr, ICheckAllowed, RelayToLocalAccessServer.IRelayToLocalAccessServer
         {
             void SetPhoneNumbers.ISetPhoneNumbers.Success(PhonenumberList list) => Print("callback SetPhoneNumbers.Success", Numbers(list));
             void SetPhoneNumbers.ISetPhoneNumbers.Failed(string error) => Print("callback SetPhoneNumbers.Failed", error);
             void RequestCode.IRequestCode.Progress() => Print("callback RequestCode.Progress");
             void RequestCode.IRequestCode.Success() => Print("callback RequestCode.Success");
             void RequestCode.IRequestCode.Failed(string error) => Print("callback RequestCode.Failed", error);
-            void VerifyCode.ValviVioCode.Success() => Print("callback VerifyCode.Success");
-            void VerifyCode.ValviVioCode.Failed(string error) => Print("callback VerifyCode.Failed", error);
+            void VerifyCode.IVerifyCode.Success() => Print("callback VerifyCode.Success");
+            void VerifyCode.IVerifyCode.Failed(string error) => Print("callback VerifyCode.Failed", error);
             void INarrator.INarratorSuccess(object system, object client) => Print("callback Narrator.Success");
             void INarrator.INarratorFailed(object system, object client, EResultCode code, string description) => Print("callback Narrator.Failed", code, description);
             void ISms.ISmsSuccess(object system, object client) => Print("callback VerificationSms.Success");

@@ -16,7 +16,7 @@ namespace Cynotor.Vccb.Session.Verification
 		/// therefore checks the last state change this object received.
 		/// </summary>
 		private CAccount.StateChangedEventArgs.StateEnum AccountState;
-		private ValviVioCode _ValviVioCode;
+		private IVerifyCode _IVerifyCode;
 		private Connection _Connection;
 		private CAccount _Account;
 		private State _State = StateNull.Instance;
@@ -34,11 +34,11 @@ namespace Cynotor.Vccb.Session.Verification
 		public Account.Profile.PhoneNrInfo _PhoneNrInfo { get; private set; }
 
 
-		public bool Start(string code, ValviVioCode valviviocode)
+		public bool Start(string code, IVerifyCode iverifycode)
 		{
 			using (log_trace.CLogTrace.FunctionEntry(log_trace.ClassScopeIndex.VerifyCode))
 			{
-				return _State.Start(this, _PhoneNrInfo, code, valviviocode);
+				return _State.Start(this, _PhoneNrInfo, code, iverifycode);
 			}
 		}
 		public void Cancel()
@@ -179,7 +179,7 @@ namespace Cynotor.Vccb.Session.Verification
 		/// </summary>
 		private abstract class State
 		{
-			internal virtual bool Start(VerifyCode context, Account.Profile.PhoneNrInfo phonenrinfo, string code, ValviVioCode valviviocode) { throw new NotImplementedException(); }
+			internal virtual bool Start(VerifyCode context, Account.Profile.PhoneNrInfo phonenrinfo, string code, IVerifyCode iverifycode) { throw new NotImplementedException(); }
 			internal virtual void Cancel(VerifyCode context) { throw new NotImplementedException(); }
 			internal virtual void SignedOut(VerifyCode context) { throw new NotImplementedException(); }
 			internal virtual void VerifyCodeSuccess(VerifyCode context) { throw new NotImplementedException(); }
@@ -191,7 +191,7 @@ namespace Cynotor.Vccb.Session.Verification
 			private static StateNull _instance = new StateNull();
 			internal static StateNull Instance { get { return _instance; } }
 
-			internal override bool Start(VerifyCode context, Account.Profile.PhoneNrInfo phonenrinfo, string code, ValviVioCode valviviocode)
+			internal override bool Start(VerifyCode context, Account.Profile.PhoneNrInfo phonenrinfo, string code, IVerifyCode iverifycode)
 			{
 				using (log_trace.CLogTrace.FunctionEntry(log_trace.ClassScopeIndex.VerifyCodeStateNull))
 				{
@@ -200,7 +200,7 @@ namespace Cynotor.Vccb.Session.Verification
 					context.AddEventHandlers();
 					if (context.AccountState == CAccount.StateChangedEventArgs.StateEnum.SignedIn)
 					{
-						context._ValviVioCode = valviviocode;
+						context._IVerifyCode = iverifycode;
 						context.SendVerifyCode(phonenrinfo.PhoneNr, phonenrinfo.PhoneNrType, code);
 						// The state is set after the code is sent, so a reply that comes back
 						// during Send reaches StateNull and throws.
@@ -231,8 +231,8 @@ namespace Cynotor.Vccb.Session.Verification
 			{
 				using (log_trace.CLogTrace.FunctionEntry(log_trace.ClassScopeIndex.VerifyCodeStateVerifyingCode))
 				{
-					context._ValviVioCode.Failed("connection lost");
-					context._ValviVioCode = null;
+					context._IVerifyCode.Failed("connection lost");
+					context._IVerifyCode = null;
 					context.RemoveEventHandlers();
 					context.state = StateNull.Instance;
 				}
@@ -245,8 +245,8 @@ namespace Cynotor.Vccb.Session.Verification
 					// The account is marked verified before the listener is told, so the listener
 					// already sees the updated account when Success runs.
 					context._Account.SetVerified(context._PhoneNrInfo.PhoneNr);
-					context._ValviVioCode.Success();
-					context._ValviVioCode = null;
+					context._IVerifyCode.Success();
+					context._IVerifyCode = null;
 					context.RemoveEventHandlers();
 					context.state = StateNull.Instance;
 				}
@@ -256,8 +256,8 @@ namespace Cynotor.Vccb.Session.Verification
 			{
 				using (log_trace.CLogTrace.FunctionEntry(log_trace.ClassScopeIndex.VerifyCodeStateVerifyingCode))
 				{
-					context._ValviVioCode.Failed(error);
-					context._ValviVioCode = null;
+					context._IVerifyCode.Failed(error);
+					context._IVerifyCode = null;
 					context.RemoveEventHandlers();
 					context.state = StateNull.Instance;
 				}
@@ -268,14 +268,14 @@ namespace Cynotor.Vccb.Session.Verification
 				using (log_trace.CLogTrace.FunctionEntry(log_trace.ClassScopeIndex.VerifyCodeStateVerifyingCode))
 				{
 					// Cancel does not notify the listener, and the service is not told to stop.
-					context._ValviVioCode = null;
+					context._IVerifyCode = null;
 					context.RemoveEventHandlers();
 					context.state = StateNull.Instance;
 				}
 			}
 		}
 		
-		public interface ValviVioCode
+		public interface IVerifyCode
 		{
 			void Success();
 			void Failed(string error);
