@@ -42,18 +42,6 @@ namespace Cynotor.Sockets.Parsers
 
             longBuffer = null;
         }
-
-        private void EnsureLongBuffer(int needed)
-        {
-            int current = (longBuffer == null) ? 0 : longBuffer.Length;
-            if (current >= needed)
-            {
-                return;
-            }
-
-            int newSize = Math.Min(wantedDataSize, Math.Max(needed, Math.Max(current * 2, defaultBufferSize * 2)));
-            Array.Resize(ref longBuffer, newSize);
-        }
         #endregion
 
         #region Events
@@ -132,7 +120,7 @@ namespace Cynotor.Sockets.Parsers
                                 // Init whatever buffer we should do
                                 if (wantedDataSize > defaultBufferSize)
                                 {
-                                    EnsureLongBuffer(Math.Min(wantedDataSize, defaultBufferSize * 2));
+                                    FrameBuffer.Ensure(ref longBuffer, Math.Min(wantedDataSize, defaultBufferSize * 2), wantedDataSize, defaultBufferSize * 2);
                                 }
                                 break;
                             default:
@@ -157,7 +145,7 @@ namespace Cynotor.Sockets.Parsers
 
                     if (wantedDataSize > defaultBufferSize)
                     {
-                        EnsureLongBuffer(dataCursor + size - cursor);
+                        FrameBuffer.Ensure(ref longBuffer, dataCursor + size - cursor, wantedDataSize, defaultBufferSize * 2);
                         Buffer.BlockCopy(buffer, cursor, longBuffer, dataCursor, size - cursor);
                         dataCursor += size - cursor;
                         return true;
@@ -176,7 +164,7 @@ namespace Cynotor.Sockets.Parsers
                     if (wantedDataSize > defaultBufferSize)
                     {
                         int iCopySize = wantedDataSize - dataCursor;
-                        EnsureLongBuffer(wantedDataSize);
+                        FrameBuffer.Ensure(ref longBuffer, wantedDataSize, wantedDataSize, defaultBufferSize * 2);
                         Buffer.BlockCopy(buffer, cursor, longBuffer, dataCursor, iCopySize);
 
                         result.SetBuffer(longBuffer, wantedDataSize);
