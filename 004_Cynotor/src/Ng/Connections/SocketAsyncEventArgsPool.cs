@@ -22,6 +22,11 @@ namespace Cynotor.Ng.Connections
             internal Activity Activity;
             internal EventHandler<SocketAsyncEventArgs> Handler;
 
+            internal void CompleteOnPoolThread()
+            {
+                System.Threading.ThreadPool.QueueUserWorkItem(state => OnCompleted(this));
+            }
+
             protected override void OnCompleted(SocketAsyncEventArgs e)
             {
                 lock (cynotor.ng.synchronization)
@@ -68,6 +73,16 @@ namespace Cynotor.Ng.Connections
             SocketAsyncEventArgs e = Pop(owner, activity, completed);
             e.SetBuffer(data, 0, count);
             return e;
+        }
+
+        /// <summary>
+        /// Runs the handler of an operation that completed synchronously on a pool thread, under
+        /// the lock as for any completion, so a run of immediate completions does not chain calls
+        /// on one stack.
+        /// </summary>
+        internal void CompletedSynchronously(SocketAsyncEventArgs e)
+        {
+            ((PooledEventArgs)e).CompleteOnPoolThread();
         }
 
         /// <summary>

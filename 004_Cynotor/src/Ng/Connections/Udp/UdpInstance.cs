@@ -310,13 +310,7 @@ namespace Cynotor.Ng.Connections.Udp
                 {
                     // A synchronous completion is handled on a pool thread under the shared lock,
                     // so many receives that complete at once do not chain calls on one stack.
-                    System.Threading.ThreadPool.QueueUserWorkItem(state =>
-                    {
-                        lock (cynotor.ng.synchronization)
-                        {
-                            _udpReceiveArg_Completed(this, receiveBuffer);
-                        }
-                    });
+                    SocketAsyncEventArgsPool.Instance.CompletedSynchronously(receiveBuffer);
                 }
             }
         }

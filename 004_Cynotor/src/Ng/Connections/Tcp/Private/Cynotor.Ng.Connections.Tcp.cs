@@ -360,11 +360,7 @@ namespace Cynotor.Ng.Connections.Tcp.Private {
 				// completion event does not fire, so the handler is queued on a pool thread under
 				// the shared lock; handling it inline would chain receives on one stack.
 				if(!_socket.ReceiveAsync(socketAsyncEventArgsReceive)) {
-					System.Threading.ThreadPool.QueueUserWorkItem(state => {
-						lock( cynotor.ng.synchronization ) {
-							_receiveEventArg_Completed(this, socketAsyncEventArgsReceive);
-						}
-					});
+					SocketAsyncEventArgsPool.Instance.CompletedSynchronously(socketAsyncEventArgsReceive);
 				}
 			}
 		}
