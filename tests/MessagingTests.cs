@@ -72,6 +72,10 @@ namespace Cynotor.Tests
             Assert.True(other.Decode(wire, wire.Length));
 
             Assert.Equal(wire, Encoded(other));
+
+            // An element whose length runs up to the int maximum, far past the end, is refused.
+            byte[] tooLong = wire.Take(8).Concat(new byte[] { 0x7F, 0xFF, 0xFF, 0xFF, 0, 0, 0, 0 }).ToArray();
+            Assert.False(other.Decode(tooLong, tooLong.Length));
         }
 
         [Fact]

@@ -485,8 +485,8 @@ namespace Cynotor.Ng.Messaging
                               (pbBuffer[offset + 3]);
                 offset += 4;
 
-                //Safety check to protect from wrongly long lengths
-                if ((offset + length) > Length)
+                //Safety check to protect from wrongly long lengths (in long, so a length near the int maximum can't wrap)
+                if (((long)offset + length) > Length)
                 {
                     return false;
                 }
