@@ -83,6 +83,18 @@ namespace Cynotor.Tests
             Assert.True(reader.Got.Wait(5000));
             Assert.Equal(new[] { 2, 3 }, reader.Received);
 
+            // A writer on another thread while the queue's thread delivers: nothing lost.
+            reader = new Collector();
+            var writer = new Thread(() => { for (int i = 0; i < 20000; i++) memqueue.writer.Write(queue, i); });
+            writer.Start();
+            for (int i = 0; i < 20000; i++)
+            {
+                memqueue.reader.StartRead(queue, reader, null, out _);
+                Assert.True(reader.Got.Wait(5000));
+            }
+            writer.Join();
+            Assert.Equal(Enumerable.Range(0, 20000), reader.Received);
+
             memqueue.Stop<int>(queue);
             Assert.Equal(EReadResult.Stopped, memqueue.reader.Read(queue, out int _));
         }

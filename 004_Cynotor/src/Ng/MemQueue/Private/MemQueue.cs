@@ -38,7 +38,8 @@ namespace Cynotor.Ng.MemQueue.Private
             if (_bIsStopped)
                 throw new Exception("Written to queue after is was stopped??");
 
-            _qElements.AddLast(element);
+            lock (_qElements)
+                _qElements.AddLast(element);
             _event.Set();
         }
 
@@ -47,7 +48,8 @@ namespace Cynotor.Ng.MemQueue.Private
             if (_bIsStopped)
                 throw new Exception("Written to queue after is was stopped??");
 
-            _qElements.AddFirst(element); 
+            lock (_qElements)
+                _qElements.AddFirst(element);
             _event.Set();
         }
 
@@ -60,53 +62,59 @@ namespace Cynotor.Ng.MemQueue.Private
         }
         public EReadResult ReadHead(out T element)
         {
-            if (_qElements.Count == 0)
+            lock (_qElements)
             {
-                element = default(T);
-
-                if (!_bIsStopped)
+                if (_qElements.Count == 0)
                 {
-                    return EReadResult.NoElements;
+                    element = default(T);
+
+                    if (!_bIsStopped)
+                    {
+                        return EReadResult.NoElements;
+                    }
+                    else
+                    {
+                        if(!_bReadEnded)
+                            _event.Set();
+
+                        return EReadResult.Stopped;
+                    }
                 }
                 else
                 {
-                    if(!_bReadEnded)
-                        _event.Set();
-
-                    return EReadResult.Stopped;
+                    element = _qElements.First();
+                    _qElements.RemoveFirst();
+                    return EReadResult.ElementRead;
                 }
-            }
-            else
-            {
-                element = _qElements.First();
-                _qElements.RemoveFirst();
-                return EReadResult.ElementRead;
             }
         }
 
         public EReadResult ReadTail(out T element)
         {
-            if (_qElements.Count == 0)
+            lock (_qElements)
             {
-                element = default(T);
-
-                if (!_bIsStopped)
+                if (_qElements.Count == 0)
                 {
-                    return EReadResult.NoElements;
+                    element = default(T);
+
+                    if (!_bIsStopped)
+                    {
+                        return EReadResult.NoElements;
+                    }
+                    else
+                    {
+                        if (!_bReadEnded)
+                            _event.Set();
+
+                        return EReadResult.Stopped;
+                    }
                 }
                 else
                 {
-                    if (!_bReadEnded)
-                        _event.Set();
-
-                    return EReadResult.Stopped;
+                    element = _qElements.Last();
+                    _qElements.RemoveLast();
+                    return EReadResult.ElementRead;
                 }
-            }
-            else
-            {
-                element = _qElements.Last();
-                _qElements.RemoveLast();
-                return EReadResult.ElementRead;
             }
         }
 
@@ -114,7 +122,8 @@ namespace Cynotor.Ng.MemQueue.Private
         {
             ElementRequest<T> cRequest = new ElementRequest<T>(Itf, ClientReference);
             SystemReference = cRequest;
-            _qRequest.Enqueue(cRequest);
+            lock (_qElements)
+                _qRequest.Enqueue(cRequest);
             // Wakes the delivery thread, so elements already queued reach the new request.
             _event.Set();
         }
@@ -131,8 +140,8 @@ namespace Cynotor.Ng.MemQueue.Private
             {
                 _event.WaitOne();
 
-                // Only the delivery thread takes this lock. The public methods change the lists
-                // without taking it.
+                // Only the delivery thread takes this lock. The lists are changed under a lock of
+                // _qElements, which is not held during the callbacks.
                 lock (this)
                 {
                     // Resets before delivering, so a Set that arrives during delivery wakes the
@@ -165,7 +174,9 @@ namespace Cynotor.Ng.MemQueue.Private
                     {
                         while (_qRequest.Count > 0)
                         {
-                            ElementRequest<T> cRequest = _qRequest.Dequeue();
+                            ElementRequest<T> cRequest;
+                            lock (_qElements)
+                                cRequest = _qRequest.Dequeue();
 
                             if (!cRequest.Cancelled)
                             {
@@ -188,7 +199,8 @@ namespace Cynotor.Ng.MemQueue.Private
 
                     do
                     {
-                        cRequest = _qRequest.Dequeue();
+                        lock (_qElements)
+                            cRequest = _qRequest.Dequeue();
                         bSent = !cRequest.Cancelled;
 
                     } while ((!bSent) && (_qRequest.Count > 0));
@@ -196,8 +208,12 @@ namespace Cynotor.Ng.MemQueue.Private
                     if (bSent)
                     {
                         // Callback delivery takes from the head, as Read does.
-                        T element = _qElements.First();
-                        _qElements.RemoveFirst();
+                        T element;
+                        lock (_qElements)
+                        {
+                            element = _qElements.First();
+                            _qElements.RemoveFirst();
+                        }
 
                         cRequest.Itf.Data(this, cRequest.ClientReference, element);
                         cRequest.ClientReference = null;
