@@ -150,6 +150,9 @@ namespace Cynotor.Tests
         {
             using Server server = StandIn();
             using ExampleProcess example = SignedIn(server);
+            // No country: refused at once, still signed in.
+            example.Send("create bob pw 0");
+            Assert.Equal("result create False", example.Expect("result create"));
             // Signed in, so creation signs off and connects again first.
             example.Send("create bob pw 528");
             example.Expect("callback CreateNewUser.Success");

@@ -215,6 +215,9 @@ namespace Cynotor.Vccb.Session.Account
       {
         using (CLogTrace.FunctionEntry())
         {
+          // Create sends nothing for such a user, so no answer would ever come.
+          if (newuser._Username == string.Empty || newuser._Password == string.Empty || newuser._Country <= 0)
+            return false;
           context.AddEventHandlers();
           context._NewUser = newuser;
           context._iCreateNewUser = iCreateNewUser;
