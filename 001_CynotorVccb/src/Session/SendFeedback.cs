@@ -160,9 +160,16 @@ namespace Cynotor.Vccb.Session
             // The handlers are attached before sending so that a fast reply is not missed.
             feedbackContext.AddEventHandlers();
             feedbackContext._iSendFeedback = iSendFeedback;
-            feedbackContext.SendFeedbackRequest(username, issuetype, description);
-            // The state changes only after the send, so an exception during the send leaves the
-            // state as StateNull with the handlers still attached.
+            try
+            {
+              feedbackContext.SendFeedbackRequest(username, issuetype, description);
+            }
+            catch
+            {
+              // A send that throws leaves the state StateNull with no handlers attached.
+              feedbackContext.RemoveEventHandlers();
+              throw;
+            }
             feedbackContext.state = StateSendingRequest.Instance;
             return true;
           }
