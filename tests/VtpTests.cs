@@ -4,11 +4,13 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Cynotor.Ng.Connections.Vtp;
 using Cynotor.Ng.Connections.Vtp.Private;
 using Cynotor.Ng.Connections.Vtp.proxy;
+using Cynotor.Ng.Connections.Vtp.proxy.normal;
 using Xunit;
 
 namespace Cynotor.Tests
@@ -83,6 +85,8 @@ namespace Cynotor.Tests
         class Settings : ISettings
         {
             public List<VtpSettings.Proxy> Proxies, Emergency;
+            public int StartPosition = -1;
+            public readonly List<int> StartPositions = new List<int>();
             public string GetDeviceId() { return "device-1"; }
             public Dictionary<string, string> GetOptions() { return null; }
             public void SetOptions(Dictionary<string, string> options) { }
@@ -95,8 +99,8 @@ namespace Cynotor.Tests
             public long GetTime() { return Environment.TickCount64; }
             public long GetTimedStartTime() { return -1; }
             public void SetTimedStartTime(long time) { }
-            public int GetTimedStartPosition() { return -1; }
-            public void SetTimedStartPosition(int position) { }
+            public int GetTimedStartPosition() { return StartPosition; }
+            public void SetTimedStartPosition(int position) { StartPositions.Add(position); }
             public long GetSearchPositionTime() { return -1; }
             public void ResetSearchPositionTime(long time) { }
         }
@@ -160,6 +164,37 @@ namespace Cynotor.Tests
             lock (cynotor.ng.synchronization)
                 Assert.Equal("Address[127.0.0.1] ServiceName[vtpproxy]", settings.Proxies.Single().toString());
             Cancel(tunnel);
+        }
+
+        [Fact]
+        public void NextSearchStartsAtTheGroupOfTheWorkingProxy()
+        {
+            // Groups of two: the search starts at the second group, whose first proxy answers.
+            var settings = new Settings { Proxies = new List<VtpSettings.Proxy> { Loopback("a"), Loopback("b"), Loopback("c") }, StartPosition = 2 };
+            Tunnel tunnel = Connect(settings, null);
+            lock (cynotor.ng.synchronization)
+                Assert.Equal(2, settings.StartPositions[0]);
+            Cancel(tunnel);
+        }
+
+        [Fact]
+        public void CancelWhileProbingTheProxyStopsTheSearch()
+        {
+            var settings = new Settings { Proxies = new List<VtpSettings.Proxy> { Loopback("configured") } };
+            var tunnel = new Tunnel();
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.connections.vtp.client.Start(tunnel, null, out tunnel.Client, settings, null);
+            object vtp = tunnel.Client;
+            FieldInfo state = typeof(VtpPrivate).GetField("_State", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True(Until(() =>
+            {
+                if (!(state.GetValue(vtp) is StateProxyProbing))
+                    return false;
+                Cancel(tunnel);
+                return true;
+            }));
+            lock (cynotor.ng.synchronization)
+                Assert.IsType<StateIdle>(state.GetValue(vtp));
         }
 
         [Fact]

@@ -320,9 +320,8 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                     int i;
                     for (i = 0; i < this.VtpSettings.lNormalProxies.Count; i += groupSize)
                     {
-                        // The test uses selectPosition inside the group and not the absolute list
-                        // index, so the loop only ever matches i = 0. Both ends are inclusive.
-                        if ((selectPosition - 1) >= i && (selectPosition - 1) <= (i + groupSize))
+                        // The group from i to i + groupSize - 1 that holds the working proxy.
+                        if (this.connectedPosition >= i && this.connectedPosition < (i + groupSize))
                         {
                             this.timedStartPosition = i;
                             this.timedStartTime = iSetting.GetTime();

@@ -87,10 +87,6 @@ namespace Cynotor.Ng.Connections.Vtp.proxy.normal
             }
         }
 
-        /// <summary>
-        /// Unlike other states, cancel while probing restarts the cycle instead of reporting stop
-        /// completion.
-        /// </summary>
         public override void cancel()
         {
             using (CLogTrace.FwFunctionEntry(Activity.Vtp, Name))
@@ -99,7 +95,8 @@ namespace Cynotor.Ng.Connections.Vtp.proxy.normal
                 Context.reportDisconnectOnBehalfOfClient();
                 Context.disconnectFromProxy("Cancel requested");
                 setState(StateIdle.Instance);
-                Context.start();
+                Context.notifyProxyConnectError("Cancel requested");
+                Context.stopCompleted();
             }
         }
 
