@@ -2,6 +2,7 @@ using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
@@ -107,6 +108,11 @@ namespace Cynotor.Tests
                     }
                     var data = ReadFrame(tls);
                     Assert.Equal((3, "pong"), (data.type, Encoding.ASCII.GetString(data.payload)));
+
+                    // A frame of an unknown type stops the connection, and the owner is told.
+                    WriteFrame(tls, (DataProtocolHeader.EMessageType)99, new byte[0]);
+                    Assert.True(Framework.WaitFor(() => { lock (cynotor.ng.synchronization) return user.Stop != null; }));
+                    Assert.Equal("Stopped", user.Stop);
                     lock (cynotor.ng.synchronization)
                         cynotor.ng.connections.ssl.connection.Cancel(user.Connection);
                 }
@@ -190,6 +196,45 @@ namespace Cynotor.Tests
             });
         }
 
+        /// <summary>
+        /// A server on a free loopback port that answers one request with an error status and
+        /// "Connection: close". The task's result tells whether the client then closed the
+        /// connection.
+        /// </summary>
+        static Task<bool> AnswerAnErrorOnce(out string url)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+            return Task.Run(() =>
+            {
+                try
+                {
+                    using (TcpClient peer = listener.AcceptTcpClient())
+                    {
+                        NetworkStream stream = peer.GetStream();
+                        stream.ReadTimeout = 5000;
+                        byte[] buffer = new byte[8192];
+                        stream.Read(buffer);
+                        stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 500 Server Error\r\nContent-Length: 5\r\nConnection: close\r\n\r\nerror"));
+                        try
+                        {
+                            while (stream.Read(buffer) > 0) { }
+                            return true;
+                        }
+                        catch (IOException)
+                        {
+                            return false;
+                        }
+                    }
+                }
+                finally
+                {
+                    listener.Stop();
+                }
+            });
+        }
+
         static void Answer(HttpListenerContext context, string contentType, byte[] body)
         {
             context.Response.ContentType = contentType;
@@ -221,6 +266,13 @@ namespace Cynotor.Tests
             Assert.Null(user.Failure);
             Assert.Equal("<html>hello</html>", Encoding.UTF8.GetString(user.Content));
             Assert.True(server.Wait(5000));
+
+            // An error status fails, and the response and its connection are closed.
+            Task<bool> closed = AnswerAnErrorOnce(out url);
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.connections.http.client.get.Start(user, null, out _, url);
+            Assert.True(Framework.WaitFor(() => { lock (cynotor.ng.synchronization) return user.Failure != null; }));
+            Assert.True(closed.Result);
         }
 
         class PostUser : IHttpPost<TransportTestMessage>, IHttpPost
@@ -284,6 +336,25 @@ namespace Cynotor.Tests
             Assert.Null(user.Failure);
             Assert.Equal("got a=1&b=x+y", Encoding.ASCII.GetString(user.Content));
             Assert.True(server.Wait(5000));
+
+            // A body without a length (chunked) comes back byte for byte.
+            byte[] binary = Enumerable.Range(0, 256).Select(i => (byte)i).ToArray();
+            server = ServeOnce(out url, (context, body) => context.Response.OutputStream.Write(binary));
+            lock (cynotor.ng.synchronization)
+            {
+                user.Content = null;
+                cynotor.ng.connections.http.client.post.Start(user, null, url, new Dictionary<string, string>());
+            }
+            Assert.True(Framework.WaitFor(() => { lock (cynotor.ng.synchronization) return user.Content != null || user.Failure != null; }));
+            Assert.Equal(binary, user.Content);
+            Assert.True(server.Wait(5000));
+
+            // An error status fails, and the response and its connection are closed.
+            Task<bool> closed = AnswerAnErrorOnce(out url);
+            lock (cynotor.ng.synchronization)
+                cynotor.ng.connections.http.client.post.Start(user, null, url, new Dictionary<string, string>());
+            Assert.True(Framework.WaitFor(() => { lock (cynotor.ng.synchronization) return user.Failure != null; }));
+            Assert.True(closed.Result);
         }
 
         static string Hash(string text)

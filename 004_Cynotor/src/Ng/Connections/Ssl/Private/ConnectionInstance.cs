@@ -246,6 +246,12 @@ namespace Cynotor.Ng.Connections.Ssl.Private
                                 _SslStream.BeginRead(_Buffer, 0, _Buffer.Length, new AsyncCallback(AsyncRead), this);
                             }
                         }
+                        else
+                        {
+                            // No read is pending to report the close, so the closed-stream branch
+                            // above reports it now.
+                            AsyncRead(result);
+                        }
                     }
                     catch (IOException ex)
                     {

@@ -283,6 +283,8 @@ namespace Cynotor.Ng.Connections.Http.Client.Get.Private
                     response.Close();
                     response.Dispose();
                 }
+                // An error status comes as a WebException that holds the response.
+                (ex as WebException)?.Response?.Close();
 
                 return;
             }

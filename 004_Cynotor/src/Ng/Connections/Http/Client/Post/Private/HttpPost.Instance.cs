@@ -193,8 +193,7 @@ namespace Cynotor.Ng.Connections.Http.Client.Post.Private
                 var stream = (System.IO.Stream)response.GetResponseStream();
 
                 // A known length is read into an exact-size buffer. An unknown length (-1) is read
-                // as text and re-encoded as UTF-8, so binary bodies without a length are not
-                // returned byte for byte.
+                // to the end of the stream, byte for byte.
                 if (response.ContentLength != -1)
                 {
                     responseContent = new byte[response.ContentLength];
@@ -202,13 +201,15 @@ namespace Cynotor.Ng.Connections.Http.Client.Post.Private
                 }
                 else
                 {
-                    var reader = new System.IO.StreamReader(stream);
-                    var result = reader.ReadToEnd();
-                    responseContent = System.Text.Encoding.UTF8.GetBytes(result);
+                    var body = new System.IO.MemoryStream();
+                    stream.CopyTo(body);
+                    responseContent = body.ToArray();
                 }
             }
             catch (Exception e)
             {
+                // An error status comes as a WebException that holds the response.
+                (response ?? (e as WebException)?.Response)?.Close();
                 lock (synchronization)
                 {
                     if (_InterfaceHttpPost != null)
@@ -221,6 +222,8 @@ namespace Cynotor.Ng.Connections.Http.Client.Post.Private
             }
 
 
+            // Closed after the callback, also when the callback throws.
+            using (response)
             lock (synchronization)
             {
                 if (_InterfaceHttpPost != null)
@@ -232,8 +235,6 @@ namespace Cynotor.Ng.Connections.Http.Client.Post.Private
                     _InterfaceHttpPost.IHttpPost_Success(this, _ClientReference, responseContent, response.Headers);
                 }
             }
-            // Runs only on success. Error paths return without closing the response here.
-            response.Close();
 
         }
 
