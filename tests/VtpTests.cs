@@ -9,6 +9,8 @@ using System.Text;
 using System.Threading;
 using Cynotor.Ng.Connections.Vtp;
 using Cynotor.Ng.Connections.Vtp.Private;
+using Cynotor.Ng.Connections.Vtp.Sessions;
+using Cynotor.Ng.Connections.Vtp.messages;
 using Cynotor.Ng.Connections.Vtp.proxy;
 using Cynotor.Ng.Connections.Vtp.proxy.normal;
 using Xunit;
@@ -112,13 +114,14 @@ namespace Cynotor.Tests
             public string Failure, SessionFailure;
             public readonly List<byte> Data = new List<byte>();
             public readonly List<byte[]> Rtp = new List<byte[]>();
+            public readonly List<short> Sequences = new List<short>();
             public readonly List<(byte[] data, bool final)> Chunks = new List<(byte[], bool)>();
             void IClient.Connected(object systemReference, object clientReference) { Connected = true; }
             void IClient.Failed(object systemReference, object clientReference, string description) { Failure = description; }
             void IConnectionServer.Connected(object systemReference, object clientReference) { SessionUp = true; }
             void IConnectionServer.Data(object systemReference, object clientReference, byte[] data, int offset, int count) { Data.AddRange(data.Skip(offset).Take(count)); }
             void IConnectionServer.Failed(object systemReference, object clientReference, string reason) { SessionFailure = reason; }
-            void IMedia.RtpData(object systemReference, object clientReference, byte[] data, int offset, int count, short sequenceNumber, int timestamp) { Rtp.Add(data.Skip(offset).Take(count).ToArray()); }
+            void IMedia.RtpData(object systemReference, object clientReference, byte[] data, int offset, int count, short sequenceNumber, int timestamp) { Rtp.Add(data.Skip(offset).Take(count).ToArray()); Sequences.Add(sequenceNumber); }
             void IMedia.Failed(object systemReference, object clientReference, string description) { SessionFailure = description; }
             void IWebGateway.Data(object systemReference, object clientReference, byte[] data, bool final) { Chunks.Add((data, final)); }
             void IWebGateway.Failed(object systemReference, object clientReference, string reason) { SessionFailure = reason; }
@@ -178,6 +181,25 @@ namespace Cynotor.Tests
         }
 
         [Fact]
+        public void APasResponseWithTheSameProxiesBringsItsOptions()
+        {
+            var settings = new Settings { Proxies = new List<VtpSettings.Proxy> { Loopback("a") } };
+            var response = new PasClientMessage();
+            lock (cynotor.ng.synchronization)
+            {
+                var selection = new ProxySelection(settings);
+                response.ieMessageType.Present = true;
+                response.ieMessageType.m_eMessageType = PasClientMessage.MessageType.EMessageType.PasInfoResponse;
+                response.ieProxyList[0].Address = "127.0.0.1";
+                response.ieProxyList[0].ServiceName = "a";
+                response.ieOptionsList[0].Name = "Proxy_GroupSize";
+                response.ieOptionsList[0].Value = "3";
+                selection.savePasResponse(response);
+                Assert.Equal("3", selection.getClientSetting("Proxy_GroupSize"));
+            }
+        }
+
+        [Fact]
         public void CancelWhileProbingTheProxyStopsTheSearch()
         {
             var settings = new Settings { Proxies = new List<VtpSettings.Proxy> { Loopback("configured") } };
@@ -226,6 +248,18 @@ namespace Cynotor.Tests
             lock (cynotor.ng.synchronization)
                 cynotor.ng.connections.vtp.connectionserver.Send(session, Encoding.ASCII.GetBytes("hello"));
             Assert.True(Until(() => Encoding.ASCII.GetString(tunnel.Data.ToArray()) == "hello"));
+
+            // A session whose connection fails gives its channel back.
+            var closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            int port = ((IPEndPoint)closed.LocalEndpoint).Port;
+            closed.Stop();
+            object failing;
+            lock (cynotor.ng.synchronization)
+                Assert.True(cynotor.ng.connections.vtp.connectionserver.Start(tunnel.Client, tunnel, null, out failing, "127.0.0.1", port));
+            Assert.True(Until(() => tunnel.SessionFailure != null));
+            lock (cynotor.ng.synchronization)
+                Assert.Equal(ChannelInfo.StateEnum.STATE_FREE, ((VtpSession)failing).Channel.State);
             Cancel(tunnel);
         }
 
@@ -234,15 +268,26 @@ namespace Cynotor.Tests
         {
             Tunnel tunnel = Connect(new Settings(), "127.0.0.1");
             byte[] payload = Enumerable.Range(0, 160).Select(i => (byte)(i * 3)).ToArray();
-            object media;
-            lock (cynotor.ng.synchronization)
+            // A fixed and a variable payload size. The tunnel carries one byte of the sequence
+            // number, which wraps after 255 packets; the rebuilt number goes on rising by one.
+            foreach (int? payloadSize in new int?[] { 160, null })
             {
-                Assert.True(cynotor.ng.connections.vtp.media.Start(tunnel.Client, tunnel, null, out media, "127.0.0.1", _servers.UdpEcho.Port, 8, 160, 160));
-                cynotor.ng.connections.vtp.media.Send(media, payload);
+                object media;
+                lock (cynotor.ng.synchronization)
+                {
+                    tunnel.Rtp.Clear();
+                    tunnel.Sequences.Clear();
+                    Assert.True(cynotor.ng.connections.vtp.media.Start(tunnel.Client, tunnel, null, out media, "127.0.0.1", _servers.UdpEcho.Port, 8, 160, payloadSize));
+                    for (int i = 0; i < 300; i++)
+                        cynotor.ng.connections.vtp.media.Send(media, payload);
+                }
+                Assert.True(Until(() => tunnel.Rtp.Count >= 260), tunnel.SessionFailure);
+                lock (cynotor.ng.synchronization)
+                {
+                    Assert.Equal(payload, tunnel.Rtp[0]);
+                    Assert.InRange(tunnel.Sequences.Last(), 260, 300);
+                }
             }
-            Assert.True(Until(() => tunnel.Rtp.Count > 0), tunnel.SessionFailure);
-            lock (cynotor.ng.synchronization)
-                Assert.Equal(payload, tunnel.Rtp[0]);
             Cancel(tunnel);
         }
 

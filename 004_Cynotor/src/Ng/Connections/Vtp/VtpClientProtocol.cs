@@ -238,9 +238,9 @@ namespace Cynotor.Ng.Connections.Vtp
 											short sequenceDiff = (short)(sequence - channel.rtp.previousSequence);
 
 											// check for a wrapped synchroPacket
-											if (sequenceDiff <= 0)
+											if (sequenceDiff < -128)
 											{
-												sequenceDiff = (short)((sequence & 0xFF) - channel.rtp.previousSequence);
+												sequenceDiff = (short)(sequence + 256 - channel.rtp.previousSequence);
 											}
 
 											// check for a "Crazy" packet (synchroPacket missed)
@@ -289,9 +289,9 @@ namespace Cynotor.Ng.Connections.Vtp
 												short sequenceDiff = (short)(sequence - channel.rtp.previousSequence);
 
 												// check for a wrapped synchroPacket
-												if (sequenceDiff <= 0)
+												if (sequenceDiff < -128)
 												{
-													sequenceDiff = (short)((sequence & 0xFF) - channel.rtp.previousSequence);
+													sequenceDiff = (short)(sequence + 256 - channel.rtp.previousSequence);
 												}
 
 												// check for a "Crazy" packet (synchroPacket missed)
@@ -450,6 +450,7 @@ namespace Cynotor.Ng.Connections.Vtp
 											decrementAndNotifyLast();
 											break;
 									}
+									channel.State = ChannelInfo.StateEnum.STATE_FREE;
 								}
 								else
 								{
@@ -490,6 +491,7 @@ namespace Cynotor.Ng.Connections.Vtp
 											decrementAndNotifyLast();
 											break;
 									}
+									channel.State = ChannelInfo.StateEnum.STATE_FREE;
 								}
 								else
 								{

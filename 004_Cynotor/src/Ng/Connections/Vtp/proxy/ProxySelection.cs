@@ -532,6 +532,12 @@ namespace Cynotor.Ng.Connections.Vtp.proxy
                     logtrace.FwTrace(Activity.Vtp, "Using new proxy list for next request");
                     this.VtpSettings = newSettings;
                 }
+                else if (newSettings.lNormalProxies.Count > 0)
+                {
+                    // The same proxies: the search goes on, with the response's options and
+                    // emergency proxies.
+                    this.VtpSettings = newSettings;
+                }
 
                 //************** Also update the client options, just in case
                 string v = getClientSetting("Proxy_GroupSize");
