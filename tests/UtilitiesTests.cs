@@ -25,6 +25,10 @@ namespace Cynotor.Tests
             Assert.Equal("49301234567", international);
 
             Assert.False(NumberPlan.IsValidPhoneNumber("49+30", NumberPlan.ECountry.cGermany, false));
+
+            string withPrefix = "490301234567";
+            NumberPlan.CleanNationalDialingPrefix(ref withPrefix, NumberPlan.ECountry.cGermany);
+            Assert.Equal("49301234567", withPrefix);
         }
 
         [Fact]

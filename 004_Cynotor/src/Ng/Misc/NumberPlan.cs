@@ -2876,7 +2876,7 @@ namespace Cynotor.Ng.Misc
 			return false;
 		}
 
-		public static void CleanNationalDialingPrefix(string PhoneNumber, ECountry ACountry)
+		public static void CleanNationalDialingPrefix(ref string PhoneNumber, ECountry ACountry)
 		{
 			string IDP = string.Empty;
 			string NDP = string.Empty;
@@ -2888,12 +2888,12 @@ namespace Cynotor.Ng.Misc
 				case EResult.resComplete:
 					if(PhoneNumber.StartsWith(CC))
 					{
-						PhoneNumber.Remove(0, CC.Length);
+						PhoneNumber = PhoneNumber.Remove(0, CC.Length);
 						if(PhoneNumber.StartsWith(NDP))
 						{
-							PhoneNumber.Remove(0, NDP.Length);
+							PhoneNumber = PhoneNumber.Remove(0, NDP.Length);
 						}
-						PhoneNumber.Insert(0, CC);
+						PhoneNumber = PhoneNumber.Insert(0, CC);
 					}
 					break;
 				case EResult.resNDP_Unavailable:
