@@ -83,6 +83,10 @@ namespace Cynotor.Ng.Timers
         throw new Exception("ClientReference null is not a valid value");
       }
 
+      // The list is read and changed under the lock, as in the timer thread.
+      lock(synchronization)
+      {
+
       // A timer is identified by its ClientReference, compared by reference. Two equal boxed
       // values count as different timers.
       TTimer GotIt = ActiveTimers.SingleOrDefault(x => x.ClientReference == ClientReference);
@@ -102,9 +106,6 @@ namespace Cynotor.Ng.Timers
       // End is an absolute tick in milliseconds. For example, now 5000 with timeout 250 gives End
       // 5250.
       t.End = safetickcount.TickCount + Timeout;
-
-      lock(synchronization)
-      {
 
       using (CLogTrace.FwFunctionEntry(Activity.Timers))
       {

@@ -153,10 +153,13 @@ namespace Cynotor.Ng.MemQueue.Private
                     {
                         if (_qElements.Count == 0)
                         {
-                            _bReadEnded = true;
                             // After this the event is closed. The _bReadEnded check in ReadHead
-                            // and ReadTail avoids calling Set on it.
-                            _event.Close();
+                            // and ReadTail, under the same lock, avoids calling Set on it.
+                            lock (_qElements)
+                            {
+                                _bReadEnded = true;
+                                _event.Close();
+                            }
                             return;
                         }
                     }
