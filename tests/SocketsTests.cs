@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -77,6 +78,37 @@ namespace Cynotor.Tests
                 clientConnection.EndConnection();
                 Assert.True(serverDisconnect.Wait(5000));
             }
+        }
+
+        [Fact]
+        public void AStreamFasterThanItsReadsIsReadOnAShallowStack()
+        {
+            Framework.EnsureStarted();
+            var endPoint = new IPEndPoint(IPAddress.Loopback, FreePort());
+            const long total = 64 << 20;
+            long received = 0;
+            int deepest = 0;
+            using (var server = new CynotorAsyncSocket(AsyncProtocol.RawTcp, 10000, null, false))
+            {
+                server.DataRead += (s, e) =>
+                {
+                    deepest = Math.Max(deepest, new StackTrace().FrameCount);
+                    // The first reads are slow, so the rest waits in the socket and the next
+                    // receives complete at once.
+                    if (Interlocked.Add(ref received, e.BytesReceived) < 4 * 8192)
+                        Thread.Sleep(200);
+                };
+                Assert.Equal(SocketError.Success, server.StartListening(endPoint));
+                using (var peer = new TcpClient())
+                {
+                    peer.Connect(endPoint);
+                    byte[] block = new byte[1 << 20];
+                    for (long sent = 0; sent < total; sent += block.Length)
+                        peer.GetStream().Write(block);
+                    Assert.True(Framework.WaitFor(() => Interlocked.Read(ref received) == total, 30000));
+                }
+            }
+            Assert.InRange(deepest, 1, 100);
         }
 
         [Fact]

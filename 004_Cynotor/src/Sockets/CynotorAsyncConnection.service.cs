@@ -756,11 +756,11 @@ namespace Cynotor.Sockets
         {
             try
             {
-                // A synchronous completion is handled inline. A long run of immediate completions
-                // therefore recurses through receiveArgs_Completed.
+                // A synchronous completion is handled on a pool thread, so a long run of
+                // immediate completions does not recurse through receiveArgs_Completed.
                 if (!this.socket.ReceiveAsync(ev))
                 {
-                    this.receiveArgs_Completed(this, ev);
+                    System.Threading.ThreadPool.QueueUserWorkItem(_ => this.receiveArgs_Completed(this, ev));
                 }
             }
             catch (Exception)
