@@ -278,8 +278,12 @@ namespace Cynotor.Tests
                     tunnel.Rtp.Clear();
                     tunnel.Sequences.Clear();
                     Assert.True(cynotor.ng.connections.vtp.media.Start(tunnel.Client, tunnel, null, out media, "127.0.0.1", _servers.UdpEcho.Port, 8, 160, payloadSize));
-                    for (int i = 0; i < 300; i++)
+                }
+                for (int i = 0; i < 300; i++)
+                {
+                    lock (cynotor.ng.synchronization)
                         cynotor.ng.connections.vtp.media.Send(media, payload);
+                    Thread.Sleep(1);
                 }
                 Assert.True(Until(() => tunnel.Rtp.Count >= 260), tunnel.SessionFailure);
                 lock (cynotor.ng.synchronization)
