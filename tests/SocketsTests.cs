@@ -16,7 +16,7 @@ namespace Cynotor.Tests
 {
     public class SocketsTests
     {
-        static int FreePort()
+        internal static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();

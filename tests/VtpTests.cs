@@ -250,13 +250,9 @@ namespace Cynotor.Tests
             Assert.True(Until(() => Encoding.ASCII.GetString(tunnel.Data.ToArray()) == "hello"));
 
             // A session whose connection fails gives its channel back.
-            var closed = new TcpListener(IPAddress.Loopback, 0);
-            closed.Start();
-            int port = ((IPEndPoint)closed.LocalEndpoint).Port;
-            closed.Stop();
             object failing;
             lock (cynotor.ng.synchronization)
-                Assert.True(cynotor.ng.connections.vtp.connectionserver.Start(tunnel.Client, tunnel, null, out failing, "127.0.0.1", port));
+                Assert.True(cynotor.ng.connections.vtp.connectionserver.Start(tunnel.Client, tunnel, null, out failing, "127.0.0.1", SocketsTests.FreePort()));
             Assert.True(Until(() => tunnel.SessionFailure != null));
             lock (cynotor.ng.synchronization)
                 Assert.Equal(ChannelInfo.StateEnum.STATE_FREE, ((VtpSession)failing).Channel.State);
